@@ -63,7 +63,7 @@ public class DevDialog : MonoBehaviour
         {
             case 0:
                 serverName = "Dev Server";
-                domain = "http://203.0.113.10:7789/VoxelBlast";
+                domain = PlayerPrefs.GetString("DevServerDomain", "http://203.0.113.10:7789/VoxelBlast");
                 break;
             case 1:
                 serverName = "Test Server";
@@ -76,7 +76,7 @@ public class DevDialog : MonoBehaviour
             default:
                 Debug.Log("Invalid serverId " + serverId + ", fallback to Dev Server");
                 serverName = "Dev Server";
-                domain = "http://203.0.113.10:7789/VoxelBlast";
+                domain = PlayerPrefs.GetString("DevServerDomain", "http://203.0.113.10:7789/VoxelBlast");
                 break;
         }
         serverNameText.text = serverName;

@@ -138,7 +138,7 @@ public class GameManager : MonoBehaviour
 		PainterManager.GetInstance().Show( false, false );
     }
 
-    public void ShowPainter(ModelsManager.Model model)
+    public void ShowPainter(ModelsManager.Model model = null)
     {
         currentDialog = Dialog.Painter;
 

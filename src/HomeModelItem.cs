@@ -168,7 +168,7 @@ public class HomeModelItem : MonoBehaviour, IPointerDownHandler
 
         newIconImage.gameObject.SetActive(model.isNew);
 
-        if (model.worldLocationType == ModelsManager.Model.WorldLocationType.Unknown)
+        if (model.worldLocationType == ModelsManager.Model.WorldLocationType.Grid)
         {
             typeIconImage.gameObject.SetActive(false);
         }

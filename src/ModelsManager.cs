@@ -521,7 +521,7 @@ public class ModelsManager
 			// When the first node is the XML declaration, the root element is its child.
 			if(modelsNode.tagName == "?xml")
 			{
-				modelsNode = (XMLNode)xmlr.read(xmlStr).children[0].children[0];
+				modelsNode = (XMLNode)((XMLNode)xmlr.read(xmlStr).children[0]).children[0];
 			}
 
 			if (modelsNode.attributes.ContainsKey("version"))
@@ -584,7 +584,7 @@ public class ModelsManager
 			XMLNode modelsNode = (XMLNode)xmlr.read(xmlStr).children[0];
 			if (modelsNode.tagName == "?xml")
 			{
-				modelsNode = (XMLNode)xmlr.read(xmlStr).children[0].children[0];
+				modelsNode = (XMLNode)((XMLNode)xmlr.read(xmlStr).children[0]).children[0];
 			}
 
 			if (modelsNode.attributes.ContainsKey("version"))
@@ -627,7 +627,7 @@ public class ModelsManager
 			XMLNode modelsNode = (XMLNode)xmlr.read(xmlStr).children[0];
 			if (modelsNode.tagName == "?xml")
 			{
-				modelsNode = (XMLNode)xmlr.read(xmlStr).children[0].children[0];
+				modelsNode = (XMLNode)((XMLNode)xmlr.read(xmlStr).children[0]).children[0];
 			}
 
 			if (modelsNode.attributes.ContainsKey("version"))

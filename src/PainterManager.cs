@@ -3,7 +3,6 @@ using UnityEngine;
 using PicaVoxel;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using Trinket.UI;
 
 public class PainterManager : MonoBehaviour {
 

@@ -183,12 +183,12 @@ public class WorldCategoriesPanel : MonoBehaviour
 		{
 			// Only non-subscribers are gated, and only for items opened from a category; the
 			// player's own models always open directly.
-			if(item.model.type == ModelsManager.Model.Type.Premium && item.type == HomeModelItem.Type.Category)
+			if(item.model.type == ModelsManager.Model.Type.Premium && item.type == HomeModelItem.Type.Model)
 			{
 				UtilsUnity.OpenPurchaseDialog(PurchaseDialog.Type.UnlockEverything, item.model);
 				return;
 			}
-			else if(item.model.type == ModelsManager.Model.Type.VideoAd && item.type == HomeModelItem.Type.Category)
+			else if(item.model.type == ModelsManager.Model.Type.VideoAd && item.type == HomeModelItem.Type.Model)
 			{
 				// The model opens only from the popup's callback, after the ad is reported as
 				// watched.

@@ -355,9 +355,9 @@ public class WorldManager : MonoBehaviour
 
 	public int GetFreeLocation(ModelsManager.Model.WorldLocationType type)
 	{
-		if (ModelsManager.Model.WorldLocationType.World == type)
+		if (ModelsManager.Model.WorldLocationType.Grid == type)
 		{
-			// World-type models always go to the ground grid, and 0 is also returned when no
+			// Grid-type models always go to the ground grid, and 0 is also returned when no
 			// matching spot is free.
 			return 0;
 		}

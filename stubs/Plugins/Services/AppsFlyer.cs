@@ -1,0 +1,31 @@
+// Stand-in for the AppsFlyer SDK: logs its settings and events.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class AppsFlyer
+{
+    public static void setIsDebug(bool debug)
+    {
+        Debug.Log("AppsFlyer: setIsDebug " + debug);
+    }
+
+    public static void setAppID(string appId)
+    {
+        Debug.Log("AppsFlyer: setAppID " + appId);
+    }
+
+    public static void init(string devKey)
+    {
+        Debug.Log("AppsFlyer: init " + devKey);
+    }
+
+    public static void trackRichEvent(string eventName, Dictionary<string, string> eventValues)
+    {
+        List<string> pairs = new List<string>();
+        foreach (KeyValuePair<string, string> pair in eventValues)
+        {
+            pairs.Add(pair.Key + "=" + pair.Value);
+        }
+        Debug.Log("AppsFlyer: trackRichEvent " + eventName + " {" + string.Join(", ", pairs) + "}");
+    }
+}
