@@ -164,6 +164,7 @@ public class GameManager : MonoBehaviour
         {
             HomeDialog.GetInstance().Show(true);
         }
+        HomeDialog.GetInstance().Init();
 
         WorldManager.GetInstance().Show(false);
         PainterManager.GetInstance().Show(false, false);

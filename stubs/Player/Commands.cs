@@ -70,10 +70,15 @@ namespace VoxelPlayer
                         withComponent<Slider>(head, slider => slider.value = parse(tail));
                         break;
                     case "select":
-                        withComponent<Dropdown>(head, dropdown => dropdown.value = (int)parse(tail));
+                        withComponent<Dropdown>(head, dropdown =>
+                        {
+                            dropdown.Show();
+                            dropdown.value = (int)parse(tail);
+                            dropdown.Hide();
+                        });
                         break;
                     case "scroll":
-                        withComponent<ScrollRect>(head, scrollRect => setScroll(scrollRect, parse(tail)));
+                        withComponent<ScrollRect>(head, scrollRect => scrollRect.verticalNormalizedPosition = parse(tail));
                         break;
                     case "pause":
                         EngineHost.SendApplicationPause(true);
@@ -152,11 +157,6 @@ namespace VoxelPlayer
             }
             action(component);
             step();
-        }
-
-        private static void setScroll(ScrollRect scrollRect, float value)
-        {
-            scrollRect.verticalNormalizedPosition = value;
         }
 
         private static Vector2 screenPosition(GameObject gameObject)

@@ -22,7 +22,6 @@ namespace VoxelPlayer
             progressDialog();
             fbShareSuccessDialog();
             selectUserModelDialog();
-            requestPushPermissionDialog();
         }
 
         // A dialog prefab root: its own full-screen canvas at the screen centre with a background panel.
@@ -118,8 +117,8 @@ namespace VoxelPlayer
             component.titleText = text(root.transform, "TitleText", 380, 160);
             component.descText = text(root.transform, "DescText", 220, 160);
             component.scrollRect = Build.Scroll(root.transform, "InfoScroll", out RectTransform content);
-            at(component.scrollRect, 0, -150, 1000, 500);
-            at(component.scrollRect.viewport, 0, 0, 1000, 500);
+            at(component.scrollRect, 0, -150, 1000, 1500);
+            at(component.scrollRect.viewport, 0, -375, 1000, 750);
             at(content, 0, 0, 1000, 1600);
             component.viewport = component.scrollRect.viewport;
             component.content = content;
@@ -186,15 +185,15 @@ namespace VoxelPlayer
             TutorialDialog component = root.AddComponent<TutorialDialog>();
             component.bulletItemPrefab = MainScene.Prefab("TutorialBulletItem");
             component.tutorialVideoPlayerPrefab = MainScene.Prefab("TutorialVideoPlayer");
-            component.mainPanel = Build.Ui("MainPanel", root.transform, 0, 0, Screen.width, Screen.height);
-            Transform panel = component.mainPanel.transform;
-            component.videosParent = Build.Ui("VideosParent", panel, 0, 100, 1000, 1400).transform;
-            Image swipePanel = at(Build.Image(panel, "SwipePanel"), 0, 100, 1000, 1400);
+            component.videosParent = Build.Ui("VideosParent", root.transform, 0, 100, 1000, 1400).transform;
+            Image swipePanel = at(Build.Image(root.transform, "SwipePanel"), 0, 100, 1000, 1400);
             EventTrigger trigger = swipePanel.gameObject.AddComponent<EventTrigger>();
             EventTrigger.Entry entry = new EventTrigger.Entry();
             entry.eventID = EventTriggerType.PointerDown;
             entry.callback.AddPersistentListener(component.OnMouseDown);
             trigger.triggers.Add(entry);
+            component.mainPanel = Build.Ui("MainPanel", root.transform, 0, 0, Screen.width, Screen.height);
+            Transform panel = component.mainPanel.transform;
             component.titleText = text(panel, "TitleText", 850);
             component.bulletsPanel = Build.Ui("BulletsPanel", panel, 0, -680, 600, 60).transform;
             component.replayButton = button(panel, "ReplayButton", "REPLAY", -250, -830, component.OnReplayButtonClicked).gameObject;
@@ -256,18 +255,6 @@ namespace VoxelPlayer
             component.modelsItemsParent = content;
             text(root.transform, "TitleText", 820).text = "Select a model";
             button(root.transform, "CloseButton", "X", 420, 860, component.OnCloseButtonClicked);
-            register(root, component);
-        }
-
-        private static void requestPushPermissionDialog()
-        {
-            GameObject root = dialog("RequestPushPermissionDialog");
-            RequestPushPermissionDialog component = root.AddComponent<RequestPushPermissionDialog>();
-            Transform panel = at(Build.Image(root.transform, "Panel"), 0, 0, 900, 800).transform;
-            component.titleText = text(panel, "TitleText", 250);
-            component.descriptionText = text(panel, "DescriptionText", 50, 250);
-            button(panel, "OkButton", "OK", -200, -250, component.OnOkButtonClicked);
-            button(panel, "CloseButton", "LATER", 200, -250, component.OnCloseButtonClicked);
             register(root, component);
         }
     }

@@ -2,9 +2,7 @@
 using System;
 using PicaVoxel;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
 namespace VoxelPlayer
 {
@@ -169,11 +167,11 @@ namespace VoxelPlayer
             worldLight.transform.eulerAngles = new Vector3(50, -30, 0);
             worldLight.shadows = LightShadows.Soft;
 
-            sky(world.transform, 1, new Vector3(-7, 11, 10));
-            sky(world.transform, 2, new Vector3(7, 11, 10));
+            sky(world.transform, 1, new Vector3(-3, 10, 5));
+            sky(world.transform, 2, new Vector3(3, 10, 5));
             Material water = material("Water", new Color(0.2f, 0.5f, 0.9f));
-            waterSpot(world.transform, 3, new Vector3(-19, 1, 6), water);
-            waterSpot(world.transform, 4, new Vector3(19, 1, 6), water);
+            waterSpot(world.transform, 3, new Vector3(-6, 1, 19), water);
+            waterSpot(world.transform, 4, new Vector3(6, 1, 19), water);
 
             GameObject windmill = node("Windmill", world.transform);
             windmill.transform.localPosition = new Vector3(-13, 3, 14);
@@ -182,7 +180,7 @@ namespace VoxelPlayer
             GameObject rock = UnityEngine.Object.Instantiate(PicaVoxelPrefab);
             rock.name = "Destructable";
             rock.transform.SetParent(world.transform, false);
-            rock.transform.localPosition = new Vector3(13, 1.5f, 14);
+            rock.transform.localPosition = new Vector3(0, 1.5f, 18);
             fillVolume(rock.GetComponent<Volume>(), 4, new Color32(140, 120, 100, 255));
             add<Destructable>(rock).volume = rock.GetComponent<Volume>();
         }
@@ -194,7 +192,7 @@ namespace VoxelPlayer
             WorldLocationSky location = add<WorldLocationSky>(spot);
             location.id = id;
             location.type = ModelsManager.Model.WorldLocationType.Sky;
-            location.collider = box(spot, new Vector3(4, 4, 4));
+            location.collider = box(spot, new Vector3(3, 3, 3));
             location.emptyLocationGo = node("Empty", spot.transform);
             location.swingGo = node("Swing", spot.transform);
             location.rotateGo = node("Ring", location.swingGo.transform);
@@ -231,7 +229,6 @@ namespace VoxelPlayer
             volume.CreateChunks();
         }
 
-        // Prefabs of the game's *Prefab fields, made once and kept until EngineHost.Reset destroys them.
         private static GameObject picaVoxelPrefab, voxelModelPrefab, voxelModelUIPrefab, worldItemPrefab, particleCubePrefab;
         private static GameObject modelItemPrefab, categoryItemPrefab, worldModelItemPrefab, colorButtonPrefab, dailyGiftItemPrefab;
         private static GameObject tutorialBulletItemPrefab, tutorialVideoPlayerPrefab;

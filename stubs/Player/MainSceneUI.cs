@@ -48,6 +48,7 @@ namespace VoxelPlayer
             LoadingDialog.progressImage = progress.gameObject;
             LoadingDialog.progressFullImage = image(progress.transform, "Fill", 0, 0, 800, 40, "ProgressFill");
             LoadingDialog.playButton = button(mainPanel.transform, "PlayButton", LoadingDialog.OnPlayButtonClicked, 0, -750, 400, 150).gameObject;
+            localized(LoadingDialog.playButton.transform, "OK");
             LoadingDialog.playButton.SetActive(false);
             GameManager.loadingDialog = LoadingDialog;
         }
@@ -191,13 +192,14 @@ namespace VoxelPlayer
                 server.options.Add(new Dropdown.OptionData(name));
             }
             server.onValueChanged.AddPersistentListener((UnityAction)DevDialog.OnServerChanged);
-            add<Canvas>(panel(server.transform, "Dropdown List", 0, -200, 500, 300));
+            server.RefreshShownValue();
             DevDialog.serverDropdown = server;
             Dropdown language = place(VoxelPlayer.Build.Dropdown(parent, "LanguageDropdown"), 270, 120, 500, 100);
             foreach (string name in languages)
             {
                 language.options.Add(new Dropdown.OptionData(name));
             }
+            language.RefreshShownValue();
             language.onValueChanged.AddPersistentListener((UnityAction)DevDialog.OnLanguageChanged);
             DevDialog.languageDropdown = language;
             Toggle island = place(VoxelPlayer.Build.Toggle(parent, "IslandProgressToggle"), -270, 0, 100, 100);
@@ -230,7 +232,6 @@ namespace VoxelPlayer
             GameObject topPanel = panel(top, "TopPanel", 0, 0, 1080, 200);
             WorldUI.topPanel = (RectTransform)topPanel.transform;
             Button home = button(topPanel.transform, "HomeButton", GameManager.ShowHomeDialog, -470, 0, 120, 120);
-            home.onClick.AddPersistentListener(HomeDialog.Init);
             categories.topBarModelButtonImage = button(topPanel.transform, "CatalogButton", categories.OnTopBarModelButtonClicked, -330, 0, 140, 140).GetComponent<Image>();
             Button share = button(topPanel.transform, "ShareButton", WorldManager.OnShareButtonClicked, -190, 0, 120, 120);
             Button addButton = button(topPanel.transform, "AddButton", WorldManager.OnAddButtonClicked, -60, 0, 120, 120);
@@ -310,6 +311,7 @@ namespace VoxelPlayer
             categories.userModelsTabSelectedSprite = sprite("UserModelsTabSelected");
             categories.modelsTabButtonImage = button(bar, "ModelsTab", categories.OnModelsTabButtonClicked, -200, 0, 300, 120, "ModelsTabSelected").GetComponent<Image>();
             categories.userModelsTabButtonImage = button(bar, "UserModelsTab", categories.OnUserModelsTabButtonClicked, 140, 0, 300, 120, "UserModelsTab").GetComponent<Image>();
+            localized(categories.userModelsTabButtonImage.transform, "MY CATALOG");
             categories.closeButtonImage = button(bar, "CloseButton", categories.OnCloseButtonClicked, 460, 0, 120, 120).GetComponent<Image>();
 
             GameObject listObject = panel(parent, "ModelsListPanel");
@@ -345,6 +347,11 @@ namespace VoxelPlayer
             }
         }
 
+        private static void localized(Transform parent, string key)
+        {
+            add<TextLocalized>(label(parent, "Label", key, 0, 0, 280, 80).gameObject);
+        }
+
         private static EventTrigger.Entry entry(EventTriggerType type, UnityAction call)
         {
             EventTrigger.Entry result = new EventTrigger.Entry();
@@ -373,7 +380,6 @@ namespace VoxelPlayer
             return result;
         }
 
-        // A scroll view; with columns > 0 its content is a grid of that many columns.
         private static ScrollRect scroll(Transform parent, string name, float x, float y, float width, float height, int columns, out RectTransform content)
         {
             ScrollRect result = place(VoxelPlayer.Build.Scroll(parent, name, out content), x, y, width, height);
@@ -382,6 +388,7 @@ namespace VoxelPlayer
             if (columns > 0)
             {
                 GridLayoutGroup grid = add<GridLayoutGroup>(content.gameObject);
+                grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
                 grid.constraintCount = columns;
                 grid.spacing = new Vector2(10, 10);
                 grid.cellSize = new Vector2(300, 300);
@@ -424,7 +431,6 @@ namespace VoxelPlayer
             return result;
         }
 
-        // A blank sprite carrying a name, so `ls` tells the game's sprite swaps apart.
         private static Sprite sprite(string name)
         {
             Texture2D texture = new Texture2D(4, 4);
@@ -471,6 +477,7 @@ namespace VoxelPlayer
             button(mainPanel, "SeeAllButton", item.OnSeeAllButtonClicked, 400, 240, 200, 80);
             GameObject models = panel(mainPanel, "Models", 0, -40, 1040, 460);
             GridLayoutGroup grid = add<GridLayoutGroup>(models);
+            grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
             grid.constraintCount = 3;
             grid.spacing = new Vector2(10, 10);
             grid.cellSize = new Vector2(220, 220);

@@ -182,7 +182,8 @@ namespace VoxelPlayer
             {
                 builder.Append("(inactive) ");
             }
-            describe(gameObject.transform, 0, "", builder, true);
+            Vector3 position = gameObject.transform.position;
+            describe(gameObject.transform, 0, string.Format(CultureInfo.InvariantCulture, " @{0:0},{1:0}", position.x, position.y), builder, true);
             return builder.ToString();
         }
 
@@ -227,6 +228,11 @@ namespace VoxelPlayer
             if (slider != null)
             {
                 builder.Append(" [slider ").Append(slider.value.ToString("0.###", CultureInfo.InvariantCulture)).Append(']');
+            }
+            Dropdown dropdown = gameObject.GetComponent<Dropdown>();
+            if (dropdown != null)
+            {
+                builder.Append(" [dropdown ").Append(dropdown.value).Append(']');
             }
             builder.AppendLine();
             List<Transform> children = new List<Transform>();
