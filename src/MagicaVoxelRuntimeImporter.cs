@@ -176,23 +176,18 @@ public static class MagicaVoxelRuntimeImporter
         Frame frame = new Frame(sizeX, sizeY, sizeZ);
         ColorIds colorIds = new ColorIds(voxelModel, model, colorIt, hueModifier);
 
-        // Voxels with all six neighbours solid cannot be seen or painted: they stay inactive and
-        // are numbered after the visible ones, so only paintable voxels are counted.
-        List<int> enclosed = new List<int>();
+        // Voxels with all six neighbours solid cannot be seen or painted: they stay inactive with
+        // no number, so only paintable voxels are counted.
         foreach (int index in order)
         {
             if (optimize && isEnclosed(cells, index, sizeX, sizeY, sizeZ))
             {
-                enclosed.Add(index);
+                frame.Voxels[index] = new Voxel { State = VoxelState.Inactive, Value = 0, Color = cells[index].Value };
             }
             else
             {
-                frame.Voxels[index] = colorIds.MakeVoxel(cells[index].Value, true);
+                frame.Voxels[index] = colorIds.MakeVoxel(cells[index].Value);
             }
-        }
-        foreach (int index in enclosed)
-        {
-            frame.Voxels[index] = colorIds.MakeVoxel(cells[index].Value, false);
         }
 
         shellCount = 0;
@@ -293,7 +288,7 @@ public static class MagicaVoxelRuntimeImporter
             this.hueModifier = hueModifier;
         }
 
-        public Voxel MakeVoxel(Color32 color, bool active)
+        public Voxel MakeVoxel(Color32 color)
         {
             bool ignored = null != model && model.IsColorInIgnoredColors(color);
             if (hueModifier >= 0)
@@ -302,23 +297,14 @@ public static class MagicaVoxelRuntimeImporter
                 color.a = 255;
             }
 
-            Voxel voxel = new Voxel { State = active ? VoxelState.Active : VoxelState.Inactive, Value = 0, Color = color };
+            Voxel voxel = new Voxel { State = VoxelState.Active, Value = 0, Color = color };
             // Previews keep their colours; ignored colours come already painted and are not counted.
             if (null == voxelModel || (ignored && !colorIt))
             {
                 return voxel;
             }
 
-            byte id;
-            if (active)
-            {
-                id = register(ref color);
-            }
-            else if (!ids.TryGetValue(color, out id) && ids.Count > 0)
-            {
-                id = ids[nearest(color)];
-            }
-
+            byte id = register(ref color);
             voxel.Value = id;
             if (colorIt)
             {

@@ -242,6 +242,8 @@ public class VoxelModel : MonoBehaviour
                             voxelsCountPerColor[v.Value]--;
                             coloredVoxelsCount++;
                         }
+                        else if (v.State == VoxelState.Hidden && voxelsCountPerColor.ContainsKey(v.Value))
+                            voxelsCountPerColor[v.Value]--; // A broken unpainted voxel counts as done, as when it was broken.
                         else if (v.Value >= 100)
                             coloredVoxelsCount++;
                     }

@@ -455,6 +455,7 @@ namespace VoxelPlayer
             item.mainPanel = mainPanel.gameObject;
             item.bgImage = image(mainPanel, "Bg", 0, 0, 220, 220);
             item.modelImage = image(mainPanel, "Model", 0, 0, 200, 200);
+            item.modelImage.sprite = null;
             item.addToWorldButton = button(mainPanel, "AddToWorldButton", item.OnAddToWorldButtonClicked, 80, -80, 60, 60).gameObject;
             item.newIconImage = image(mainPanel, "NewIcon", -80, 80, 60, 40, "New").gameObject;
             item.freeIconImage = image(mainPanel, "FreeIcon", 80, 80, 60, 40, "Free").gameObject;

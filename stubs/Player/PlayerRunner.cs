@@ -171,6 +171,10 @@ namespace VoxelPlayer
                     rootTransforms.Add(root.transform);
                 }
                 describeAll(rootTransforms, 0, builder);
+                foreach (string label in GUI.Labels)
+                {
+                    builder.Append("GUI label \"").Append(escape(label)).AppendLine("\"");
+                }
                 return builder.ToString();
             }
             GameObject gameObject = Find(path);
@@ -233,6 +237,17 @@ namespace VoxelPlayer
             if (dropdown != null)
             {
                 builder.Append(" [dropdown ").Append(dropdown.value).Append(']');
+            }
+            Camera camera = gameObject.GetComponent<Camera>();
+            if (camera != null)
+            {
+                Vector3 angles = transform.eulerAngles;
+                builder.Append(string.Format(CultureInfo.InvariantCulture, " [camera fov={0:0.#} angles={1:0},{2:0},{3:0}]", camera.fieldOfView, angles.x, angles.y, angles.z));
+            }
+            PicaVoxel.Volume volume = gameObject.GetComponent<PicaVoxel.Volume>();
+            if (volume != null && volume.Material != null)
+            {
+                builder.Append(" [tint alpha=").Append(volume.Material.GetColor("_Tint").a.ToString("0.##", CultureInfo.InvariantCulture)).Append(']');
             }
             builder.AppendLine();
             List<Transform> children = new List<Transform>();

@@ -146,6 +146,7 @@ namespace UnityEngine
             Coroutine.RunPass(false);
             dispatchMouse();
             broadcast("LateUpdate", null, true);
+            GUI.Labels.Clear();
             broadcast("OnGUI", null, true);
             Coroutine.RunPass(true);
             for (int guard = 0; guard < 100; guard++)

@@ -1,5 +1,5 @@
 // Stand-in for Unity's immediate-mode GUI (no Unity code; written from the game's calls). Nothing is drawn:
-// GUI.Label draws nothing.
+// GUI.Label draws nothing; it keeps the texts labelled in the last OnGUI pass in Labels (the Player's ls shows them).
 namespace UnityEngine
 {
     public enum TextAnchor
@@ -29,8 +29,11 @@ namespace UnityEngine
 
     public static class GUI
     {
+        public static readonly System.Collections.Generic.List<string> Labels = new System.Collections.Generic.List<string>();
+
         public static void Label(Rect position, string text, GUIStyle style)
         {
+            Labels.Add(text);
         }
     }
 }
