@@ -56,6 +56,7 @@ public class AdDialog : MonoBehaviour
             videoPlayer.SetTargetAudioSource(0, audioSource);
             videoPlayer.url = ad.mediaUrl;
             videoPlayer.prepareCompleted += onVideoReady;
+            videoPlayer.loopPointReached += onVideoEnd;
             videoPlayer.Prepare();
         }
         else

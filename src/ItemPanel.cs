@@ -106,6 +106,7 @@ public class ItemPanel : MonoBehaviour
             wi.item.rot = 360 - (int)rotationSlider.value;
             wi.UpdateRotation();
             WorldData.GetInstance().ItemChanged(wi.item);
+            itemDataChangedFlag = true;
         }
     }
 
@@ -121,6 +122,7 @@ public class ItemPanel : MonoBehaviour
             wi.item.scale = scaleSlider.value;
             wi.UpdateScale();
             WorldData.GetInstance().ItemChanged(wi.item);
+            itemDataChangedFlag = true;
         }
     }
 

@@ -517,7 +517,7 @@ namespace VoxelPlayer
             item.buttonTMText = place(add<TextMeshProUGUI>(panel(prefab.transform, "Number", 0, 0, 90, 60)), 0, 0, 90, 60);
             item.checkMarkIcon = image(prefab.transform, "CheckMark", 0, 0, 60, 60, "CheckMark").gameObject;
             item.checkMarkIcon.SetActive(false);
-            item.countText = label(prefab.transform, "Count", "", 0, -40, 90, 30);
+            item.countText = label(item.buttonTMText.transform, "Count", "", 0, -40, 90, 30);
             return prefab;
         }
 

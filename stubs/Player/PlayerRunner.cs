@@ -31,6 +31,8 @@ namespace VoxelPlayer
 
         public void Start()
         {
+            // The device's language reaches the game through CurrentUICulture only; numbers are read as the engine reads them (invariant).
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             Directory.CreateDirectory(dataDir);
             EngineHost.PersistentDataPath = dataDir;
             EngineHost.Reset();
@@ -244,10 +246,34 @@ namespace VoxelPlayer
                 Vector3 angles = transform.eulerAngles;
                 builder.Append(string.Format(CultureInfo.InvariantCulture, " [camera fov={0:0.#} angles={1:0},{2:0},{3:0}]", camera.fieldOfView, angles.x, angles.y, angles.z));
             }
+            UnityEngine.Video.VideoPlayer video = gameObject.GetComponent<UnityEngine.Video.VideoPlayer>();
+            if (video != null && video.isPlaying)
+            {
+                builder.Append(" [video playing ").Append(video.clip != null ? video.clip.name : video.url).Append(']');
+            }
+            RawImage rawImage = gameObject.GetComponent<RawImage>();
+            if (rawImage != null && !rawImage.enabled)
+            {
+                builder.Append(" [hidden]");
+            }
             PicaVoxel.Volume volume = gameObject.GetComponent<PicaVoxel.Volume>();
             if (volume != null && volume.Material != null)
             {
                 builder.Append(" [tint alpha=").Append(volume.Material.GetColor("_Tint").a.ToString("0.##", CultureInfo.InvariantCulture)).Append(']');
+            }
+            if (volume != null && volume.GetCurrentFrame() != null)
+            {
+                builder.Append(" [voxels ").Append(Array.FindAll(volume.GetCurrentFrame().Voxels, voxel => voxel.Active).Length).Append(']');
+            }
+            if (gameObject.GetComponent<Rotator>() != null)
+            {
+                Vector3 angles = transform.localEulerAngles;
+                builder.Append(string.Format(CultureInfo.InvariantCulture, " [angles={0:0},{1:0},{2:0}]", angles.x, angles.y, angles.z));
+            }
+            Book book = gameObject.GetComponent<Book>();
+            if (book != null)
+            {
+                builder.Append(" [book ").Append(book.bookPages.Length).Append(" pages: ").Append(string.Join(",", Array.ConvertAll(book.bookPages, spriteName))).Append(']');
             }
             builder.AppendLine();
             List<Transform> children = new List<Transform>();

@@ -67,6 +67,7 @@ namespace UnityEngine
         {
             if (playing && !paused)
             {
+                Debug.Log("AudioSource.Pause: " + clip.name);
                 paused = true;
                 playedBeforePause += Time.time - startTime;
             }
@@ -76,6 +77,7 @@ namespace UnityEngine
         {
             if (paused)
             {
+                Debug.Log("AudioSource.UnPause: " + clip.name);
                 paused = false;
                 startTime = Time.time;
             }

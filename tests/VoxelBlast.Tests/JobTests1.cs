@@ -1,0 +1,278 @@
+// Job tests 1-8 (JOBS.md): each drives the game through the Player's commands the way a user would.
+using System.Globalization;
+using System.IO;
+using PicaVoxel;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using VoxelPlayer;
+using Xunit;
+
+namespace VoxelBlast.Tests
+{
+    public class JobTests1
+    {
+        private const string Rows = "WorldUI/MainPanel/CategoriesPanel/Categories/Viewport/Content/CategoryItem(Clone)#";
+        private const string Tools = "Canvas/PainterUI/Bottom/ToolsPanel/";
+        private const string Touch = " Canvas/PainterUI/TouchPanel";
+
+        private static string tile(int row, int index = -1) => Rows + row + "/MainPanel/Models/ModelItem(Clone)" + (index < 0 ? "" : "#" + index);
+
+        private static string colour(int id) => "Canvas/PainterUI/ColorsPanel/Viewport/Content/" + id;
+
+        private static string count(GameSession session, int id) => session.Find(colour(id) + "/Number/Count").GetComponent<Text>().text;
+
+        // The path the Player's Find takes to this object ("Name#i" where siblings share the name).
+        private static string pathOf(Transform transform)
+        {
+            if (transform.parent == null)
+            {
+                return transform.name;
+            }
+            int index = 0, shared = 0;
+            foreach (Transform sibling in transform.parent)
+            {
+                if (sibling.name == transform.name)
+                {
+                    index = sibling == transform ? shared : index;
+                    shared++;
+                }
+            }
+            return pathOf(transform.parent) + "/" + transform.name + (shared > 1 ? "#" + index : "");
+        }
+
+        // Server up: loads, then closes the server's startup ad with its X as soon as the X shows.
+        private static GameSession bootOnline()
+        {
+            GameSession session = GameSession.Boot(withServer: true);
+            AdDialog popup = null;
+            Assert.True(session.Wait(() => (popup = System.Array.Find(Object.FindObjectsOfType<AdDialog>(), ad => ad.closeButton.gameObject.activeInHierarchy)) != null));
+            session.Run("click " + pathOf(popup.closeButton.transform));
+            return session;
+        }
+
+        private static void openCatalogue(GameSession session)
+        {
+            session.Run("click WorldUI/MainPanel/Top/TopPanel/CatalogButton", "wait 1.5");
+        }
+
+        // Opens the tile in the painter and closes the first-visit tutorial.
+        private static VoxelModel openTile(GameSession session, string tilePath)
+        {
+            openCatalogue(session);
+            session.Run("click " + tilePath, "wait 1");
+            TutorialDialog tutorial = Object.FindObjectOfType<TutorialDialog>();
+            if (tutorial != null)
+            {
+                session.Run("click " + pathOf(tutorial.transform) + "/MainPanel/CloseButton", "wait 0.5");
+            }
+            return PainterManager.GetInstance().voxelModel;
+        }
+
+        private static Vector2 screen(VoxelModel model, int x, int y, int z)
+        {
+            Vector3 point = Camera.main.WorldToScreenPoint(model.GetVolume().GetVoxelWorldPosition(x, y, z));
+            return new Vector2(point.x, point.y);
+        }
+
+        private static float angle(Quaternion a, Quaternion b) => (float)(2 * System.Math.Acos(System.Math.Min(1, System.Math.Abs(Quaternion.Dot(a, b)))) * 180 / System.Math.PI);
+
+        private static string at(Vector2 point) => string.Format(CultureInfo.InvariantCulture, "{0} {1}", point.x, point.y);
+
+        [Fact]
+        public void Job01_StartAndLoad()
+        {
+            using GameSession session = bootOnline();
+            Assert.Equal("main", SceneManager.GetActiveScene().name);
+            Assert.Contains("downloadModel: Pig", session.Log);
+            Assert.False(MainScene.LoadingDialog.gameObject.activeSelf);
+            Assert.True(session.Find("WorldUI/MainPanel/Top/TopPanel/CatalogButton").activeInHierarchy);
+            Assert.Equal(2, session.Find("WorldManager/World/ItemsParent").transform.childCount);
+            // the downloaded Pig is the first tile of the New row
+            openCatalogue(session);
+            Assert.Equal(9, session.Find(tile(0, 0)).GetComponent<HomeModelItem>().model.id);
+            Assert.True(File.Exists(Path.Combine(session.DataDir, "VoxModels", "Icons", "pig.png")));
+        }
+
+        [Fact]
+        public void Job02_BrowseTheCatalogue()
+        {
+            using GameSession session = GameSession.Boot();
+            openCatalogue(session);
+            // 3D holds the 7 voxel models but its row shows 6; "see all" lists all 7
+            Assert.Equal("3D", session.Find(Rows + "3/MainPanel/NameBg/Name").GetComponent<Text>().text);
+            Assert.Equal(6, session.Find(Rows + "3/MainPanel/Models").transform.childCount);
+            // a tile that loads late (last row) shows its icon; badges follow the model type
+            Image icon = session.Find(tile(7, 0) + "/MainPanel/Model").GetComponent<Image>();
+            Assert.True(icon.sprite != null && icon.sprite.texture.width == 8);
+            Assert.True(session.Find(tile(1) + "/MainPanel/PremiumIcon").activeSelf);
+            Assert.True(session.Find(tile(2) + "/MainPanel/FreeAdIcon").activeSelf);
+            // a press dragged 80 px is a scroll: nothing opens
+            session.Run("down 540 820 " + tile(7, 0), "move 540 900", "up", "wait 0.2");
+            Assert.False(PainterUI.GetInstance().gameObject.activeSelf);
+            session.Run("click " + Rows + "3/MainPanel/SeeAllButton", "wait 0.2");
+            Assert.Equal(7, session.Find("WorldUI/MainPanel/CategoriesPanel/ModelsListPanel/ModelsPanel/Viewport/Content").transform.childCount);
+            session.Run("click WorldUI/MainPanel/CategoriesPanel/ModelsListPanel/TopBar/CloseButton", "click WorldUI/MainPanel/CategoriesPanel/TopBar/UserModelsTab", "wait 0.2");
+            Assert.Equal("MY CATALOG", session.Find("WorldUI/MainPanel/CategoriesPanel/ModelsListPanel/TopBar/NameBg/Name").GetComponent<Text>().text);
+            Assert.Equal(2, session.Find("WorldUI/MainPanel/CategoriesPanel/ModelsListPanel/UserModelsPanel/Viewport/Content").transform.childCount);
+
+            // the claimed daily model, left unpainted, comes back first in the 3D row with its stock icon hue-shifted
+            session.Run("click WorldUI/MainPanel/CategoriesPanel/TopBar/CloseButton", "wait 1.5", "click WorldUI/MainPanel/GiftAnchor/DailyGiftPanel/DailyGiftButton", "wait 1");
+            ModelsManager.Model daily = PainterManager.GetInstance().GetModel();
+            Assert.True(daily.hueModifier >= 0);
+            session.Restart();
+            openCatalogue(session);
+            HomeModelItem item = session.Find(tile(3, 0)).GetComponent<HomeModelItem>();
+            Assert.Equal(daily.id, item.model.id);
+            Texture2D stock = new Texture2D(2, 2);
+            stock.LoadImage(File.ReadAllBytes(daily.GetIconFileName()));
+            Color32[] expected = System.Array.ConvertAll(stock.GetPixels(), pixel => (Color32)UtilsUnity.ShiftHue(pixel, daily.hueModifier));
+            Assert.Equal(expected, System.Array.ConvertAll(item.modelImage.sprite.texture.GetPixels(), pixel => (Color32)pixel));
+        }
+
+        [Fact]
+        public void Job03_OpenAModel()
+        {
+            using GameSession session = GameSession.Boot();
+            openCatalogue(session);
+            // premium Balloon (Sky row): the purchase dialog
+            session.Run("click " + tile(1), "wait 0.5");
+            Assert.NotNull(PurchaseDialog.GetInstance());
+            session.Run("click PurchaseDialog(Clone)/CloseButton", "wait 0.5");
+            // video-ad Duck (Water row): the popup's preview turns; X opens nothing
+            session.Run("click " + tile(2), "wait 0.5");
+            Transform preview = Object.FindObjectOfType<VoxelModelUI>().picaVoxelInstance.transform;
+            Quaternion before = preview.rotation;
+            session.Run("wait 1");
+            Assert.InRange(angle(before, preview.rotation), 15f, 25f);
+            session.Run("click AdModelPopupDialog(Clone)/PanelImage/CloseButton", "wait 0.5");
+            Assert.False(PainterUI.GetInstance().gameObject.activeSelf);
+            // WATCH: the rewarded video plays, then the Duck opens in the painter
+            session.Run("click " + tile(2), "wait 0.5", "click AdModelPopupDialog(Clone)/PanelImage/ActionPanel/AdButton");
+            Assert.True(session.Wait(() => PainterUI.GetInstance().gameObject.activeSelf));
+            Assert.Equal(3, PainterManager.GetInstance().GetModel().id);
+            // free Rock (Nature row) opens at once
+            session.Run("click Canvas/PainterUI/Top/TopPanel/CloseButton", "wait 1.5");
+            openCatalogue(session);
+            session.Run("click " + tile(7, 1), "wait 0.5");
+            Assert.Equal(5, PainterManager.GetInstance().GetModel().id);
+        }
+
+        [Fact]
+        public void Job04_Paint()
+        {
+            using GameSession session = GameSession.Boot();
+            VoxelModel heart = openTile(session, tile(4));
+            Assert.Equal(("20", "26"), (count(session, 1), count(session, 2)));
+            foreach (int id in new[] { 1, 2 })
+            {
+                // hold on the first voxel of the colour, then slide over the others
+                session.Run("click " + colour(id));
+                Volume volume = heart.GetVolume();
+                bool first = true;
+                for (int x = 0; x < volume.XSize; x++)
+                {
+                    for (int y = 0; y < volume.YSize; y++)
+                    {
+                        Voxel voxel = volume.Frames[0].Voxels[x + volume.XSize * y];
+                        if (voxel.Active && voxel.Value == id)
+                        {
+                            session.Run(first ? "down " + at(screen(heart, x, y, 0)) + Touch : "move " + at(screen(heart, x, y, 0)));
+                            session.Run(first ? "wait 0.4" : "");
+                            first = false;
+                        }
+                    }
+                }
+                session.Run("up");
+                Assert.True(session.Find(colour(id) + "/CheckMark").activeSelf);
+                Assert.False(session.Find(colour(id) + "/Number").activeSelf);
+            }
+            // finished: the model turns, then sharing opens
+            Quaternion before = heart.transform.rotation;
+            session.Run("wait 1");
+            Assert.True(angle(before, heart.transform.rotation) > 10);
+            Assert.True(session.Wait(() => Object.FindObjectOfType<ShareDialog>() != null));
+            Assert.True(File.Exists(Path.Combine(session.DataDir, "UserModels", "heart.png")));
+        }
+
+        [Fact]
+        public void Job05_BreakAndRebuild()
+        {
+            using GameSession session = GameSession.Boot();
+            VoxelModel heart = openTile(session, tile(4));
+            session.Run("click " + colour(2), "down " + at(screen(heart, 4, 4, 0)) + Touch, "up");
+            session.Run("click " + Tools + "HammerButton", "down " + at(screen(heart, 4, 3, 0)) + Touch, "up");
+            session.Run("click Canvas/PainterUI/Top/TopPanel/CloseButton", "wait 1.5");
+            heart = openTile(session, tile(4));
+            Assert.Equal(VoxelState.Hidden, TestModels.At(heart, 4, 3, 0).State);
+            Assert.Equal("24", count(session, 2));
+            // long-press undo asks, YES rebuilds the model
+            session.Run("hold " + Tools + "UndoButton 0.7", "click MessageDialog(Clone)/Panel/YesButton", "wait 3");
+            Assert.Equal(VoxelState.Active, TestModels.At(heart, 4, 3, 0).State);
+            Assert.Equal("25", count(session, 2));
+            // long-press erase asks, YES resets it: the saved file goes and the model opens unpainted
+            session.Run("hold " + Tools + "EraseButton 0.7", "click MessageDialog(Clone)/Panel/YesButton", "wait 1.5");
+            Assert.False(PainterUI.GetInstance().gameObject.activeSelf);
+            Assert.False(File.Exists(Path.Combine(session.DataDir, "UserModels", "heart.png")));
+            openTile(session, tile(4));
+            Assert.Equal("26", count(session, 2));
+        }
+
+        [Fact]
+        public void Job06_Cubify()
+        {
+            using GameSession session = GameSession.Boot();
+            VoxelModel rock = openTile(session, tile(7, 1));
+            Assert.False(session.Find("Canvas/PainterUI/ColorsPanel").activeSelf);
+            Button cubify = session.Find("Canvas/PainterUI/Right/CubifyPanel/CubifyButton").GetComponent<Button>();
+            // five shells of the front layer: the cubify button unlocks and slides in
+            for (int x = 0; x < 5; x++)
+            {
+                session.Run("down " + at(screen(rock, x, 0, 0)) + Touch, "up");
+            }
+            session.Run("wait 1");
+            Assert.True(cubify.interactable);
+            Assert.Equal(-195, ((RectTransform)cubify.transform.parent).anchoredPosition.x, 1);
+            session.Run("click Canvas/PainterUI/Right/CubifyPanel/CubifyButton", "wait 1");
+            Volume volume = rock.GetVolume();
+            Assert.DoesNotContain(volume.Frames[0].Voxels, voxel => voxel.Active && voxel.Value == 255);
+            Assert.True(session.Find("Canvas/PainterUI/ColorsPanel").activeSelf);
+            Assert.Equal("46", count(session, 1));
+        }
+
+        [Fact]
+        public void Job07_ColourBooster()
+        {
+            using GameSession session = GameSession.Boot();
+            VoxelModel heart = openTile(session, tile(4));
+            // no charge: the offer; WATCH plays the video and gives 5
+            session.Run("click " + Tools + "ColorBoosterButton", "wait 0.2");
+            Assert.Equal("Try Premium:", session.Find("AdsOrPurchaseDialog(Clone)/Panel/TitleText").GetComponent<Text>().text);
+            session.Run("click AdsOrPurchaseDialog(Clone)/Panel/AdButton", "wait 1");
+            Text charges = session.Find(Tools + "ColorBoosterButton/Count").GetComponent<Text>();
+            Assert.Equal("5", charges.text);
+            // booster on a 2: all 26 are painted, one charge used
+            session.Run("click " + Tools + "ColorBoosterButton", "down " + at(screen(heart, 4, 4, 0)) + Touch, "up", "wait 0.5");
+            Assert.True(session.Find(colour(2) + "/CheckMark").activeSelf);
+            Assert.Equal("4", charges.text);
+            Assert.DoesNotContain(heart.GetVolume().Frames[0].Voxels, voxel => voxel.Active && voxel.Value == 2 && voxel.Color.a < 255);
+        }
+
+        [Fact]
+        public void Job08_Hint()
+        {
+            using GameSession session = bootOnline();
+            VoxelModel pig = openTile(session, tile(0, 0));
+            Assert.Equal("2", count(session, 3));
+            // 60 left of colour 2: no hint
+            session.Run("click " + colour(2));
+            Assert.False(session.Find(Tools + "HintButton").GetComponent<Button>().interactable);
+            // 2 left of colour 3: the camera turns and zooms to one of them, which then sits under the screen centre
+            session.Run("click " + colour(3), "click " + Tools + "HintButton", "wait 2");
+            Assert.Equal(16, Camera.main.fieldOfView, 1);
+            Assert.True(session.Find("Painter/VoxelModel(Clone)/HintEffect").activeSelf);
+            session.Run("down 540 960" + Touch, "up");
+            Assert.Equal("1", count(session, 3));
+        }
+    }
+}
