@@ -80,6 +80,8 @@ namespace VoxelBlast.Tests
             Runner.Start();
             Assert.True(Wait(() => MainScene.LoadingDialog != null && MainScene.GameManager != null && GameManager.GetInstance() != null
                 && !MainScene.LoadingDialog.mainPanel.activeInHierarchy && !MainScene.WorldUI.loadingPanel.activeInHierarchy, 30), "game did not reach the island:\n" + tail());
+            // The catalogue peeks in for 1.25 s after loading; tests start once it has slid away.
+            Frames(1.5f);
         }
 
         // Runs Player command lines.
@@ -112,6 +114,28 @@ namespace VoxelBlast.Tests
         {
             step(seconds);
         }
+
+        // The path the Player's Find takes to this object ("Name#i" where siblings share the name).
+        public static string PathOf(Transform transform)
+        {
+            if (transform.parent == null)
+            {
+                return transform.name;
+            }
+            int index = 0, shared = 0;
+            foreach (Transform sibling in transform.parent)
+            {
+                if (sibling.name == transform.name)
+                {
+                    index = sibling == transform ? shared : index;
+                    shared++;
+                }
+            }
+            return PathOf(transform.parent) + "/" + transform.name + (shared > 1 ? "#" + index : "");
+        }
+
+        // The text of the Text component at a path.
+        public string Text(string path) => Find(path).GetComponent<UnityEngine.UI.Text>().text;
 
         // The object at a path of names from a scene root.
         public GameObject Find(string path)

@@ -22,32 +22,13 @@ namespace VoxelBlast.Tests
 
         private static string count(GameSession session, int id) => session.Find(colour(id) + "/Number/Count").GetComponent<Text>().text;
 
-        // The path the Player's Find takes to this object ("Name#i" where siblings share the name).
-        private static string pathOf(Transform transform)
-        {
-            if (transform.parent == null)
-            {
-                return transform.name;
-            }
-            int index = 0, shared = 0;
-            foreach (Transform sibling in transform.parent)
-            {
-                if (sibling.name == transform.name)
-                {
-                    index = sibling == transform ? shared : index;
-                    shared++;
-                }
-            }
-            return pathOf(transform.parent) + "/" + transform.name + (shared > 1 ? "#" + index : "");
-        }
-
         // Server up: loads, then closes the server's startup ad with its X as soon as the X shows.
         private static GameSession bootOnline()
         {
             GameSession session = GameSession.Boot(withServer: true);
             AdDialog popup = null;
             Assert.True(session.Wait(() => (popup = System.Array.Find(Object.FindObjectsOfType<AdDialog>(), ad => ad.closeButton.gameObject.activeInHierarchy)) != null));
-            session.Run("click " + pathOf(popup.closeButton.transform));
+            session.Run("click " + GameSession.PathOf(popup.closeButton.transform));
             return session;
         }
 
@@ -64,7 +45,7 @@ namespace VoxelBlast.Tests
             TutorialDialog tutorial = Object.FindObjectOfType<TutorialDialog>();
             if (tutorial != null)
             {
-                session.Run("click " + pathOf(tutorial.transform) + "/MainPanel/CloseButton", "wait 0.5");
+                session.Run("click " + GameSession.PathOf(tutorial.transform) + "/MainPanel/CloseButton", "wait 0.5");
             }
             return PainterManager.GetInstance().voxelModel;
         }
@@ -117,13 +98,15 @@ namespace VoxelBlast.Tests
             Assert.Equal(2, session.Find("WorldUI/MainPanel/CategoriesPanel/ModelsListPanel/UserModelsPanel/Viewport/Content").transform.childCount);
 
             // the claimed daily model, left unpainted, comes back first in the 3D row with its stock icon hue-shifted
-            session.Run("click WorldUI/MainPanel/CategoriesPanel/TopBar/CloseButton", "wait 1.5", "click WorldUI/MainPanel/GiftAnchor/DailyGiftPanel/DailyGiftButton", "wait 1");
+            session.Run("click WorldUI/MainPanel/CategoriesPanel/TopBar/CloseButton", "wait 1.5", "click WorldUI/MainPanel/GiftAnchor/DailyGiftPanel/DailyGiftButton");
+            Assert.True(session.Wait(() => PainterManager.GetInstance().GetModel() != null));
             ModelsManager.Model daily = PainterManager.GetInstance().GetModel();
             Assert.True(daily.hueModifier >= 0);
             session.Restart();
             openCatalogue(session);
             HomeModelItem item = session.Find(tile(3, 0)).GetComponent<HomeModelItem>();
             Assert.Equal(daily.id, item.model.id);
+            Assert.True(session.Wait(() => item.modelImage.sprite != null));
             Texture2D stock = new Texture2D(2, 2);
             stock.LoadImage(File.ReadAllBytes(daily.GetIconFileName()));
             Color32[] expected = System.Array.ConvertAll(stock.GetPixels(), pixel => (Color32)UtilsUnity.ShiftHue(pixel, daily.hueModifier));

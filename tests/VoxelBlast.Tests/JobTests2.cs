@@ -16,27 +16,6 @@ namespace VoxelBlast.Tests
         private const string Item = "WorldUI/MainPanel/Bottom/ItemPanel/";
         private const string Home = "Canvas/HomeDialog/Panel/";
 
-        // The path the Player's Find takes to this object ("Name#i" where siblings share the name).
-        private static string pathOf(Transform transform)
-        {
-            if (transform.parent == null)
-            {
-                return transform.name;
-            }
-            int index = 0, shared = 0;
-            foreach (Transform sibling in transform.parent)
-            {
-                if (sibling.name == transform.name)
-                {
-                    index = sibling == transform ? shared : index;
-                    shared++;
-                }
-            }
-            return pathOf(transform.parent) + "/" + transform.name + (shared > 1 ? "#" + index : "");
-        }
-
-        private static string text(GameSession session, string path) => session.Find(path).GetComponent<Text>().text;
-
         // Starts the game and lets the island settle (the catalogue's first peek slides away) as a user would see it.
         private static GameSession boot(bool withServer = false)
         {
@@ -51,7 +30,7 @@ namespace VoxelBlast.Tests
             GameSession session = boot(true);
             AdDialog popup = null;
             Assert.True(session.Wait(() => (popup = System.Array.Find(Object.FindObjectsOfType<AdDialog>(), ad => ad.closeButton.gameObject.activeInHierarchy)) != null));
-            session.Run("click " + pathOf(popup.closeButton.transform), "wait 0.5");
+            session.Run("click " + GameSession.PathOf(popup.closeButton.transform), "wait 0.5");
             return session;
         }
 
@@ -60,7 +39,7 @@ namespace VoxelBlast.Tests
         {
             Transform parent = home ? HomeDialog.GetInstance().modelsItemsParent : WorldCategoriesPanel.GetInstance().transform;
             HomeModelItem item = System.Array.Find(parent.GetComponentsInChildren<HomeModelItem>(), tileItem => tileItem.model.id == modelId);
-            return pathOf(item.transform);
+            return GameSession.PathOf(item.transform);
         }
 
         // Opens the model from the catalogue and closes the first-visit tutorial.
@@ -77,7 +56,7 @@ namespace VoxelBlast.Tests
             TutorialDialog tutorial = Object.FindObjectOfType<TutorialDialog>();
             if (tutorial != null)
             {
-                session.Run("click " + pathOf(tutorial.transform) + "/MainPanel/CloseButton", "wait 0.5");
+                session.Run("click " + GameSession.PathOf(tutorial.transform) + "/MainPanel/CloseButton", "wait 0.5");
             }
         }
 
@@ -166,11 +145,11 @@ namespace VoxelBlast.Tests
             session.Run("click WorldUI/MainPanel/CategoriesPanel/TopBar/CloseButton", "wait 1");
             // long-press the Tree and delete it after YES
             session.Run("down 783 904", "wait 0.5", "up", "wait 1", "click " + Item + "DeleteButton", "wait 1");
-            Assert.StartsWith("Are you sure you want to remove the model", text(session, "MessageDialog(Clone)/Panel/TitleText"));
+            Assert.StartsWith("Are you sure you want to remove the model", session.Text("MessageDialog(Clone)/Panel/TitleText"));
             session.Run("click MessageDialog(Clone)/Panel/YesButton", "wait 1");
             // long-press the House, turn and shrink it with the sliders; closing the panel saves it
             session.Run("down 416 874", "wait 0.5", "up", "wait 1");
-            Assert.Equal("House", text(session, Item + "Name"));
+            Assert.Equal("House", session.Text(Item + "Name"));
             session.Run("slide " + Item + "RotationSlider 180", "slide " + Item + "ScaleSlider 0.7", "wait 1", "click " + Item + "CloseButton", "wait 1");
 
             session.Restart();
@@ -198,9 +177,9 @@ namespace VoxelBlast.Tests
             Assert.False(session.Find("WorldUI/MainPanel/GiftAnchor/DailyGiftPanel/DailyGiftButton").activeInHierarchy);
             // a second claim from the home dialog's strip is refused
             session.Run("click " + Top + "HomeButton", "wait 1");
-            Assert.Equal("Daily Gift Collected", text(session, Home + "GiftsAnchor/DailyGifts/DailyGiftsPanel/Message"));
+            Assert.Equal("Daily Gift Collected", session.Text(Home + "GiftsAnchor/DailyGifts/DailyGiftsPanel/Message"));
             session.Run("click " + Home + "GiftsAnchor/DailyGifts/DailyGiftsPanel/GiftButton", "wait 1");
-            Assert.Equal("You already got it. Come again tomorrow to get a new gift.", text(session, "MessageDialog(Clone)/Panel/TitleText"));
+            Assert.Equal("You already got it. Come again tomorrow to get a new gift.", session.Text("MessageDialog(Clone)/Panel/TitleText"));
         }
 
         [Fact]
@@ -231,7 +210,7 @@ namespace VoxelBlast.Tests
             // the premium Balloon asks for premium; the terms link opens
             session.Run("click " + Top + "CatalogButton", "wait 1.5");
             session.Run("click " + tile(4), "wait 0.5");
-            Assert.Equal("GET EVERY\nMODEL NOW", text(session, "PurchaseDialog(Clone)/TitleText"));
+            Assert.Equal("GET EVERY\nMODEL NOW", session.Text("PurchaseDialog(Clone)/TitleText"));
             RectTransform info = (RectTransform)session.Find("PurchaseDialog(Clone)/InfoScroll/Viewport/Content/InfoText").transform;
             // the terms link is row 11 of 15
             Vector3 terms = info.position + new Vector3(-info.rect.width / 2 + 100, info.rect.height / 2 - 11.5f * info.rect.height / 15);
@@ -239,10 +218,10 @@ namespace VoxelBlast.Tests
             Assert.Contains("https://www.voxelstudio.example/Terms.htm", EngineHost.OpenedUrls);
             // the billing stand-in answers unpaid: nothing unlocks
             session.Run("click PurchaseDialog(Clone)/ActionPanel/WeekButton", "wait 0.5");
-            Assert.Equal("The purchase was not completed.", text(session, "MessageDialog(Clone)/Panel/TitleText"));
+            Assert.Equal("The purchase was not completed.", session.Text("MessageDialog(Clone)/Panel/TitleText"));
             session.Run("click MessageDialog(Clone)/Panel/YesButton");
             session.Run("click " + tile(4), "wait 0.5", "click PurchaseDialog(Clone)/ActionPanel/RestoreButton", "wait 0.5");
-            Assert.Equal("No purchases to restore.", text(session, "MessageDialog(Clone)/Panel/TitleText"));
+            Assert.Equal("No purchases to restore.", session.Text("MessageDialog(Clone)/Panel/TitleText"));
             Assert.False(UserData.GetInstance().IsSubscribed());
             Assert.True(session.Find(tile(4) + "/MainPanel/PremiumIcon").activeSelf);
         }
@@ -254,7 +233,7 @@ namespace VoxelBlast.Tests
             // the startup popup: a tap opens its URL
             AdDialog popup = null;
             Assert.True(session.Wait(() => (popup = System.Array.Find(Object.FindObjectsOfType<AdDialog>(), ad => ad.uiPanel.activeInHierarchy)) != null));
-            session.Run("click " + pathOf(popup.adImage.transform), "wait 0.5");
+            session.Run("click " + GameSession.PathOf(popup.adImage.transform), "wait 0.5");
             Assert.Contains(session.Server.BaseUrl + "/ads/promo.html", EngineHost.OpenedUrls);
             // WATCH on the video-ad Duck plays the pending house ad first; it cannot be closed during its countdown
             session.Run("click " + Top + "CatalogButton", "wait 1.5");
@@ -262,7 +241,7 @@ namespace VoxelBlast.Tests
             AdDialog house = System.Array.Find(Object.FindObjectsOfType<AdDialog>(), ad => ad.uiPanel.activeInHierarchy);
             Assert.Equal("3", house.countDownText.text);
             Assert.False(house.closeButton.gameObject.activeInHierarchy);
-            session.Run("wait 3.2", "click " + pathOf(house.closeButton.transform), "wait 0.5");
+            session.Run("wait 3.2", "click " + GameSession.PathOf(house.closeButton.transform), "wait 0.5");
             // closed after the countdown: the reward opens the Duck
             Assert.Equal(3, PainterManager.GetInstance().GetModel().id);
             Assert.Contains("AdView {adId=1}", session.Log);
@@ -273,7 +252,7 @@ namespace VoxelBlast.Tests
         {
             using GameSession session = boot();
             session.Run("click " + Top + "HomeButton", "wait 1");
-            Assert.Equal("Tap to claim your daily gift", text(session, Home + "GiftsAnchor/DailyGifts/DailyGiftsPanel/Message"));
+            Assert.Equal("Tap to claim your daily gift", session.Text(Home + "GiftsAnchor/DailyGifts/DailyGiftsPanel/Message"));
             // my models: the island's House and Tree
             session.Run("click " + Home + "TopPanel/UserModelsTab", "wait 0.5");
             Assert.Equal(2, session.Find(Home + "UserModelsPanel/Viewport/Content").transform.childCount);

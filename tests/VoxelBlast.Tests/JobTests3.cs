@@ -19,27 +19,6 @@ namespace VoxelBlast.Tests
         private const string Tutorial = "TutorialDialog(Clone)/MainPanel/";
         private const string Message = "MessageDialog(Clone)/Panel/";
 
-        // The path the Player's Find takes to this object ("Name#i" where siblings share the name).
-        private static string pathOf(Transform transform)
-        {
-            if (transform.parent == null)
-            {
-                return transform.name;
-            }
-            int index = 0, shared = 0;
-            foreach (Transform sibling in transform.parent)
-            {
-                if (sibling.name == transform.name)
-                {
-                    index = sibling == transform ? shared : index;
-                    shared++;
-                }
-            }
-            return pathOf(transform.parent) + "/" + transform.name + (shared > 1 ? "#" + index : "");
-        }
-
-        private static string text(GameSession session, string path) => session.Find(path).GetComponent<Text>().text;
-
         private static int count(string log, string line) => Regex.Matches(log, Regex.Escape(line)).Count;
 
         // Opens the catalogue and taps the model's first tile.
@@ -47,7 +26,7 @@ namespace VoxelBlast.Tests
         {
             session.Run("click " + Top + "CatalogButton", "wait 1.5");
             HomeModelItem item = Array.Find(WorldCategoriesPanel.GetInstance().GetComponentsInChildren<HomeModelItem>(), tile => tile.model.id == modelId);
-            session.Run("click " + pathOf(item.transform), "wait 1");
+            session.Run("click " + GameSession.PathOf(item.transform), "wait 1");
         }
 
         [Fact]
@@ -55,16 +34,16 @@ namespace VoxelBlast.Tests
         {
             using GameSession session = GameSession.Boot();
             session.Run("click " + Top + "DevButton");
-            Assert.Equal("Dev Server", text(session, Dev + "ServerName"));
+            Assert.Equal("Dev Server", session.Text(Dev + "ServerName"));
             // subscription on and off again
             session.Run("click " + Dev + "SubButton");
-            Assert.Equal("Subscription On", text(session, Dev + "SubButton/Label"));
+            Assert.Equal("Subscription On", session.Text(Dev + "SubButton/Label"));
             session.Run("click " + Dev + "SubButton");
-            Assert.Equal("Subscription Off", text(session, Dev + "SubButton/Label"));
+            Assert.Equal("Subscription Off", session.Text(Dev + "SubButton/Label"));
             Assert.False(UserData.GetInstance().IsSubscribed());
             // +10 boosters, twice
             session.Run("click " + Dev + "ColorBoosterButton", "click " + Message + "YesButton", "click " + Dev + "ColorBoosterButton");
-            Assert.Equal("ColorBoosterCount = 20", text(session, Message + "TitleText"));
+            Assert.Equal("ColorBoosterCount = 20", session.Text(Message + "TitleText"));
             session.Run("click " + Message + "YesButton");
             // picking the server already in use changes nothing: no reload
             session.Run("click " + Dev + "ServerDropdown", "select " + Dev + "ServerDropdown 0");
@@ -87,24 +66,24 @@ namespace VoxelBlast.Tests
             using GameSession session = GameSession.Boot();
             // the first painter visit plays PaintScreen1's two clips
             openModel(session, 6);
-            Assert.Equal("PaintScreen11", text(session, Tutorial + "TitleText"));
+            Assert.Equal("PaintScreen11", session.Text(Tutorial + "TitleText"));
             Assert.Equal("BulletActive", session.Find(Tutorial + "BulletsPanel/Bullet(Clone)#0").GetComponent<Image>().sprite.name);
             session.Run("wait 2.2");
             Assert.True(session.Find(Tutorial + "ReplayButton").activeInHierarchy);
             // a 50 px drag is no swipe; a swipe left shows clip 2, a swipe right clip 1 again
             session.Run("down 600 900 TutorialDialog(Clone)/SwipePanel", "move 550 900", "up");
-            Assert.Equal("PaintScreen11", text(session, Tutorial + "TitleText"));
+            Assert.Equal("PaintScreen11", session.Text(Tutorial + "TitleText"));
             session.Run("down 800 900 TutorialDialog(Clone)/SwipePanel", "move 400 900", "up", "wait 0.2");
-            Assert.Equal("PaintScreen12", text(session, Tutorial + "TitleText"));
+            Assert.Equal("PaintScreen12", session.Text(Tutorial + "TitleText"));
             session.Run("down 300 900 TutorialDialog(Clone)/SwipePanel", "move 800 900", "up", "wait 0.2");
-            Assert.Equal("PaintScreen11", text(session, Tutorial + "TitleText"));
+            Assert.Equal("PaintScreen11", session.Text(Tutorial + "TitleText"));
             // close steps to the last clip, then ends the tutorial
             session.Run("click " + Tutorial + "CloseButton", "click " + Tutorial + "CloseButton", "wait 0.2");
             Assert.Null(session.Find("TutorialDialog(Clone)"));
             // the second visit plays PaintScreen2; after a restart no tutorial comes back
             session.Run("click Canvas/PainterUI/Top/TopPanel/CloseButton", "wait 2");
             openModel(session, 5);
-            Assert.Equal("PaintScreen21", text(session, Tutorial + "TitleText"));
+            Assert.Equal("PaintScreen21", session.Text(Tutorial + "TitleText"));
             session.Restart();
             openModel(session, 6);
             Assert.Null(session.Find("TutorialDialog(Clone)"));
@@ -144,15 +123,15 @@ namespace VoxelBlast.Tests
                 using GameSession session = GameSession.Boot();
                 Assert.Equal("Chargement...", MainScene.LoadingDialog.loadingText.text);
                 session.Run("click " + Top + "CatalogButton", "wait 1.5");
-                Assert.Equal("Nouveau", text(session, "WorldUI/MainPanel/CategoriesPanel/Categories/Viewport/Content/CategoryItem(Clone)#0/MainPanel/NameBg/Name"));
-                Assert.Equal("MON CATALOGUE", text(session, "WorldUI/MainPanel/CategoriesPanel/TopBar/UserModelsTab/Label"));
+                Assert.Equal("Nouveau", session.Text("WorldUI/MainPanel/CategoriesPanel/Categories/Viewport/Content/CategoryItem(Clone)#0/MainPanel/NameBg/Name"));
+                Assert.Equal("MON CATALOGUE", session.Text("WorldUI/MainPanel/CategoriesPanel/TopBar/UserModelsTab/Label"));
                 // the dev override to German, which has no table: after a restart the keys show as they are
                 session.Run("click WorldUI/MainPanel/CategoriesPanel/TopBar/CloseButton", "wait 0.5", "click " + Top + "DevButton",
                     "click " + Dev + "LanguageDropdown", "select " + Dev + "LanguageDropdown 4");
-                Assert.Equal("Quitte, ferme et relance le jeu.", text(session, Message + "TitleText"));
+                Assert.Equal("Quitte, ferme et relance le jeu.", session.Text(Message + "TitleText"));
                 session.Restart();
                 Assert.Contains("Failed to load Localization/German file", session.Log);
-                Assert.Equal("MY CATALOG", text(session, "WorldUI/MainPanel/CategoriesPanel/TopBar/UserModelsTab/Label"));
+                Assert.Equal("MY CATALOG", session.Text("WorldUI/MainPanel/CategoriesPanel/TopBar/UserModelsTab/Label"));
             }
             finally
             {
@@ -193,7 +172,7 @@ namespace VoxelBlast.Tests
             using GameSession session = GameSession.Boot();
             // Escape on the island asks to quit; NO keeps playing, YES sends the app to the background
             session.Run("key Escape");
-            Assert.Equal("Are you sure you want to stop coloring?", text(session, Message + "TitleText"));
+            Assert.Equal("Are you sure you want to stop coloring?", session.Text(Message + "TitleText"));
             session.Run("click " + Message + "NoButton");
             Assert.Null(session.Find("MessageDialog(Clone)"));
             session.Run("key Escape", "click " + Message + "YesButton");
@@ -234,7 +213,7 @@ namespace VoxelBlast.Tests
             session.Run("click " + Dev + "CloseButton");
             // "saved" floats up and goes
             session.Run("click " + Top + "ShareButton", "wait 0.3", "click ShareDialog(Clone)/SaveButton", "wait 0.2");
-            Assert.Equal("SAVED SUCCESSFULLY", text(session, "PopupText(Clone)/Panel/Text"));
+            Assert.Equal("SAVED SUCCESSFULLY", session.Text("PopupText(Clone)/Panel/Text"));
             session.Run("wait 1.5");
             Assert.Null(session.Find("PopupText(Clone)"));
             // tool toggle buttons: a press dragged 40 px away selects nothing, a tap selects the hammer

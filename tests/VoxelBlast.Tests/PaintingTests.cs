@@ -154,14 +154,7 @@ namespace VoxelBlast.Tests
         [Fact]
         public void RebuildAfterYesRestoresBrokenVoxelsAndTheirCounts()
         {
-            int[] voxels = new int[27 * 4];
-            for (int i = 0; i < 27; i++)
-            {
-                voxels[4 * i] = i % 3;
-                voxels[4 * i + 1] = i / 3 % 3;
-                voxels[4 * i + 2] = i / 9;
-                voxels[4 * i + 3] = 1;
-            }
+            int[] voxels = TestModels.SolidCube(3);
             using GameSession session = GameSession.Boot();
             ModelsManager.Model model = TestModels.Model(951, "name=\"Cube951\" srcFileName=\"cube951\" worldWidth=\"1\" worldHeight=\"1\"");
             VoxelModel painter = TestModels.Open(session, TestModels.WithFile(model, TestModels.Vox(3, 3, 3, new[] { red }, voxels)));

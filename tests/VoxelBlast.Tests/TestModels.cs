@@ -51,6 +51,21 @@ namespace VoxelBlast.Tests
             }
         }
 
+        // The voxels of a solid size x size x size cube in colour 1, for Vox.
+        public static int[] SolidCube(int size)
+        {
+            int count = size * size * size;
+            int[] voxels = new int[count * 4];
+            for (int i = 0; i < count; i++)
+            {
+                voxels[4 * i] = i % size;
+                voxels[4 * i + 1] = i / size % size;
+                voxels[4 * i + 2] = i / (size * size);
+                voxels[4 * i + 3] = 1;
+            }
+            return voxels;
+        }
+
         // A catalogue model parsed from the attributes of a <Model> tag.
         public static ModelsManager.Model Model(int id, string attributes)
         {

@@ -155,14 +155,7 @@ namespace VoxelBlast.Tests
         [Fact]
         public void OptimizeLeavesEnclosedVoxelsInactiveAndUncounted()
         {
-            int[] voxels = new int[27 * 4];
-            for (int i = 0; i < 27; i++)
-            {
-                voxels[4 * i] = i % 3;
-                voxels[4 * i + 1] = i / 3 % 3;
-                voxels[4 * i + 2] = i / 9;
-                voxels[4 * i + 3] = 1;
-            }
+            int[] voxels = TestModels.SolidCube(3);
             byte[] vox = TestModels.Vox(3, 3, 3, new[] { red }, voxels);
             using GameSession session = GameSession.Boot();
             VoxelModel painter = TestModels.Open(session, model(907, "", vox));
