@@ -61,12 +61,12 @@ namespace VoxelPlayer
             add<NotificationsManager>(new GameObject("NotificationsManager"));
 
             TutorialsManager tutorials = add<TutorialsManager>(new GameObject("TutorialsManager"));
-            tutorials.PaintScreen1 = tutorial("PaintScreen1", 2);
-            tutorials.PaintScreen2 = tutorial("PaintScreen2", 1);
-            tutorials.HammerIcon = tutorial("HammerIcon", 1);
-            tutorials.ColorBooster = tutorial("ColorBooster", 1);
-            tutorials.IslandScreen = tutorial("IslandScreen", 1);
-            tutorials.FindColor = tutorial("FindColor", 1);
+            tutorials.PaintScreen1 = tutorial("PaintScreen1", "Pick a colour, then tap its numbers", "Hold and slide to paint on");
+            tutorials.PaintScreen2 = tutorial("PaintScreen2", "Drag to turn, pinch to zoom");
+            tutorials.HammerIcon = tutorial("HammerIcon", "Break voxels with the hammer");
+            tutorials.ColorBooster = tutorial("ColorBooster", "The booster fills a whole colour");
+            tutorials.IslandScreen = tutorial("IslandScreen", "Place your models on the island");
+            tutorials.FindColor = tutorial("FindColor", "The hint finds what is left");
 
             AssetsManager assets = add<AssetsManager>(new GameObject("AssetsManager"));
             string[] logos = Enum.GetNames(typeof(AssetsManager.LogoType));
@@ -83,13 +83,12 @@ namespace VoxelPlayer
             return new SoundsManager.MusicInfo { dialog = dialog, audioClip = VoxelPlayer.Build.Clip("Music" + dialog, 30f) };
         }
 
-        private static TutorialsManager.TutorialInfo tutorial(string name, int clips)
+        private static TutorialsManager.TutorialInfo tutorial(string name, params string[] titles)
         {
-            TutorialsManager.TutorialInfo info = new TutorialsManager.TutorialInfo { videosInfo = new TutorialsManager.TutorialVideoInfo[clips] };
-            for (int i = 0; i < clips; i++)
+            TutorialsManager.TutorialInfo info = new TutorialsManager.TutorialInfo { videosInfo = new TutorialsManager.TutorialVideoInfo[titles.Length] };
+            for (int i = 0; i < titles.Length; i++)
             {
-                string title = name + (i + 1);
-                info.videosInfo[i] = new TutorialsManager.TutorialVideoInfo { title = title, videoClip = VoxelPlayer.Build.VideoClip(title, 2f) };
+                info.videosInfo[i] = new TutorialsManager.TutorialVideoInfo { title = titles[i], videoClip = VoxelPlayer.Build.VideoClip(name + (i + 1), 2f) };
             }
             return info;
         }

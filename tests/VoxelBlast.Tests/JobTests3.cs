@@ -66,24 +66,24 @@ namespace VoxelBlast.Tests
             using GameSession session = GameSession.Boot();
             // the first painter visit plays PaintScreen1's two clips
             openModel(session, 6);
-            Assert.Equal("PaintScreen11", session.Text(Tutorial + "TitleText"));
+            Assert.Equal("Pick a colour, then tap its numbers", session.Text(Tutorial + "TitleText"));
             Assert.Equal("BulletActive", session.Find(Tutorial + "BulletsPanel/Bullet(Clone)#0").GetComponent<Image>().sprite.name);
             session.Run("wait 2.2");
             Assert.True(session.Find(Tutorial + "ReplayButton").activeInHierarchy);
             // a 50 px drag is no swipe; a swipe left shows clip 2, a swipe right clip 1 again
             session.Run("down 600 900 TutorialDialog(Clone)/SwipePanel", "move 550 900", "up");
-            Assert.Equal("PaintScreen11", session.Text(Tutorial + "TitleText"));
+            Assert.Equal("Pick a colour, then tap its numbers", session.Text(Tutorial + "TitleText"));
             session.Run("down 800 900 TutorialDialog(Clone)/SwipePanel", "move 400 900", "up", "wait 0.2");
-            Assert.Equal("PaintScreen12", session.Text(Tutorial + "TitleText"));
+            Assert.Equal("Hold and slide to paint on", session.Text(Tutorial + "TitleText"));
             session.Run("down 300 900 TutorialDialog(Clone)/SwipePanel", "move 800 900", "up", "wait 0.2");
-            Assert.Equal("PaintScreen11", session.Text(Tutorial + "TitleText"));
+            Assert.Equal("Pick a colour, then tap its numbers", session.Text(Tutorial + "TitleText"));
             // close steps to the last clip, then ends the tutorial
             session.Run("click " + Tutorial + "CloseButton", "click " + Tutorial + "CloseButton", "wait 0.2");
             Assert.Null(session.Find("TutorialDialog(Clone)"));
             // the second visit plays PaintScreen2; after a restart no tutorial comes back
             session.Run("click Canvas/PainterUI/Top/TopPanel/CloseButton", "wait 2");
             openModel(session, 5);
-            Assert.Equal("PaintScreen21", session.Text(Tutorial + "TitleText"));
+            Assert.Equal("Drag to turn, pinch to zoom", session.Text(Tutorial + "TitleText"));
             session.Restart();
             openModel(session, 6);
             Assert.Null(session.Find("TutorialDialog(Clone)"));
