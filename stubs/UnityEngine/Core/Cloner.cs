@@ -30,15 +30,10 @@ namespace UnityEngine
                 return copy;
             }
             Cloner cloner = new Cloner();
-            GameObject clone = cloner.cloneTree(source, null);
+            GameObject clone = cloner.cloneTree(source, parent);
             clone.name = source.name + "(Clone)";
             Transform sourceTransform = source.transformComponent;
             Transform cloneTransform = clone.transformComponent;
-            if (parent != null)
-            {
-                cloneTransform.parentTransform = parent;
-                parent.children.Add(cloneTransform);
-            }
             if (position.HasValue)
             {
                 cloneTransform.position = position.Value;
@@ -73,13 +68,7 @@ namespace UnityEngine
                 if (component is Transform transform)
                 {
                     Transform copiedTransform = transform is RectTransform ? new RectTransform() : new Transform();
-                    copiedTransform.localPositionValue = transform.localPositionValue;
-                    copiedTransform.localRotationValue = transform.localRotationValue;
-                    copiedTransform.localScaleValue = transform.localScaleValue;
-                    if (transform is RectTransform rectTransform)
-                    {
-                        ((RectTransform)copiedTransform).sizeDeltaValue = rectTransform.sizeDeltaValue;
-                    }
+                    copiedTransform.copyLocalState(transform);
                     copy.transformComponent = copiedTransform;
                     if (parent != null)
                     {

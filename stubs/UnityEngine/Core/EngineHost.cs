@@ -54,7 +54,12 @@ namespace UnityEngine
 
         public static void RegisterAsset(string path, Object asset)
         {
-            Assets[path.Replace('\\', '/').Trim('/')] = asset;
+            Assets[AssetKey(path)] = asset;
+        }
+
+        internal static string AssetKey(string path)
+        {
+            return path.Replace('\\', '/').Trim('/');
         }
 
         public static void LoadScene(string sceneName)
@@ -167,22 +172,22 @@ namespace UnityEngine
 
         public static void MouseDown(Vector2 screenPos)
         {
-            Input.Enqueue(0, screenPos, KeyCode.None);
+            Input.Enqueue(Input.EventKind.Down, screenPos, KeyCode.None);
         }
 
         public static void MouseMove(Vector2 screenPos)
         {
-            Input.Enqueue(1, screenPos, KeyCode.None);
+            Input.Enqueue(Input.EventKind.Move, screenPos, KeyCode.None);
         }
 
         public static void MouseUp()
         {
-            Input.Enqueue(2, Vector2.zero, KeyCode.None);
+            Input.Enqueue(Input.EventKind.Up, Vector2.zero, KeyCode.None);
         }
 
         public static void PressKey(KeyCode key)
         {
-            Input.Enqueue(3, Vector2.zero, key);
+            Input.Enqueue(Input.EventKind.Key, Vector2.zero, key);
         }
 
         public static void SendApplicationPause(bool paused)

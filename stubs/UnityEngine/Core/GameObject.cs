@@ -79,11 +79,6 @@ namespace UnityEngine
             EngineHost.RefreshTree(this);
         }
 
-        public bool CompareTag(string tag)
-        {
-            return this.tag == tag;
-        }
-
         public T AddComponent<T>() where T : Component
         {
             return (T)AddComponent(typeof(T));

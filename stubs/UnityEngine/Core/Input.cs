@@ -32,7 +32,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        private enum EventKind
+        internal enum EventKind
         {
             Down,
             Move,
@@ -93,9 +93,9 @@ namespace UnityEngine
             return touchArray[index];
         }
 
-        internal static void Enqueue(int kind, Vector2 position, KeyCode key)
+        internal static void Enqueue(EventKind kind, Vector2 position, KeyCode key)
         {
-            pending.Enqueue(new InputEvent { kind = (EventKind)kind, position = position, key = key });
+            pending.Enqueue(new InputEvent { kind = kind, position = position, key = key });
         }
 
         internal static void BeginFrame()

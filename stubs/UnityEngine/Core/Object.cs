@@ -27,11 +27,6 @@ namespace UnityEngine
             }
         }
 
-        public int GetInstanceID()
-        {
-            return instanceId;
-        }
-
         public override string ToString()
         {
             return destroyed ? "null" : name + " (" + GetType().FullName + ")";
@@ -135,11 +130,6 @@ namespace UnityEngine
         public static void DestroyObject(Object obj, float t = 0f)
         {
             EngineHost.ScheduleDestroy(obj, t);
-        }
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false)
-        {
-            EngineHost.DestroyNow(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)

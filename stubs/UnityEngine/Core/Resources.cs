@@ -24,20 +24,19 @@ namespace UnityEngine
             data = bytes;
         }
 
-        public string text
-        {
-            get
-            {
-                bool bom = data.Length >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF;
-                return bom ? Encoding.UTF8.GetString(data, 3, data.Length - 3) : Encoding.UTF8.GetString(data);
-            }
-        }
+        public string text { get { return decodeText(data); } }
 
         public byte[] bytes { get { return data; } }
 
         public override string ToString()
         {
             return text;
+        }
+
+        internal static string decodeText(byte[] data)
+        {
+            bool bom = data.Length >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF;
+            return bom ? Encoding.UTF8.GetString(data, 3, data.Length - 3) : Encoding.UTF8.GetString(data);
         }
     }
 
@@ -57,7 +56,7 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
-            string key = path.Replace('\\', '/').Trim('/');
+            string key = EngineHost.AssetKey(path);
             if (EngineHost.Assets.TryGetValue(key, out Object registered) && registered)
             {
                 return systemTypeInstance.IsInstanceOfType(registered) ? registered : null;

@@ -207,11 +207,20 @@ namespace UnityEngine
             return new Vector3(by.x == 0 ? 0 : value.x / by.x, by.y == 0 ? 0 : value.y / by.y, by.z == 0 ? 0 : value.z / by.z);
         }
 
+        internal void copyLocalState(Transform source)
+        {
+            localPositionValue = source.localPositionValue;
+            localRotationValue = source.localRotationValue;
+            localScaleValue = source.localScaleValue;
+            if (this is RectTransform rectTransform && source is RectTransform sourceRect)
+            {
+                rectTransform.sizeDeltaValue = sourceRect.sizeDeltaValue;
+            }
+        }
+
         internal void replaceWith(Transform replacement)
         {
-            replacement.localPositionValue = localPositionValue;
-            replacement.localRotationValue = localRotationValue;
-            replacement.localScaleValue = localScaleValue;
+            replacement.copyLocalState(this);
             replacement.parentTransform = parentTransform;
             if (parentTransform != null)
             {

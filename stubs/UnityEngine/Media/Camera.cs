@@ -17,14 +17,9 @@ namespace UnityEngine
     {
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
-        public bool orthographic;
-        public float orthographicSize = 5f;
         public Color backgroundColor = new Color32(49, 77, 121, 5);
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public RenderTexture targetTexture;
-        public int cullingMask = -1;
-        public float depth;
 
         public static Camera main
         {
@@ -72,13 +67,12 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 position)
         {
             Vector3 origin = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            Vector3 direction = orthographic ? transform.rotation * Vector3.forward : origin - transform.position;
-            return new Ray(origin, direction);
+            return new Ray(origin, origin - transform.position);
         }
 
         private Vector2 halfExtentsAt(float distance)
         {
-            float halfHeight = orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * distance;
+            float halfHeight = (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * distance;
             return new Vector2(halfHeight * aspect, halfHeight);
         }
     }

@@ -118,28 +118,19 @@ namespace UnityEngine
                     return false;
                 }
             }
-            if (hex.Length == 3 || hex.Length == 4)
+            if (hex.Length != 3 && hex.Length != 4 && hex.Length != 6 && hex.Length != 8)
             {
-                byte[] channels = { 0, 0, 0, 255 };
-                for (int i = 0; i < hex.Length; i++)
-                {
-                    int value = Convert.ToInt32(hex.Substring(i, 1), 16);
-                    channels[i] = (byte)(value * 17);
-                }
-                color = new Color32(channels[0], channels[1], channels[2], channels[3]);
-                return true;
+                return false;
             }
-            if (hex.Length == 6 || hex.Length == 8)
+            int digits = hex.Length < 6 ? 1 : 2;
+            byte[] channels = { 0, 0, 0, 255 };
+            for (int i = 0; i < hex.Length / digits; i++)
             {
-                byte[] channels = { 0, 0, 0, 255 };
-                for (int i = 0; i < hex.Length / 2; i++)
-                {
-                    channels[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
-                }
-                color = new Color32(channels[0], channels[1], channels[2], channels[3]);
-                return true;
+                int value = Convert.ToInt32(hex.Substring(i * digits, digits), 16);
+                channels[i] = (byte)(digits == 1 ? value * 17 : value);
             }
-            return false;
+            color = new Color32(channels[0], channels[1], channels[2], channels[3]);
+            return true;
         }
 
         public static string ToHtmlStringRGB(Color color)

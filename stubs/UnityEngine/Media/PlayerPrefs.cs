@@ -14,7 +14,11 @@ namespace UnityEngine
     {
         private static JObject values;
         private static string loadedPath;
-        private static bool resetHooked;
+
+        static PlayerPrefs()
+        {
+            EngineHost.ResetCallbacks.Add(() => values = null);
+        }
 
         public static int GetInt(string key, int defaultValue = 0) { return read(key, JTokenType.Integer, defaultValue); }
         public static float GetFloat(string key, float defaultValue = 0f) { return read(key, JTokenType.Float, defaultValue); }
@@ -59,11 +63,6 @@ namespace UnityEngine
 
         private static JObject load()
         {
-            if (!resetHooked)
-            {
-                resetHooked = true;
-                EngineHost.ResetCallbacks.Add(() => values = null);
-            }
             string path = Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
             if (values == null || path != loadedPath)
             {
@@ -85,13 +84,6 @@ namespace UnityEngine
         };
 
         public static T FromJson<T>(string json) { return JsonConvert.DeserializeObject<T>(json, settings); }
-
-        public static object FromJson(string json, Type type) { return JsonConvert.DeserializeObject(json, type, settings); }
-
-        public static string ToJson(object obj, bool prettyPrint = false)
-        {
-            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
-        }
 
         private class FieldResolver : DefaultContractResolver
         {

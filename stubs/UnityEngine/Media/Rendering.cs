@@ -151,10 +151,10 @@ namespace UnityEngine
 
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f)
         {
-            Vector3 offset = transform.position - explosionPosition + Vector3.up * upwardsModifier;
-            if (!isKinematic && (transform.position - explosionPosition).magnitude <= explosionRadius)
+            Vector3 away = transform.position - explosionPosition;
+            if (!isKinematic && away.magnitude <= explosionRadius)
             {
-                velocity += offset.normalized * explosionForce * 0.02f;
+                velocity += (away + Vector3.up * upwardsModifier).normalized * explosionForce * 0.02f;
             }
         }
     }
@@ -199,10 +199,6 @@ namespace UnityEngine
         public void Stop()
         {
             playing = false;
-        }
-
-        public void Emit(int count)
-        {
         }
     }
 }

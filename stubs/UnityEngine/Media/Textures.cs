@@ -49,25 +49,6 @@ namespace UnityEngine
             allocate(width, height, new Color32(205, 205, 205, 205));
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            if (pixels.Length == 0)
-            {
-                return new Color(0, 0, 0, 0);
-            }
-            x = Mathf.Clamp(x, 0, widthValue - 1);
-            y = Mathf.Clamp(y, 0, heightValue - 1);
-            return pixels[y * widthValue + x];
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < widthValue && y < heightValue)
-            {
-                pixels[y * widthValue + x] = fitFormat(color);
-            }
-        }
-
         public Color[] GetPixels()
         {
             return Array.ConvertAll(pixels, pixel => (Color)pixel);
@@ -198,11 +179,8 @@ namespace UnityEngine
     {
         private static RenderTexture screen;
 
-        public int depth;
-
         public RenderTexture(int width, int height, int depth)
         {
-            this.depth = depth;
             allocate(width, height, new Color32(0, 0, 0, 0));
         }
 
@@ -235,16 +213,12 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
         {
             Sprite sprite = new Sprite();
             sprite.texture = texture;
             sprite.rect = rect;
-            sprite.pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
-            sprite.pixelsPerUnit = pixelsPerUnit;
             sprite.name = texture != null ? texture.name : "";
             return sprite;
         }

@@ -109,18 +109,7 @@ namespace UnityEngine
         public string error { get { return done ? errorText : null; } }
         public byte[] bytes { get { return done ? body : new byte[0]; } }
 
-        public string text
-        {
-            get
-            {
-                if (!done)
-                {
-                    return "";
-                }
-                string result = Encoding.UTF8.GetString(body);
-                return result.Length > 0 && result[0] == '\uFEFF' ? result.Substring(1) : result;
-            }
-        }
+        public string text { get { return done ? TextAsset.decodeText(body) : ""; } }
 
         public Texture2D texture
         {
