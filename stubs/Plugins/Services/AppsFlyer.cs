@@ -21,11 +21,6 @@ public static class AppsFlyer
 
     public static void trackRichEvent(string eventName, Dictionary<string, string> eventValues)
     {
-        List<string> pairs = new List<string>();
-        foreach (KeyValuePair<string, string> pair in eventValues)
-        {
-            pairs.Add(pair.Key + "=" + pair.Value);
-        }
-        Debug.Log("AppsFlyer: trackRichEvent " + eventName + " {" + string.Join(", ", pairs) + "}");
+        Debug.Log("AppsFlyer: trackRichEvent " + eventName + " " + ServiceLog.Pairs(eventValues));
     }
 }

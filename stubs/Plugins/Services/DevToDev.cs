@@ -44,15 +44,7 @@ namespace DevToDev.Analytics
     {
         public static void CustomEvent(string eventName, Dictionary<string, string> parameters = null)
         {
-            List<string> pairs = new List<string>();
-            if (parameters != null)
-            {
-                foreach (KeyValuePair<string, string> pair in parameters)
-                {
-                    pairs.Add(pair.Key + "=" + pair.Value);
-                }
-            }
-            Debug.Log("DevToDev: CustomEvent " + eventName + " {" + string.Join(", ", pairs) + "}");
+            Debug.Log("DevToDev: CustomEvent " + eventName + " " + ServiceLog.Pairs(parameters));
         }
     }
 }

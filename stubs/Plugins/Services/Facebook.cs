@@ -85,15 +85,7 @@ namespace Facebook.Unity
 
         public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
         {
-            List<string> pairs = new List<string>();
-            if (parameters != null)
-            {
-                foreach (KeyValuePair<string, object> pair in parameters)
-                {
-                    pairs.Add(pair.Key + "=" + pair.Value);
-                }
-            }
-            Debug.Log("FB: LogAppEvent " + logEvent + " " + valueToSum + " {" + string.Join(", ", pairs) + "}");
+            Debug.Log("FB: LogAppEvent " + logEvent + " " + valueToSum + " " + ServiceLog.Pairs(parameters));
         }
 
         public static void LogInWithPublishPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback = null)

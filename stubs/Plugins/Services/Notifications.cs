@@ -48,13 +48,12 @@ namespace Area730.Notifications
 
     public static class AndroidNotifications
     {
-        // Notifications scheduled and not cancelled; ClearedCount counts clearAll calls (shown notifications removed).
+        // Notifications scheduled and not cancelled.
         public static readonly List<Notification> Scheduled = new List<Notification>();
-        public static int ClearedCount;
 
         public static void scheduleNotification(Notification notification)
         {
-            ServiceClock.Register(() => { Scheduled.Clear(); ClearedCount = 0; });
+            ServiceClock.Register(() => Scheduled.Clear());
             Scheduled.Add(notification);
             Debug.Log("AndroidNotifications: schedule " + notification);
         }
@@ -67,7 +66,6 @@ namespace Area730.Notifications
 
         public static void clearAll()
         {
-            ClearedCount++;
             Debug.Log("AndroidNotifications: clearAll");
         }
     }

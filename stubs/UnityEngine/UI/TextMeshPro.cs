@@ -84,26 +84,29 @@ namespace TMPro
                 }
                 else if (closing && body == "link" && openLink >= 0)
                 {
-                    TMP_LinkInfo link = links[openLink];
-                    link.linkTextLength = visible.Length - link.linkTextfirstCharacterIndex;
-                    link.linkText = visible.ToString(link.linkTextfirstCharacterIndex, link.linkTextLength);
-                    links[openLink] = link;
+                    closeLink(links, openLink, visible);
                     openLink = -1;
                 }
             }
             visible.Append(source, position, source.Length - position);
             if (openLink >= 0)
             {
-                TMP_LinkInfo link = links[openLink];
-                link.linkTextLength = visible.Length - link.linkTextfirstCharacterIndex;
-                link.linkText = visible.ToString(link.linkTextfirstCharacterIndex, link.linkTextLength);
-                links[openLink] = link;
+                closeLink(links, openLink, visible);
             }
             info.visibleText = visible.ToString();
             info.characterCount = visible.Length;
             info.lineCount = info.visibleText.Split('\n').Length;
             info.linkInfo = links.ToArray();
             info.linkCount = links.Count;
+        }
+
+        // Ends the open link at the current end of the visible text.
+        private static void closeLink(List<TMP_LinkInfo> links, int openLink, StringBuilder visible)
+        {
+            TMP_LinkInfo link = links[openLink];
+            link.linkTextLength = visible.Length - link.linkTextfirstCharacterIndex;
+            link.linkText = visible.ToString(link.linkTextfirstCharacterIndex, link.linkTextLength);
+            links[openLink] = link;
         }
     }
 
