@@ -79,7 +79,7 @@ namespace GameServer
                 string path = Uri.UnescapeDataString(request.Url.AbsolutePath);
                 if (!path.StartsWith(Root + "/", StringComparison.Ordinal))
                 {
-                    status = reply(context, 404, "text/plain", Encoding.UTF8.GetBytes("Not found"));
+                    status = replyText(context, 404, "Not found");
                 }
                 else
                 {
@@ -90,7 +90,7 @@ namespace GameServer
                     }
                     else if (request.HttpMethod != "GET" && request.HttpMethod != "HEAD")
                     {
-                        status = reply(context, 405, "text/plain", Encoding.UTF8.GetBytes("Method not allowed"));
+                        status = replyText(context, 405, "Method not allowed");
                     }
                     else
                     {
@@ -99,7 +99,7 @@ namespace GameServer
                             : resolve(dataDir, relative);
                         if (file == null || !File.Exists(file))
                         {
-                            status = reply(context, 404, "text/plain", Encoding.UTF8.GetBytes("Not found"));
+                            status = replyText(context, 404, "Not found");
                         }
                         else
                         {
@@ -119,7 +119,7 @@ namespace GameServer
                 status = 500;
                 try
                 {
-                    reply(context, 500, "text/plain", Encoding.UTF8.GetBytes(e.Message));
+                    replyText(context, 500, e.Message);
                 }
                 catch (Exception)
                 {
@@ -251,6 +251,11 @@ namespace GameServer
         private static int replyJson(HttpListenerContext context, string json)
         {
             return reply(context, 200, "application/json", Encoding.UTF8.GetBytes(json));
+        }
+
+        private static int replyText(HttpListenerContext context, int status, string text)
+        {
+            return reply(context, status, "text/plain", Encoding.UTF8.GetBytes(text));
         }
 
         private static int reply(HttpListenerContext context, int status, string type, byte[] bytes)

@@ -3,6 +3,7 @@ using System;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.Video;
 
@@ -18,13 +19,20 @@ namespace VoxelPlayer
             {
                 if (blankSprite == null)
                 {
-                    Texture2D texture = new Texture2D(4, 4);
-                    texture.name = "Blank";
-                    blankSprite = Sprite.Create(texture, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
-                    blankSprite.name = "Blank";
+                    blankSprite = Sprite("Blank");
                 }
                 return blankSprite;
             }
+        }
+
+        // A blank 4x4 sprite that carries a name, as an imported sprite asset would.
+        public static Sprite Sprite(string name)
+        {
+            Texture2D texture = new Texture2D(4, 4);
+            texture.name = name;
+            Sprite sprite = UnityEngine.Sprite.Create(texture, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+            sprite.name = name;
+            return sprite;
         }
 
         public static GameObject Ui(string name, Transform parent, float x = 0, float y = 0, float width = 100, float height = 100)
@@ -35,9 +43,16 @@ namespace VoxelPlayer
             {
                 rectTransform.SetParent(parent, false);
             }
+            Place(rectTransform, x, y, width, height);
+            return gameObject;
+        }
+
+        public static T Place<T>(T component, float x, float y, float width, float height) where T : Component
+        {
+            RectTransform rectTransform = (RectTransform)component.transform;
             rectTransform.anchoredPosition = new Vector2(x, y);
             rectTransform.sizeDelta = new Vector2(width, height);
-            return gameObject;
+            return component;
         }
 
         public static GameObject Node(string name, Transform parent)
@@ -48,19 +63,6 @@ namespace VoxelPlayer
                 gameObject.transform.SetParent(parent, false);
             }
             return gameObject;
-        }
-
-        public static T Add<T>(GameObject gameObject) where T : Component
-        {
-            if (typeof(Transform).IsAssignableFrom(typeof(T)))
-            {
-                T existing = gameObject.GetComponent<T>();
-                if (existing != null)
-                {
-                    return existing;
-                }
-            }
-            return gameObject.AddComponent<T>();
         }
 
         // A root canvas centred on the screen, so on-screen UI has its position inside the screen.
@@ -87,65 +89,66 @@ namespace VoxelPlayer
             return image;
         }
 
-        public static Button Button(Transform parent, string name, UnityAction onClick = null)
+        // A control on an image of its own that is also its target graphic.
+        private static T selectable<T>(Transform parent, string name) where T : Selectable
         {
             Image image = Image(parent, name);
-            Button button = image.gameObject.AddComponent<Button>();
-            button.targetGraphic = image;
-            if (onClick != null)
+            T result = image.gameObject.AddComponent<T>();
+            result.targetGraphic = image;
+            return result;
+        }
+
+        // A persistent listener as a scene file holds it: a component's method, called without the event's value.
+        private static void listen(UnityEventBase unityEvent, UnityAction call)
+        {
+            if (call != null)
             {
-                button.onClick.AddPersistentListener(onClick);
+                unityEvent.AddPersistentListener(call);
             }
+        }
+
+        public static Button Button(Transform parent, string name, UnityAction onClick = null)
+        {
+            Button button = selectable<Button>(parent, name);
+            listen(button.onClick, onClick);
             return button;
         }
 
-        public static Slider Slider(Transform parent, string name, float min, float max, UnityAction<float> onChanged = null)
+        public static Slider Slider(Transform parent, string name, float min, float max, UnityAction onChanged = null)
         {
             GameObject gameObject = Ui(name, parent, 0, 0, 400, 40);
             Slider slider = gameObject.AddComponent<Slider>();
             slider.minValue = min;
             slider.maxValue = max;
             slider.value = min;
-            if (onChanged != null)
-            {
-                slider.onValueChanged.AddPersistentListener(onChanged);
-            }
+            listen(slider.onValueChanged, onChanged);
             return slider;
         }
 
-        public static Toggle Toggle(Transform parent, string name, UnityAction<bool> onChanged = null)
+        public static Toggle Toggle(Transform parent, string name, UnityAction onChanged = null)
         {
-            Image background = Image(parent, name);
-            Toggle toggle = background.gameObject.AddComponent<Toggle>();
-            toggle.targetGraphic = background;
-            toggle.graphic = Image(background.transform, "Checkmark");
-            if (onChanged != null)
-            {
-                toggle.onValueChanged.AddPersistentListener(onChanged);
-            }
+            Toggle toggle = selectable<Toggle>(parent, name);
+            toggle.graphic = Image(toggle.transform, "Checkmark");
+            listen(toggle.onValueChanged, onChanged);
             return toggle;
         }
 
-        public static Dropdown Dropdown(Transform parent, string name, UnityAction<int> onChanged = null)
+        public static Dropdown Dropdown(Transform parent, string name, UnityAction onChanged = null)
         {
-            Image background = Image(parent, name);
-            Dropdown dropdown = background.gameObject.AddComponent<Dropdown>();
-            dropdown.targetGraphic = background;
-            dropdown.captionText = Text(background.transform, "Label");
-            if (onChanged != null)
-            {
-                dropdown.onValueChanged.AddPersistentListener(onChanged);
-            }
+            Dropdown dropdown = selectable<Dropdown>(parent, name);
+            dropdown.captionText = Text(dropdown.transform, "Label");
+            listen(dropdown.onValueChanged, onChanged);
             return dropdown;
         }
 
-        public static ScrollRect Scroll(Transform parent, string name, out RectTransform content)
+        // A vertical scroll view; its viewport and content start with the view's size.
+        public static ScrollRect Scroll(Transform parent, string name, float x, float y, float width, float height, out RectTransform content)
         {
-            GameObject gameObject = Ui(name, parent, 0, 0, 1000, 1400);
+            GameObject gameObject = Ui(name, parent, x, y, width, height);
             gameObject.AddComponent<Image>().sprite = BlankSprite;
             ScrollRect scrollRect = gameObject.AddComponent<ScrollRect>();
-            GameObject viewport = Ui("Viewport", gameObject.transform, 0, 0, 1000, 1400);
-            content = Ui("Content", viewport.transform, 0, 0, 1000, 1400).GetComponent<RectTransform>();
+            GameObject viewport = Ui("Viewport", gameObject.transform, 0, 0, width, height);
+            content = Ui("Content", viewport.transform, 0, 0, width, height).GetComponent<RectTransform>();
             scrollRect.viewport = viewport.GetComponent<RectTransform>();
             scrollRect.content = content;
             scrollRect.horizontal = false;
@@ -153,14 +156,28 @@ namespace VoxelPlayer
             return scrollRect;
         }
 
+        // A grid of a fixed number of columns, 10 apart.
+        public static GridLayoutGroup Grid(GameObject gameObject, int columns)
+        {
+            GridLayoutGroup grid = gameObject.AddComponent<GridLayoutGroup>();
+            grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+            grid.constraintCount = columns;
+            grid.spacing = new Vector2(10, 10);
+            return grid;
+        }
+
+        public static EventTrigger.Entry TriggerEntry(EventTriggerType type, UnityAction call)
+        {
+            EventTrigger.Entry entry = new EventTrigger.Entry();
+            entry.eventID = type;
+            entry.callback.AddPersistentListener(call);
+            return entry;
+        }
+
         public static GameObject Prefab(string name)
         {
             GameObject prefab = EngineHost.CreatePrefab(name);
-            if (prefab.GetComponent<RectTransform>() == null)
-            {
-                prefab.AddComponent<RectTransform>();
-            }
-            prefab.GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height);
+            prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height);
             return prefab;
         }
 

@@ -240,9 +240,7 @@ namespace VoxelPlayer
             {
                 output.WriteLine("error: nothing is pressed");
             }
-            EngineHost.MouseUp();
-            step();
-            pointerUp(Input.mousePosition);
+            up();
         }
 
         private void down(Vector2 position, string path)

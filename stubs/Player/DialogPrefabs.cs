@@ -24,14 +24,19 @@ namespace VoxelPlayer
             selectUserModelDialog();
         }
 
-        // A dialog prefab root: its own full-screen canvas at the screen centre with a background panel.
-        private static GameObject dialog(string name)
+        // A prefab root with its own full-screen canvas at the screen centre.
+        private static GameObject canvasPrefab(string name)
         {
             GameObject root = Build.Prefab(name);
-            RectTransform rectTransform = root.GetComponent<RectTransform>();
-            rectTransform.sizeDelta = new Vector2(Screen.width, Screen.height);
-            rectTransform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+            root.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
             root.AddComponent<Canvas>();
+            return root;
+        }
+
+        // A dialog prefab root: a canvas prefab with a background panel.
+        private static GameObject dialog(string name)
+        {
+            GameObject root = canvasPrefab(name);
             root.AddComponent<CanvasScaler>();
             Image background = Build.Image(root.transform, "Background");
             background.rectTransform.sizeDelta = new Vector2(Screen.width, Screen.height);
@@ -45,44 +50,28 @@ namespace VoxelPlayer
             EngineHost.RegisterPrefab("UI/" + prefab.name, prefab);
         }
 
-        private static T at<T>(T component, float x, float y, float width, float height) where T : Component
-        {
-            RectTransform rectTransform = component.GetComponent<RectTransform>();
-            rectTransform.anchoredPosition = new Vector2(x, y);
-            rectTransform.sizeDelta = new Vector2(width, height);
-            return component;
-        }
-
         private static Button button(Transform parent, string name, string label, float x, float y, UnityAction onClick)
         {
-            Button result = at(Build.Button(parent, name, onClick), x, y, 300, 120);
-            at(Build.Text(result.transform, "Text", label), 0, 0, 300, 120);
+            Button result = Build.Place(Build.Button(parent, name, onClick), x, y, 300, 120);
+            Build.Place(Build.Text(result.transform, "Text", label), 0, 0, 300, 120);
             return result;
         }
 
         private static Text text(Transform parent, string name, float y, float height = 120)
         {
-            return at(Build.Text(parent, name), 0, y, 900, height);
+            return Build.Place(Build.Text(parent, name), 0, y, 900, height);
         }
 
         private static Image image(Transform parent, string name, float x, float y, float size)
         {
-            return at(Build.Image(parent, name), x, y, size, size);
-        }
-
-        private static Sprite sprite(string name)
-        {
-            Texture2D texture = Build.BlankSprite.texture;
-            Sprite result = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-            result.name = name;
-            return result;
+            return Build.Place(Build.Image(parent, name), x, y, size, size);
         }
 
         private static void messageDialog()
         {
             GameObject root = dialog("MessageDialog");
             MessageDialog component = root.AddComponent<MessageDialog>();
-            Transform panel = at(Build.Image(root.transform, "Panel"), 0, 0, 900, 700).transform;
+            Transform panel = Build.Place(Build.Image(root.transform, "Panel"), 0, 0, 900, 700).transform;
             component.titleText = text(panel, "TitleText", 150, 300);
             component.yesButton = button(panel, "YesButton", "YES", -200, -200, component.OnYesButtonClicked);
             component.yesButtonText = component.yesButton.GetComponentInChildren<Text>();
@@ -102,8 +91,8 @@ namespace VoxelPlayer
             button(root.transform, "ShareButton", "SHARE", 0, -550, component.OnShareInstagramButtonClicked);
             component.shareFacebookButton = button(root.transform, "ShareFacebookButton", "FACEBOOK", 350, -550, component.OnShareFacebookButtonClicked);
             component.shareFacebookButtonImage = component.shareFacebookButton.GetComponent<Image>();
-            component.facebookNormalShareIcon = sprite("FacebookShareIcon");
-            component.facebook3DShareIcon = sprite("Facebook3DShareIcon");
+            component.facebookNormalShareIcon = Build.Sprite("FacebookShareIcon");
+            component.facebook3DShareIcon = Build.Sprite("Facebook3DShareIcon");
             button(root.transform, "CloseButton", "X", 420, 860, component.OnCloseButtonClicked);
             register(root, component);
         }
@@ -116,10 +105,9 @@ namespace VoxelPlayer
             component.logoImage = image(root.transform, "LogoImage", 0, 650, 400);
             component.titleText = text(root.transform, "TitleText", 380, 160);
             component.descText = text(root.transform, "DescText", 220, 160);
-            component.scrollRect = Build.Scroll(root.transform, "InfoScroll", out RectTransform content);
-            at(component.scrollRect, 0, -150, 1000, 1500);
-            at(component.scrollRect.viewport, 0, -375, 1000, 750);
-            at(content, 0, 0, 1000, 1600);
+            component.scrollRect = Build.Scroll(root.transform, "InfoScroll", 0, -150, 1000, 1500, out RectTransform content);
+            Build.Place(component.scrollRect.viewport, 0, -375, 1000, 750);
+            Build.Place(content, 0, 0, 1000, 1600);
             component.viewport = component.scrollRect.viewport;
             component.content = content;
             component.scrollRect.onValueChanged.AddPersistentListener(component.OnScrollRectValueChanged);
@@ -140,7 +128,7 @@ namespace VoxelPlayer
         {
             GameObject root = dialog("AdsOrPurchaseDialog");
             AdsOrPurchaseDialog component = root.AddComponent<AdsOrPurchaseDialog>();
-            Transform panel = at(Build.Image(root.transform, "Panel"), 0, 0, 900, 1200).transform;
+            Transform panel = Build.Place(Build.Image(root.transform, "Panel"), 0, 0, 900, 1200).transform;
             component.logoImage = image(panel, "LogoImage", 0, 380, 300);
             component.titleText = text(panel, "TitleText", 160);
             component.descText = text(panel, "DescText", 0, 200);
@@ -155,7 +143,7 @@ namespace VoxelPlayer
             GameObject root = dialog("AdModelPopupDialog");
             AdModelPopupDialog component = root.AddComponent<AdModelPopupDialog>();
             component.voxelModelUIPrefab = MainScene.Prefab("VoxelModelUI");
-            component.panelImage = at(Build.Image(root.transform, "PanelImage"), 0, 0, 900, 1400);
+            component.panelImage = Build.Place(Build.Image(root.transform, "PanelImage"), 0, 0, 900, 1400);
             component.logoImage = image(component.panelImage.transform, "LogoImage", 0, 350, 400);
             component.actionPanel = Build.Ui("ActionPanel", component.panelImage.transform, 0, -300, 900, 500).GetComponent<RectTransform>();
             button(component.actionPanel, "AdButton", "WATCH", 0, 100, component.OnAdButtonClicked);
@@ -170,12 +158,12 @@ namespace VoxelPlayer
             AdDialog component = root.AddComponent<AdDialog>();
             GameObject cameraObject = Build.Node("AdCamera", root.transform);
             component.adCamera = cameraObject.AddComponent<Camera>();
-            component.adImage = at(Build.Image(root.transform, "AdImage"), 0, 0, 1000, 1600);
+            component.adImage = Build.Place(Build.Image(root.transform, "AdImage"), 0, 0, 1000, 1600);
             component.adImage.gameObject.AddComponent<Button>().onClick.AddPersistentListener(component.OnClick);
             component.uiPanel = Build.Ui("UiPanel", root.transform, 0, 0, Screen.width, Screen.height);
             component.closeButton = button(component.uiPanel.transform, "CloseButton", "X", 420, 860, component.OnCloseButtonClicked);
             component.countDownImage = image(component.uiPanel.transform, "CountDownImage", 420, 860, 100);
-            component.countDownText = at(Build.Text(component.countDownImage.transform, "CountDownText"), 0, 0, 100, 100);
+            component.countDownText = Build.Place(Build.Text(component.countDownImage.transform, "CountDownText"), 0, 0, 100, 100);
             register(root, component);
         }
 
@@ -186,12 +174,9 @@ namespace VoxelPlayer
             component.bulletItemPrefab = MainScene.Prefab("TutorialBulletItem");
             component.tutorialVideoPlayerPrefab = MainScene.Prefab("TutorialVideoPlayer");
             component.videosParent = Build.Ui("VideosParent", root.transform, 0, 100, 1000, 1400).transform;
-            Image swipePanel = at(Build.Image(root.transform, "SwipePanel"), 0, 100, 1000, 1400);
+            Image swipePanel = Build.Place(Build.Image(root.transform, "SwipePanel"), 0, 100, 1000, 1400);
             EventTrigger trigger = swipePanel.gameObject.AddComponent<EventTrigger>();
-            EventTrigger.Entry entry = new EventTrigger.Entry();
-            entry.eventID = EventTriggerType.PointerDown;
-            entry.callback.AddPersistentListener(component.OnMouseDown);
-            trigger.triggers.Add(entry);
+            trigger.triggers.Add(Build.TriggerEntry(EventTriggerType.PointerDown, component.OnMouseDown));
             component.mainPanel = Build.Ui("MainPanel", root.transform, 0, 0, Screen.width, Screen.height);
             Transform panel = component.mainPanel.transform;
             component.titleText = text(panel, "TitleText", 850);
@@ -204,15 +189,11 @@ namespace VoxelPlayer
 
         private static void popupText()
         {
-            GameObject root = Build.Prefab("PopupText");
-            RectTransform rectTransform = root.GetComponent<RectTransform>();
-            rectTransform.sizeDelta = new Vector2(Screen.width, Screen.height);
-            rectTransform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
-            root.AddComponent<Canvas>();
+            GameObject root = canvasPrefab("PopupText");
             PopupText component = root.AddComponent<PopupText>();
             component.canvasGroup = root.AddComponent<CanvasGroup>();
             component.panel = Build.Ui("Panel", root.transform, 0, 0, 900, 150).GetComponent<RectTransform>();
-            component.text = at(Build.Text(component.panel, "Text"), 0, 0, 900, 150);
+            component.text = Build.Place(Build.Text(component.panel, "Text"), 0, 0, 900, 150);
             register(root, component);
         }
 
@@ -220,7 +201,7 @@ namespace VoxelPlayer
         {
             GameObject root = dialog("ProgressDialog");
             ProgressDialog component = root.AddComponent<ProgressDialog>();
-            component.bgImage = at(Build.Image(root.transform, "BgImage"), 0, 0, 900, 900);
+            component.bgImage = Build.Place(Build.Image(root.transform, "BgImage"), 0, 0, 900, 900);
             component.logoImage = image(component.bgImage.transform, "LogoImage", 0, 200, 300);
             component.titleText = text(component.bgImage.transform, "TitleText", -20, 200);
             component.loadingImage = image(component.bgImage.transform, "LoadingImage", 0, -250, 150);
@@ -232,7 +213,7 @@ namespace VoxelPlayer
         {
             GameObject root = dialog("FBShareSuccessDialog");
             FBShareSuccessDialog component = root.AddComponent<FBShareSuccessDialog>();
-            Transform panel = at(Build.Image(root.transform, "Panel"), 0, 0, 900, 600).transform;
+            Transform panel = Build.Place(Build.Image(root.transform, "Panel"), 0, 0, 900, 600).transform;
             text(panel, "TitleText", 100, 200).text = "Shared successfully!";
             button(panel, "CloseButton", "OK", 0, -180, component.OnCloseButtonClicked);
             register(root, component);
@@ -244,14 +225,8 @@ namespace VoxelPlayer
             SelectUserModelDialog component = root.AddComponent<SelectUserModelDialog>();
             component.itemPrefab = MainScene.Prefab("HomeModelItem");
             component.modelsPanel = Build.Ui("ModelsPanel", root.transform, 0, -60, 1000, 1500);
-            ScrollRect scrollRect = Build.Scroll(component.modelsPanel.transform, "Scroll", out RectTransform content);
-            at(scrollRect, 0, 0, 1000, 1500);
-            at(scrollRect.viewport, 0, 0, 1000, 1500);
-            at(content, 0, 0, 1000, 1500);
-            GridLayoutGroup grid = content.gameObject.AddComponent<GridLayoutGroup>();
-            grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
-            grid.constraintCount = 3;
-            grid.spacing = new Vector2(10, 10);
+            Build.Scroll(component.modelsPanel.transform, "Scroll", 0, 0, 1000, 1500, out RectTransform content);
+            Build.Grid(content.gameObject, 3);
             component.modelsItemsParent = content;
             text(root.transform, "TitleText", 820).text = "Select a model";
             button(root.transform, "CloseButton", "X", 420, 860, component.OnCloseButtonClicked);

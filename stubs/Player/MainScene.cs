@@ -23,8 +23,8 @@ namespace VoxelPlayer
 
         public static void Build()
         {
-            VoxelPlayer.Build.Add<EventSystem>(new GameObject("EventSystem"));
-            VoxelPlayer.Build.Add<VoxelParticleSystem>(new GameObject("VoxelParticleSystem"));
+            add<EventSystem>(new GameObject("EventSystem"));
+            add<VoxelParticleSystem>(new GameObject("VoxelParticleSystem"));
             buildManagers();
             buildCameras();
             buildPainter();
@@ -333,7 +333,7 @@ namespace VoxelPlayer
 
         private static T add<T>(GameObject gameObject) where T : Component
         {
-            return VoxelPlayer.Build.Add<T>(gameObject);
+            return gameObject.AddComponent<T>();
         }
     }
 }

@@ -111,8 +111,8 @@ namespace VoxelPlayer
             PainterUI.colorButtonPrefab = ColorButtonPrefab;
             Image touch = image(painterObject.transform, "TouchPanel", 0, 0, 1080, 1920);
             EventTrigger trigger = add<EventTrigger>(touch.gameObject);
-            trigger.triggers.Add(entry(EventTriggerType.PointerDown, PainterManager.OnMouseDown));
-            trigger.triggers.Add(entry(EventTriggerType.PointerUp, PainterManager.OnMouseUp));
+            trigger.triggers.Add(VoxelPlayer.Build.TriggerEntry(EventTriggerType.PointerDown, PainterManager.OnMouseDown));
+            trigger.triggers.Add(VoxelPlayer.Build.TriggerEntry(EventTriggerType.PointerUp, PainterManager.OnMouseUp));
 
             ScrollRect colors = scroll(painterObject.transform, "ColorsPanel", -460, -40, 150, 1300, 0, out RectTransform colorsContent);
             PainterUI.colorsPanel = colors.gameObject;
@@ -186,25 +186,10 @@ namespace VoxelPlayer
                 Button action = button(parent, names[i], actions[i], i % 2 == 0 ? 270 : -270, 680 - 110 * ((i + 1) / 2), 500, 100);
                 label(action.transform, "Label", names[i].Replace("Button", ""), 0, 0, 480, 80);
             }
-            Dropdown server = place(VoxelPlayer.Build.Dropdown(parent, "ServerDropdown"), -270, 120, 500, 100);
-            foreach (string name in new[] { "Dev Server", "Test Server", "Production Server" })
-            {
-                server.options.Add(new Dropdown.OptionData(name));
-            }
-            server.onValueChanged.AddPersistentListener((UnityAction)DevDialog.OnServerChanged);
-            server.RefreshShownValue();
-            DevDialog.serverDropdown = server;
-            Dropdown language = place(VoxelPlayer.Build.Dropdown(parent, "LanguageDropdown"), 270, 120, 500, 100);
-            foreach (string name in languages)
-            {
-                language.options.Add(new Dropdown.OptionData(name));
-            }
-            language.RefreshShownValue();
-            language.onValueChanged.AddPersistentListener((UnityAction)DevDialog.OnLanguageChanged);
-            DevDialog.languageDropdown = language;
-            Toggle island = place(VoxelPlayer.Build.Toggle(parent, "IslandProgressToggle"), -270, 0, 100, 100);
+            DevDialog.serverDropdown = dropdown(parent, "ServerDropdown", -270, new[] { "Dev Server", "Test Server", "Production Server" }, DevDialog.OnServerChanged);
+            DevDialog.languageDropdown = dropdown(parent, "LanguageDropdown", 270, languages, DevDialog.OnLanguageChanged);
+            Toggle island = place(VoxelPlayer.Build.Toggle(parent, "IslandProgressToggle", DevDialog.OnShowIslandProgressToggleChanged), -270, 0, 100, 100);
             island.isOn = false;
-            island.onValueChanged.AddPersistentListener((UnityAction)DevDialog.OnShowIslandProgressToggleChanged);
             DevDialog.showIslandProgressToggle = island;
 
             GameObject bookObject = panel(parent, "BookDialog", 270, 0, 500, 100);
@@ -352,14 +337,6 @@ namespace VoxelPlayer
             add<TextLocalized>(label(parent, "Label", key, 0, 0, 280, 80).gameObject);
         }
 
-        private static EventTrigger.Entry entry(EventTriggerType type, UnityAction call)
-        {
-            EventTrigger.Entry result = new EventTrigger.Entry();
-            result.eventID = type;
-            result.callback.AddPersistentListener(call);
-            return result;
-        }
-
         private static ToggleButton toggleButton(GameObject gameObject, string spriteName, UnityAction click, UnityAction longClick)
         {
             ToggleButton result = add<ToggleButton>(gameObject);
@@ -375,23 +352,26 @@ namespace VoxelPlayer
 
         private static Slider slider(Transform parent, string name, float min, float max, float y, UnityAction changed)
         {
-            Slider result = place(VoxelPlayer.Build.Slider(parent, name, min, max), 0, y, 800, 60);
-            result.onValueChanged.AddPersistentListener(changed);
+            return place(VoxelPlayer.Build.Slider(parent, name, min, max, changed), 0, y, 800, 60);
+        }
+
+        private static Dropdown dropdown(Transform parent, string name, float x, string[] options, UnityAction changed)
+        {
+            Dropdown result = place(VoxelPlayer.Build.Dropdown(parent, name, changed), x, 120, 500, 100);
+            foreach (string option in options)
+            {
+                result.options.Add(new Dropdown.OptionData(option));
+            }
+            result.RefreshShownValue();
             return result;
         }
 
         private static ScrollRect scroll(Transform parent, string name, float x, float y, float width, float height, int columns, out RectTransform content)
         {
-            ScrollRect result = place(VoxelPlayer.Build.Scroll(parent, name, out content), x, y, width, height);
-            ((RectTransform)result.viewport.transform).sizeDelta = new Vector2(width, height);
-            content.sizeDelta = new Vector2(width, height);
+            ScrollRect result = VoxelPlayer.Build.Scroll(parent, name, x, y, width, height, out content);
             if (columns > 0)
             {
-                GridLayoutGroup grid = add<GridLayoutGroup>(content.gameObject);
-                grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
-                grid.constraintCount = columns;
-                grid.spacing = new Vector2(10, 10);
-                grid.cellSize = new Vector2(300, 300);
+                VoxelPlayer.Build.Grid(content.gameObject, columns).cellSize = new Vector2(300, 300);
             }
             return result;
         }
@@ -403,10 +383,7 @@ namespace VoxelPlayer
 
         private static T place<T>(T component, float x, float y, float width, float height) where T : Component
         {
-            RectTransform rectTransform = (RectTransform)component.transform;
-            rectTransform.anchoredPosition = new Vector2(x, y);
-            rectTransform.sizeDelta = new Vector2(width, height);
-            return component;
+            return VoxelPlayer.Build.Place(component, x, y, width, height);
         }
 
         private static Button button(Transform parent, string name, UnityAction onClick, float x, float y, float width, float height, string spriteName = null)
@@ -433,11 +410,7 @@ namespace VoxelPlayer
 
         private static Sprite sprite(string name)
         {
-            Texture2D texture = new Texture2D(4, 4);
-            texture.name = name;
-            Sprite result = Sprite.Create(texture, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
-            result.name = name;
-            return result;
+            return VoxelPlayer.Build.Sprite(name);
         }
 
         private static GameObject uiPrefab(string name, float width, float height)
@@ -477,11 +450,7 @@ namespace VoxelPlayer
             item.nameText = label(item.nameBgImage.transform, "Name", "", 0, 0, 480, 70);
             button(mainPanel, "SeeAllButton", item.OnSeeAllButtonClicked, 400, 240, 200, 80);
             GameObject models = panel(mainPanel, "Models", 0, -40, 1040, 460);
-            GridLayoutGroup grid = add<GridLayoutGroup>(models);
-            grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
-            grid.constraintCount = 3;
-            grid.spacing = new Vector2(10, 10);
-            grid.cellSize = new Vector2(220, 220);
+            VoxelPlayer.Build.Grid(models, 3).cellSize = new Vector2(220, 220);
             item.modelsPanel = models.transform;
             item.itemPrefab = ModelItemPrefab;
             return prefab;

@@ -37,7 +37,6 @@ namespace VoxelPlayer
             EngineHost.PersistentDataPath = dataDir;
             EngineHost.Reset();
             EngineHost.Log = line => output.WriteLine(line);
-            EngineHost.PersistentDataPath = dataDir;
             EngineHost.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
             foreach (KeyValuePair<string, string> pref in prefs)
             {
@@ -100,14 +99,14 @@ namespace VoxelPlayer
             }
         }
 
-        private static List<GameObject> roots()
+        private static List<Transform> roots()
         {
-            List<GameObject> result = new List<GameObject>();
+            List<Transform> result = new List<Transform>();
             foreach (Transform transform in UnityEngine.Object.FindObjectsOfType<Transform>())
             {
                 if (transform.parent == null)
                 {
-                    result.Add(transform.gameObject);
+                    result.Add(transform);
                 }
             }
             return result;
@@ -121,11 +120,7 @@ namespace VoxelPlayer
                 return null;
             }
             string[] names = path.Trim('/').Split('/');
-            List<Transform> candidates = new List<Transform>();
-            foreach (GameObject root in roots())
-            {
-                candidates.Add(root.transform);
-            }
+            List<Transform> candidates = roots();
             Transform found = null;
             foreach (string part in names)
             {
@@ -167,12 +162,7 @@ namespace VoxelPlayer
             StringBuilder builder = new StringBuilder();
             if (string.IsNullOrEmpty(path))
             {
-                List<Transform> rootTransforms = new List<Transform>();
-                foreach (GameObject root in roots())
-                {
-                    rootTransforms.Add(root.transform);
-                }
-                describeAll(rootTransforms, 0, builder);
+                describeAll(roots(), 0, builder);
                 foreach (string label in GUI.Labels)
                 {
                     builder.Append("GUI label \"").Append(escape(label)).AppendLine("\"");
