@@ -278,7 +278,8 @@ public static class MagicaVoxelRuntimeImporter
         private ModelsManager.Model model;
         private bool colorIt;
         private float hueModifier;
-        private Dictionary<Color32, byte> ids = new Dictionary<Color32, byte>();
+        // The colours numbered so far, in the order they got their ids.
+        private HashSet<Color32> numbered = new HashSet<Color32>();
 
         public ColorIds(VoxelModel voxelModel, ModelsManager.Model model, bool colorIt, float hueModifier)
         {
@@ -323,14 +324,14 @@ public static class MagicaVoxelRuntimeImporter
         {
             bool tooManyColors;
             byte id = voxelModel.AddNewModelColor(color, out tooManyColors, !colorIt);
-            if (tooManyColors && ids.Count > 0)
+            if (tooManyColors && numbered.Count > 0)
             {
                 color = nearest(color);
                 id = voxelModel.AddNewModelColor(color, out tooManyColors, !colorIt);
             }
             else if (!tooManyColors)
             {
-                ids[color] = id;
+                numbered.Add(color);
             }
             return id;
         }
@@ -339,7 +340,7 @@ public static class MagicaVoxelRuntimeImporter
         {
             Color32 best = color;
             int bestDistance = int.MaxValue;
-            foreach (Color32 candidate in ids.Keys)
+            foreach (Color32 candidate in numbered)
             {
                 int dr = candidate.r - color.r, dg = candidate.g - color.g, db = candidate.b - color.b;
                 int distance = dr * dr + dg * dg + db * db;

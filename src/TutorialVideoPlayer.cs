@@ -12,7 +12,6 @@ public class TutorialVideoPlayer : MonoBehaviour
 {
     public int id;
 
-    private TutorialDialog dialog;
     private VideoPlayer videoPlayer;
     private RawImage rawImage;
     private Action<TutorialVideoPlayer> onStart;
@@ -22,7 +21,6 @@ public class TutorialVideoPlayer : MonoBehaviour
 
     public void Init(TutorialDialog dialog, int id, VideoClip clip, Action<TutorialVideoPlayer> onStart, Action<TutorialVideoPlayer> onEnd, bool prepareNow)
     {
-        this.dialog = dialog;
         this.id = id;
         this.onStart = onStart;
         this.onEnd = onEnd;

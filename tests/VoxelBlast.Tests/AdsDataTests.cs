@@ -9,8 +9,7 @@ namespace VoxelBlast.Tests
     {
         private static AdsDataManager.Ad ad(int id, string attributes)
         {
-            XMLNode node = (XMLNode)new XMLReader().read("<Ad id=\"" + id + "\" mediaUrl=\"example.com/a.png\" url=\"https://example.com\" minSecondsToView=\"3\" " + attributes + "/>").children[0];
-            return new AdsDataManager.Ad(id, node);
+            return new AdsDataManager.Ad(id, TestModels.Node("<Ad id=\"" + id + "\" mediaUrl=\"example.com/a.png\" url=\"https://example.com\" minSecondsToView=\"3\" " + attributes + "/>"));
         }
 
         [Fact]

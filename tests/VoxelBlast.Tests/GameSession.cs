@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -132,6 +133,41 @@ namespace VoxelBlast.Tests
                 }
             }
             return PathOf(transform.parent) + "/" + transform.name + (shared > 1 ? "#" + index : "");
+        }
+
+        // A screen point as the Player's commands take it ("x y").
+        public static string PointText(Vector3 point) => string.Format(CultureInfo.InvariantCulture, "{0} {1}", point.x, point.y);
+
+        // Waits for the server's startup ad and closes it with its X as soon as the X shows.
+        public void CloseStartupAd()
+        {
+            AdDialog popup = null;
+            Assert.True(Wait(() => (popup = Array.Find(UnityEngine.Object.FindObjectsOfType<AdDialog>(), ad => ad.closeButton.gameObject.activeInHierarchy)) != null));
+            Run("click " + PathOf(popup.closeButton.transform));
+        }
+
+        // Opens the island's catalogue and lets it slide in.
+        public void OpenCatalogue()
+        {
+            Run("click " + ScenePaths.Top + "CatalogButton", "wait 1.5");
+        }
+
+        // The first tile of this model in the catalogue (or in the home dialog when home is set).
+        public static string Tile(int modelId, bool home = false)
+        {
+            Transform parent = home ? HomeDialog.GetInstance().modelsItemsParent : WorldCategoriesPanel.GetInstance().transform;
+            HomeModelItem item = Array.Find(parent.GetComponentsInChildren<HomeModelItem>(), tileItem => tileItem.model.id == modelId);
+            return PathOf(item.transform);
+        }
+
+        // Closes the first-visit tutorial if one is open.
+        public void CloseTutorial()
+        {
+            TutorialDialog tutorial = UnityEngine.Object.FindObjectOfType<TutorialDialog>();
+            if (tutorial != null)
+            {
+                Run("click " + PathOf(tutorial.transform) + "/MainPanel/CloseButton", "wait 0.5");
+            }
         }
 
         // The text of the Text component at a path.

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -97,11 +96,7 @@ namespace VoxelBlast.Tests
             using GameSession session = GameSession.Boot();
             WorldItem tree = world.GetItemAtPosition(17, 13);
             Camera camera = world.worldCamera.cam;
-            System.Func<int, int, string> cell = (x, y) =>
-            {
-                Vector3 screen = camera.WorldToScreenPoint(world.itemsParent.TransformPoint(new Vector3(x + 0.3f, 0, y + 0.3f)));
-                return string.Format(CultureInfo.InvariantCulture, "{0} {1}", screen.x, screen.y);
-            };
+            System.Func<int, int, string> cell = (x, y) => GameSession.PointText(camera.WorldToScreenPoint(world.itemsParent.TransformPoint(new Vector3(x + 0.3f, 0, y + 0.3f))));
             // long-press the tree, drag it onto the house, release: it goes back home
             session.Run("down " + cell(17, 13), "wait 0.4", "move " + cell(13, 13), "wait 0.2", "up", "wait 0.5");
             Assert.Equal((17, 13), (tree.item.x, tree.item.y));

@@ -1,5 +1,4 @@
 // Job tests 1-8 (JOBS.md): each drives the game through the Player's commands the way a user would.
-using System.Globalization;
 using System.IO;
 using PicaVoxel;
 using UnityEngine;
@@ -7,58 +6,36 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using VoxelPlayer;
 using Xunit;
+using static VoxelBlast.Tests.ScenePaths;
 
 namespace VoxelBlast.Tests
 {
     public class JobTests1
     {
-        private const string Rows = "WorldUI/MainPanel/CategoriesPanel/Categories/Viewport/Content/CategoryItem(Clone)#";
-        private const string Tools = "Canvas/PainterUI/Bottom/ToolsPanel/";
-        private const string Touch = " Canvas/PainterUI/TouchPanel";
-
         private static string tile(int row, int index = -1) => Rows + row + "/MainPanel/Models/ModelItem(Clone)" + (index < 0 ? "" : "#" + index);
 
         private static string colour(int id) => "Canvas/PainterUI/ColorsPanel/Viewport/Content/" + id;
 
-        private static string count(GameSession session, int id) => session.Find(colour(id) + "/Number/Count").GetComponent<Text>().text;
+        private static string count(GameSession session, int id) => session.Text(colour(id) + "/Number/Count");
 
         // Server up: loads, then closes the server's startup ad with its X as soon as the X shows.
         private static GameSession bootOnline()
         {
             GameSession session = GameSession.Boot(withServer: true);
-            AdDialog popup = null;
-            Assert.True(session.Wait(() => (popup = System.Array.Find(Object.FindObjectsOfType<AdDialog>(), ad => ad.closeButton.gameObject.activeInHierarchy)) != null));
-            session.Run("click " + GameSession.PathOf(popup.closeButton.transform));
+            session.CloseStartupAd();
             return session;
-        }
-
-        private static void openCatalogue(GameSession session)
-        {
-            session.Run("click WorldUI/MainPanel/Top/TopPanel/CatalogButton", "wait 1.5");
         }
 
         // Opens the tile in the painter and closes the first-visit tutorial.
         private static VoxelModel openTile(GameSession session, string tilePath)
         {
-            openCatalogue(session);
+            session.OpenCatalogue();
             session.Run("click " + tilePath, "wait 1");
-            TutorialDialog tutorial = Object.FindObjectOfType<TutorialDialog>();
-            if (tutorial != null)
-            {
-                session.Run("click " + GameSession.PathOf(tutorial.transform) + "/MainPanel/CloseButton", "wait 0.5");
-            }
+            session.CloseTutorial();
             return PainterManager.GetInstance().voxelModel;
         }
 
-        private static Vector2 screen(VoxelModel model, int x, int y, int z)
-        {
-            Vector3 point = Camera.main.WorldToScreenPoint(model.GetVolume().GetVoxelWorldPosition(x, y, z));
-            return new Vector2(point.x, point.y);
-        }
-
         private static float angle(Quaternion a, Quaternion b) => (float)(2 * System.Math.Acos(System.Math.Min(1, System.Math.Abs(Quaternion.Dot(a, b)))) * 180 / System.Math.PI);
-
-        private static string at(Vector2 point) => string.Format(CultureInfo.InvariantCulture, "{0} {1}", point.x, point.y);
 
         [Fact]
         public void Job01_StartAndLoad()
@@ -67,10 +44,10 @@ namespace VoxelBlast.Tests
             Assert.Equal("main", SceneManager.GetActiveScene().name);
             Assert.Contains("downloadModel: Pig", session.Log);
             Assert.False(MainScene.LoadingDialog.gameObject.activeSelf);
-            Assert.True(session.Find("WorldUI/MainPanel/Top/TopPanel/CatalogButton").activeInHierarchy);
-            Assert.Equal(2, session.Find("WorldManager/World/ItemsParent").transform.childCount);
+            Assert.True(session.Find(Top + "CatalogButton").activeInHierarchy);
+            Assert.Equal(2, session.Find(ItemsParent).transform.childCount);
             // the downloaded Pig is the first tile of the New row
-            openCatalogue(session);
+            session.OpenCatalogue();
             Assert.Equal(9, session.Find(tile(0, 0)).GetComponent<HomeModelItem>().model.id);
             Assert.True(File.Exists(Path.Combine(session.DataDir, "VoxModels", "Icons", "pig.png")));
         }
@@ -79,9 +56,9 @@ namespace VoxelBlast.Tests
         public void Job02_BrowseTheCatalogue()
         {
             using GameSession session = GameSession.Boot();
-            openCatalogue(session);
+            session.OpenCatalogue();
             // 3D holds the 7 voxel models but its row shows 6; "see all" lists all 7
-            Assert.Equal("3D", session.Find(Rows + "3/MainPanel/NameBg/Name").GetComponent<Text>().text);
+            Assert.Equal("3D", session.Text(Rows + "3/MainPanel/NameBg/Name"));
             Assert.Equal(6, session.Find(Rows + "3/MainPanel/Models").transform.childCount);
             // a tile that loads late (last row) shows its icon; badges follow the model type
             Image icon = session.Find(tile(7, 0) + "/MainPanel/Model").GetComponent<Image>();
@@ -92,18 +69,18 @@ namespace VoxelBlast.Tests
             session.Run("down 540 820 " + tile(7, 0), "move 540 900", "up", "wait 0.2");
             Assert.False(PainterUI.GetInstance().gameObject.activeSelf);
             session.Run("click " + Rows + "3/MainPanel/SeeAllButton", "wait 0.2");
-            Assert.Equal(7, session.Find("WorldUI/MainPanel/CategoriesPanel/ModelsListPanel/ModelsPanel/Viewport/Content").transform.childCount);
-            session.Run("click WorldUI/MainPanel/CategoriesPanel/ModelsListPanel/TopBar/CloseButton", "click WorldUI/MainPanel/CategoriesPanel/TopBar/UserModelsTab", "wait 0.2");
-            Assert.Equal("MY CATALOG", session.Find("WorldUI/MainPanel/CategoriesPanel/ModelsListPanel/TopBar/NameBg/Name").GetComponent<Text>().text);
-            Assert.Equal(2, session.Find("WorldUI/MainPanel/CategoriesPanel/ModelsListPanel/UserModelsPanel/Viewport/Content").transform.childCount);
+            Assert.Equal(7, session.Find(Catalogue + "ModelsListPanel/ModelsPanel/Viewport/Content").transform.childCount);
+            session.Run("click " + Catalogue + "ModelsListPanel/TopBar/CloseButton", "click " + Catalogue + "TopBar/UserModelsTab", "wait 0.2");
+            Assert.Equal("MY CATALOG", session.Text(Catalogue + "ModelsListPanel/TopBar/NameBg/Name"));
+            Assert.Equal(2, session.Find(Catalogue + "ModelsListPanel/UserModelsPanel/Viewport/Content").transform.childCount);
 
             // the claimed daily model, left unpainted, comes back first in the 3D row with its stock icon hue-shifted
-            session.Run("click WorldUI/MainPanel/CategoriesPanel/TopBar/CloseButton", "wait 1.5", "click WorldUI/MainPanel/GiftAnchor/DailyGiftPanel/DailyGiftButton");
+            session.Run("click " + Catalogue + "TopBar/CloseButton", "wait 1.5", "click WorldUI/MainPanel/GiftAnchor/DailyGiftPanel/DailyGiftButton");
             Assert.True(session.Wait(() => PainterManager.GetInstance().GetModel() != null));
             ModelsManager.Model daily = PainterManager.GetInstance().GetModel();
             Assert.True(daily.hueModifier >= 0);
             session.Restart();
-            openCatalogue(session);
+            session.OpenCatalogue();
             HomeModelItem item = session.Find(tile(3, 0)).GetComponent<HomeModelItem>();
             Assert.Equal(daily.id, item.model.id);
             Assert.True(session.Wait(() => item.modelImage.sprite != null));
@@ -117,7 +94,7 @@ namespace VoxelBlast.Tests
         public void Job03_OpenAModel()
         {
             using GameSession session = GameSession.Boot();
-            openCatalogue(session);
+            session.OpenCatalogue();
             // premium Balloon (Sky row): the purchase dialog
             session.Run("click " + tile(1), "wait 0.5");
             Assert.NotNull(PurchaseDialog.GetInstance());
@@ -135,8 +112,8 @@ namespace VoxelBlast.Tests
             Assert.True(session.Wait(() => PainterUI.GetInstance().gameObject.activeSelf));
             Assert.Equal(3, PainterManager.GetInstance().GetModel().id);
             // free Rock (Nature row) opens at once
-            session.Run("click Canvas/PainterUI/Top/TopPanel/CloseButton", "wait 1.5");
-            openCatalogue(session);
+            session.Run("click " + Painter + "CloseButton", "wait 1.5");
+            session.OpenCatalogue();
             session.Run("click " + tile(7, 1), "wait 0.5");
             Assert.Equal(5, PainterManager.GetInstance().GetModel().id);
         }
@@ -160,7 +137,7 @@ namespace VoxelBlast.Tests
                         Voxel voxel = volume.Frames[0].Voxels[x + volume.XSize * y];
                         if (voxel.Active && voxel.Value == id)
                         {
-                            session.Run(first ? "down " + at(screen(heart, x, y, 0)) + Touch : "move " + at(screen(heart, x, y, 0)));
+                            session.Run(first ? "down " + TestModels.ScreenPoint(heart, x, y, 0) + TouchPanel : "move " + TestModels.ScreenPoint(heart, x, y, 0));
                             session.Run(first ? "wait 0.4" : "");
                             first = false;
                         }
@@ -183,18 +160,18 @@ namespace VoxelBlast.Tests
         {
             using GameSession session = GameSession.Boot();
             VoxelModel heart = openTile(session, tile(4));
-            session.Run("click " + colour(2), "down " + at(screen(heart, 4, 4, 0)) + Touch, "up");
-            session.Run("click " + Tools + "HammerButton", "down " + at(screen(heart, 4, 3, 0)) + Touch, "up");
-            session.Run("click Canvas/PainterUI/Top/TopPanel/CloseButton", "wait 1.5");
+            session.Run("click " + colour(2), "down " + TestModels.ScreenPoint(heart, 4, 4, 0) + TouchPanel, "up");
+            session.Run("click " + Tools + "HammerButton", "down " + TestModels.ScreenPoint(heart, 4, 3, 0) + TouchPanel, "up");
+            session.Run("click " + Painter + "CloseButton", "wait 1.5");
             heart = openTile(session, tile(4));
             Assert.Equal(VoxelState.Hidden, TestModels.At(heart, 4, 3, 0).State);
             Assert.Equal("24", count(session, 2));
             // long-press undo asks, YES rebuilds the model
-            session.Run("hold " + Tools + "UndoButton 0.7", "click MessageDialog(Clone)/Panel/YesButton", "wait 3");
+            session.Run("hold " + Tools + "UndoButton 0.7", "click " + Message + "YesButton", "wait 3");
             Assert.Equal(VoxelState.Active, TestModels.At(heart, 4, 3, 0).State);
             Assert.Equal("25", count(session, 2));
             // long-press erase asks, YES resets it: the saved file goes and the model opens unpainted
-            session.Run("hold " + Tools + "EraseButton 0.7", "click MessageDialog(Clone)/Panel/YesButton", "wait 1.5");
+            session.Run("hold " + Tools + "EraseButton 0.7", "click " + Message + "YesButton", "wait 1.5");
             Assert.False(PainterUI.GetInstance().gameObject.activeSelf);
             Assert.False(File.Exists(Path.Combine(session.DataDir, "UserModels", "heart.png")));
             openTile(session, tile(4));
@@ -211,7 +188,7 @@ namespace VoxelBlast.Tests
             // five shells of the front layer: the cubify button unlocks and slides in
             for (int x = 0; x < 5; x++)
             {
-                session.Run("down " + at(screen(rock, x, 0, 0)) + Touch, "up");
+                TestModels.Tap(session, rock, x, 0, 0);
             }
             session.Run("wait 1");
             Assert.True(cubify.interactable);
@@ -230,12 +207,12 @@ namespace VoxelBlast.Tests
             VoxelModel heart = openTile(session, tile(4));
             // no charge: the offer; WATCH plays the video and gives 5
             session.Run("click " + Tools + "ColorBoosterButton", "wait 0.2");
-            Assert.Equal("Try Premium:", session.Find("AdsOrPurchaseDialog(Clone)/Panel/TitleText").GetComponent<Text>().text);
+            Assert.Equal("Try Premium:", session.Text("AdsOrPurchaseDialog(Clone)/Panel/TitleText"));
             session.Run("click AdsOrPurchaseDialog(Clone)/Panel/AdButton", "wait 1");
             Text charges = session.Find(Tools + "ColorBoosterButton/Count").GetComponent<Text>();
             Assert.Equal("5", charges.text);
             // booster on a 2: all 26 are painted, one charge used
-            session.Run("click " + Tools + "ColorBoosterButton", "down " + at(screen(heart, 4, 4, 0)) + Touch, "up", "wait 0.5");
+            session.Run("click " + Tools + "ColorBoosterButton", "down " + TestModels.ScreenPoint(heart, 4, 4, 0) + TouchPanel, "up", "wait 0.5");
             Assert.True(session.Find(colour(2) + "/CheckMark").activeSelf);
             Assert.Equal("4", charges.text);
             Assert.DoesNotContain(heart.GetVolume().Frames[0].Voxels, voxel => voxel.Active && voxel.Value == 2 && voxel.Color.a < 255);
@@ -254,7 +231,7 @@ namespace VoxelBlast.Tests
             session.Run("click " + colour(3), "click " + Tools + "HintButton", "wait 2");
             Assert.Equal(16, Camera.main.fieldOfView, 1);
             Assert.True(session.Find("Painter/VoxelModel(Clone)/HintEffect").activeSelf);
-            session.Run("down 540 960" + Touch, "up");
+            session.Run("down 540 960" + TouchPanel, "up");
             Assert.Equal("1", count(session, 3));
         }
     }

@@ -1,18 +1,15 @@
 // Job tests 9-16 (JOBS.md): each drives the game through the Player's commands the way a user would.
-using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using VoxelPlayer;
 using Xunit;
+using static VoxelBlast.Tests.ScenePaths;
 
 namespace VoxelBlast.Tests
 {
     public class JobTests2
     {
-        private const string Top = "WorldUI/MainPanel/Top/TopPanel/";
-        private const string Painter = "Canvas/PainterUI/Top/TopPanel/";
-        private const string Touch = " Canvas/PainterUI/TouchPanel";
         private const string Item = "WorldUI/MainPanel/Bottom/ItemPanel/";
         private const string Home = "Canvas/HomeDialog/Panel/";
 
@@ -28,42 +25,22 @@ namespace VoxelBlast.Tests
         private static GameSession bootOnline()
         {
             GameSession session = boot(true);
-            AdDialog popup = null;
-            Assert.True(session.Wait(() => (popup = System.Array.Find(Object.FindObjectsOfType<AdDialog>(), ad => ad.closeButton.gameObject.activeInHierarchy)) != null));
-            session.Run("click " + GameSession.PathOf(popup.closeButton.transform), "wait 0.5");
+            session.CloseStartupAd();
+            session.Run("wait 0.5");
             return session;
-        }
-
-        // The first tile of this model in the catalogue (or in the home dialog when home is set).
-        private static string tile(int modelId, bool home = false)
-        {
-            Transform parent = home ? HomeDialog.GetInstance().modelsItemsParent : WorldCategoriesPanel.GetInstance().transform;
-            HomeModelItem item = System.Array.Find(parent.GetComponentsInChildren<HomeModelItem>(), tileItem => tileItem.model.id == modelId);
-            return GameSession.PathOf(item.transform);
         }
 
         // Opens the model from the catalogue and closes the first-visit tutorial.
         private static VoxelModel open(GameSession session, int modelId)
         {
-            session.Run("click " + Top + "CatalogButton", "wait 1.5");
-            session.Run("click " + tile(modelId), "wait 1");
-            closeTutorial(session);
+            session.OpenCatalogue();
+            session.Run("click " + GameSession.Tile(modelId), "wait 1");
+            session.CloseTutorial();
             return PainterManager.GetInstance().voxelModel;
-        }
-
-        private static void closeTutorial(GameSession session)
-        {
-            TutorialDialog tutorial = Object.FindObjectOfType<TutorialDialog>();
-            if (tutorial != null)
-            {
-                session.Run("click " + GameSession.PathOf(tutorial.transform) + "/MainPanel/CloseButton", "wait 0.5");
-            }
         }
 
         // The angle between two headings in degrees (0..180).
         private static float turn(float a, float b) => Mathf.Abs(((a - b) % 360 + 540) % 360 - 180);
-
-        private static string at(Vector3 point) => string.Format(CultureInfo.InvariantCulture, "{0} {1}", point.x, point.y);
 
         // Taps the model's nearest voxel to the camera with the first custom colour.
         private static void paintCustom(GameSession session, VoxelModel model)
@@ -83,7 +60,7 @@ namespace VoxelBlast.Tests
                             nearest = position;
                         }
                     }
-            session.Run("click Canvas/PainterUI/ColorsPanel/Viewport/Content/ColorButton(Clone)#0", "down " + at(Camera.main.WorldToScreenPoint(nearest)) + Touch, "up");
+            session.Run("click Canvas/PainterUI/ColorsPanel/Viewport/Content/ColorButton(Clone)#0", "down " + GameSession.PointText(Camera.main.WorldToScreenPoint(nearest)) + TouchPanel, "up");
         }
 
         [Fact]
@@ -94,12 +71,12 @@ namespace VoxelBlast.Tests
             Transform camera = Camera.main.transform;
             Assert.Equal(new Vector3(30, 30, 0), camera.eulerAngles, new Vector3Comparer(1));
             // one finger dragged across the panel (off the model) orbits the view
-            session.Run("down 900 1600" + Touch, "move 800 1600", "move 700 1550", "move 600 1500", "wait 0.5", "up", "wait 1");
+            session.Run("down 900 1600" + TouchPanel, "move 800 1600", "move 700 1550", "move 600 1500", "wait 0.5", "up", "wait 1");
             Assert.True(turn(camera.eulerAngles.y, 30) > 20);
             // two fingers moving apart zoom in; far together the zoom stops at 80 degrees
-            session.Run("down 400 900" + Touch, "down 600 900", "move 700 900", "move 800 900", "up", "wait 2");
+            session.Run("down 400 900" + TouchPanel, "down 600 900", "move 700 900", "move 800 900", "up", "wait 2");
             Assert.InRange(Camera.main.fieldOfView, 12, 30);
-            session.Run("down 100 900" + Touch, "down 1000 900", "move 700 900", "move 400 900", "move 150 900", "move 110 900", "up", "wait 3");
+            session.Run("down 100 900" + TouchPanel, "down 1000 900", "move 700 900", "move 400 900", "move 150 900", "move 110 900", "up", "wait 3");
             Assert.InRange(Camera.main.fieldOfView, 78, 80);
             // the centre button eases back to the default view
             session.Run("click " + Painter + "CenterButton", "wait 3");
@@ -130,10 +107,11 @@ namespace VoxelBlast.Tests
             Assert.True(File.Exists(flower.GetPVFileName()));
             Assert.True(File.Exists(flower.GetUserModelIconFileName()));
             Assert.Contains("<Item id=\"6\"", File.ReadAllText(Path.Combine(session.DataDir, "World.xml")));
-            Assert.Equal(3, session.Find("WorldManager/World/ItemsParent").transform.childCount);
+            Assert.Equal(3, session.Find(ItemsParent).transform.childCount);
             // My Catalog lists it with its new icon
-            session.Run("click " + Top + "CatalogButton", "wait 1.5", "click WorldUI/MainPanel/CategoriesPanel/TopBar/UserModelsTab", "wait 1");
-            Transform mine = session.Find("WorldUI/MainPanel/CategoriesPanel/ModelsListPanel/UserModelsPanel/Viewport/Content").transform;
+            session.OpenCatalogue();
+            session.Run("click " + Catalogue + "TopBar/UserModelsTab", "wait 1");
+            Transform mine = session.Find(Catalogue + "ModelsListPanel/UserModelsPanel/Viewport/Content").transform;
             HomeModelItem listed = System.Array.Find(mine.GetComponentsInChildren<HomeModelItem>(), tileItem => tileItem.model.id == 6);
             Assert.True(session.Wait(() => listed.modelImage.sprite != null && listed.modelImage.sprite.texture.width == 256));
         }
@@ -142,11 +120,11 @@ namespace VoxelBlast.Tests
         public void Job11_Island()
         {
             using GameSession session = boot();
-            session.Run("click WorldUI/MainPanel/CategoriesPanel/TopBar/CloseButton", "wait 1");
+            session.Run("click " + Catalogue + "TopBar/CloseButton", "wait 1");
             // long-press the Tree and delete it after YES
             session.Run("down 783 904", "wait 0.5", "up", "wait 1", "click " + Item + "DeleteButton", "wait 1");
-            Assert.StartsWith("Are you sure you want to remove the model", session.Text("MessageDialog(Clone)/Panel/TitleText"));
-            session.Run("click MessageDialog(Clone)/Panel/YesButton", "wait 1");
+            Assert.StartsWith("Are you sure you want to remove the model", session.Text(Message + "TitleText"));
+            session.Run("click " + Message + "YesButton", "wait 1");
             // long-press the House, turn and shrink it with the sliders; closing the panel saves it
             session.Run("down 416 874", "wait 0.5", "up", "wait 1");
             Assert.Equal("House", session.Text(Item + "Name"));
@@ -158,7 +136,7 @@ namespace VoxelBlast.Tests
             Assert.Equal((180, 0.7f), (house.rot, house.scale));
             Assert.Equal(180f, WorldManager.GetInstance().GetItemAtPosition(12, 12).modelParent.localEulerAngles.y, 1);
             // the deleted Tree waits in the island's models panel
-            session.Run("click WorldUI/MainPanel/CategoriesPanel/TopBar/CloseButton", "wait 1", "click WorldUI/MainPanel/Bottom/WorldModelsPanel/OpenButton", "wait 1");
+            session.Run("click " + Catalogue + "TopBar/CloseButton", "wait 1", "click WorldUI/MainPanel/Bottom/WorldModelsPanel/OpenButton", "wait 1");
             Assert.Equal(2, session.Find("WorldUI/MainPanel/Bottom/WorldModelsPanel/ListPanel/Viewport/Content/WorldModelItem(Clone)").GetComponent<WorldModelsPanelItem>().model.id);
         }
 
@@ -166,20 +144,20 @@ namespace VoxelBlast.Tests
         public void Job12_DailyGift()
         {
             using GameSession session = boot();
-            session.Run("click WorldUI/MainPanel/CategoriesPanel/TopBar/CloseButton", "wait 1", "click WorldUI/MainPanel/GiftAnchor/DailyGiftPanel/DailyGiftButton", "wait 1.5");
+            session.Run("click " + Catalogue + "TopBar/CloseButton", "wait 1", "click WorldUI/MainPanel/GiftAnchor/DailyGiftPanel/DailyGiftButton", "wait 1.5");
             // today's gift is claimed and opens in the painter
             ModelsManager.Model gift = PainterManager.GetInstance().GetModel();
             Assert.True(PainterUI.GetInstance().gameObject.activeInHierarchy);
             Assert.True(gift.id >= 5000);
             Assert.True(ModelsManager.GetInstance().HasModel(gift.id));
-            closeTutorial(session);
+            session.CloseTutorial();
             session.Run("click " + Painter + "CloseButton", "wait 2");
             Assert.False(session.Find("WorldUI/MainPanel/GiftAnchor/DailyGiftPanel/DailyGiftButton").activeInHierarchy);
             // a second claim from the home dialog's strip is refused
             session.Run("click " + Top + "HomeButton", "wait 1");
             Assert.Equal("Daily Gift Collected", session.Text(Home + "GiftsAnchor/DailyGifts/DailyGiftsPanel/Message"));
             session.Run("click " + Home + "GiftsAnchor/DailyGifts/DailyGiftsPanel/GiftButton", "wait 1");
-            Assert.Equal("You already got it. Come again tomorrow to get a new gift.", session.Text("MessageDialog(Clone)/Panel/TitleText"));
+            Assert.Equal("You already got it. Come again tomorrow to get a new gift.", session.Text(Message + "TitleText"));
         }
 
         [Fact]
@@ -208,22 +186,22 @@ namespace VoxelBlast.Tests
         {
             using GameSession session = boot();
             // the premium Balloon asks for premium; the terms link opens
-            session.Run("click " + Top + "CatalogButton", "wait 1.5");
-            session.Run("click " + tile(4), "wait 0.5");
+            session.OpenCatalogue();
+            session.Run("click " + GameSession.Tile(4), "wait 0.5");
             Assert.Equal("GET EVERY\nMODEL NOW", session.Text("PurchaseDialog(Clone)/TitleText"));
             RectTransform info = (RectTransform)session.Find("PurchaseDialog(Clone)/InfoScroll/Viewport/Content/InfoText").transform;
             // the terms link is row 11 of 15
             Vector3 terms = info.position + new Vector3(-info.rect.width / 2 + 100, info.rect.height / 2 - 11.5f * info.rect.height / 15);
-            session.Run("down " + at(terms) + " PurchaseDialog(Clone)", "up");
+            session.Run("down " + GameSession.PointText(terms) + " PurchaseDialog(Clone)", "up");
             Assert.Contains("https://www.voxelstudio.example/Terms.htm", EngineHost.OpenedUrls);
             // the billing stand-in answers unpaid: nothing unlocks
             session.Run("click PurchaseDialog(Clone)/ActionPanel/WeekButton", "wait 0.5");
-            Assert.Equal("The purchase was not completed.", session.Text("MessageDialog(Clone)/Panel/TitleText"));
-            session.Run("click MessageDialog(Clone)/Panel/YesButton");
-            session.Run("click " + tile(4), "wait 0.5", "click PurchaseDialog(Clone)/ActionPanel/RestoreButton", "wait 0.5");
-            Assert.Equal("No purchases to restore.", session.Text("MessageDialog(Clone)/Panel/TitleText"));
+            Assert.Equal("The purchase was not completed.", session.Text(Message + "TitleText"));
+            session.Run("click " + Message + "YesButton");
+            session.Run("click " + GameSession.Tile(4), "wait 0.5", "click PurchaseDialog(Clone)/ActionPanel/RestoreButton", "wait 0.5");
+            Assert.Equal("No purchases to restore.", session.Text(Message + "TitleText"));
             Assert.False(UserData.GetInstance().IsSubscribed());
-            Assert.True(session.Find(tile(4) + "/MainPanel/PremiumIcon").activeSelf);
+            Assert.True(session.Find(GameSession.Tile(4) + "/MainPanel/PremiumIcon").activeSelf);
         }
 
         [Fact]
@@ -236,8 +214,8 @@ namespace VoxelBlast.Tests
             session.Run("click " + GameSession.PathOf(popup.adImage.transform), "wait 0.5");
             Assert.Contains(session.Server.BaseUrl + "/ads/promo.html", EngineHost.OpenedUrls);
             // WATCH on the video-ad Duck plays the pending house ad first; it cannot be closed during its countdown
-            session.Run("click " + Top + "CatalogButton", "wait 1.5");
-            session.Run("click " + tile(3), "wait 0.5", "click AdModelPopupDialog(Clone)/PanelImage/ActionPanel/AdButton", "wait 0.1");
+            session.OpenCatalogue();
+            session.Run("click " + GameSession.Tile(3), "wait 0.5", "click AdModelPopupDialog(Clone)/PanelImage/ActionPanel/AdButton", "wait 0.1");
             AdDialog house = System.Array.Find(Object.FindObjectsOfType<AdDialog>(), ad => ad.uiPanel.activeInHierarchy);
             Assert.Equal("3", house.countDownText.text);
             Assert.False(house.closeButton.gameObject.activeInHierarchy);
@@ -259,9 +237,9 @@ namespace VoxelBlast.Tests
             Assert.False(session.Find(Home + "ModelsPanel").activeSelf);
             // models tab: a press dragged 40 px scrolls; a tap opens the model in the painter
             session.Run("click " + Home + "TopPanel/ModelsTab", "wait 0.5");
-            session.Run("press " + tile(5, true), "move 540 1500", "release", "wait 0.5");
+            session.Run("press " + GameSession.Tile(5, true), "move 540 1500", "release", "wait 0.5");
             Assert.False(PainterUI.GetInstance().gameObject.activeSelf);
-            session.Run("click " + tile(5, true), "wait 1");
+            session.Run("click " + GameSession.Tile(5, true), "wait 1");
             Assert.Equal(5, PainterManager.GetInstance().GetModel().id);
             Assert.True(PainterUI.GetInstance().gameObject.activeSelf);
         }

@@ -8,25 +8,22 @@ using UnityEngine;
 using UnityEngine.UI;
 using VoxelPlayer;
 using Xunit;
+using static VoxelBlast.Tests.ScenePaths;
 
 namespace VoxelBlast.Tests
 {
     public class JobTests3
     {
-        private const string Top = "WorldUI/MainPanel/Top/TopPanel/";
         private const string Dev = "Canvas/DevDialog/";
-        private const string Tools = "Canvas/PainterUI/Bottom/ToolsPanel/";
         private const string Tutorial = "TutorialDialog(Clone)/MainPanel/";
-        private const string Message = "MessageDialog(Clone)/Panel/";
 
         private static int count(string log, string line) => Regex.Matches(log, Regex.Escape(line)).Count;
 
         // Opens the catalogue and taps the model's first tile.
         private static void openModel(GameSession session, int modelId)
         {
-            session.Run("click " + Top + "CatalogButton", "wait 1.5");
-            HomeModelItem item = Array.Find(WorldCategoriesPanel.GetInstance().GetComponentsInChildren<HomeModelItem>(), tile => tile.model.id == modelId);
-            session.Run("click " + GameSession.PathOf(item.transform), "wait 1");
+            session.OpenCatalogue();
+            session.Run("click " + GameSession.Tile(modelId), "wait 1");
         }
 
         [Fact]
@@ -56,7 +53,7 @@ namespace VoxelBlast.Tests
             Assert.Empty(GUI.Labels);
             // stress test: 50 clones of the island's models fill the grid
             session.Run("click " + Top + "DevButton", "click " + Dev + "StressTest50Button", "wait 2");
-            Assert.Equal(50, session.Find("WorldManager/World/ItemsParent").transform.childCount);
+            Assert.Equal(50, session.Find(ItemsParent).transform.childCount);
             Assert.False(MainScene.WorldUI.loadingPanel.activeInHierarchy);
         }
 
@@ -81,7 +78,7 @@ namespace VoxelBlast.Tests
             session.Run("click " + Tutorial + "CloseButton", "click " + Tutorial + "CloseButton", "wait 0.2");
             Assert.Null(session.Find("TutorialDialog(Clone)"));
             // the second visit plays PaintScreen2; after a restart no tutorial comes back
-            session.Run("click Canvas/PainterUI/Top/TopPanel/CloseButton", "wait 2");
+            session.Run("click " + Painter + "CloseButton", "wait 2");
             openModel(session, 5);
             Assert.Equal("Drag to turn, pinch to zoom", session.Text(Tutorial + "TitleText"));
             session.Restart();
@@ -122,16 +119,16 @@ namespace VoxelBlast.Tests
                 // a French device: loading text, catalogue names, tab and messages in French
                 using GameSession session = GameSession.Boot();
                 Assert.Equal("Chargement...", MainScene.LoadingDialog.loadingText.text);
-                session.Run("click " + Top + "CatalogButton", "wait 1.5");
-                Assert.Equal("Nouveau", session.Text("WorldUI/MainPanel/CategoriesPanel/Categories/Viewport/Content/CategoryItem(Clone)#0/MainPanel/NameBg/Name"));
-                Assert.Equal("MON CATALOGUE", session.Text("WorldUI/MainPanel/CategoriesPanel/TopBar/UserModelsTab/Label"));
+                session.OpenCatalogue();
+                Assert.Equal("Nouveau", session.Text(Rows + "0/MainPanel/NameBg/Name"));
+                Assert.Equal("MON CATALOGUE", session.Text(Catalogue + "TopBar/UserModelsTab/Label"));
                 // the dev override to German, which has no table: after a restart the keys show as they are
-                session.Run("click WorldUI/MainPanel/CategoriesPanel/TopBar/CloseButton", "wait 0.5", "click " + Top + "DevButton",
+                session.Run("click " + Catalogue + "TopBar/CloseButton", "wait 0.5", "click " + Top + "DevButton",
                     "click " + Dev + "LanguageDropdown", "select " + Dev + "LanguageDropdown 4");
                 Assert.Equal("Quitte, ferme et relance le jeu.", session.Text(Message + "TitleText"));
                 session.Restart();
                 Assert.Contains("Failed to load Localization/German file", session.Log);
-                Assert.Equal("MY CATALOG", session.Text("WorldUI/MainPanel/CategoriesPanel/TopBar/UserModelsTab/Label"));
+                Assert.Equal("MY CATALOG", session.Text(Catalogue + "TopBar/UserModelsTab/Label"));
             }
             finally
             {
@@ -153,11 +150,11 @@ namespace VoxelBlast.Tests
             Assert.Contains("DevToDev: CustomEvent ge_choose_model {value=6}", session.Log);
             Assert.Contains("DevToDev: CustomEvent TutorialOpened {type=PaintScreen1}", session.Log);
             // leaving it unfinished adds one reminder; a second unfinished model in the same run adds none
-            session.Run("click " + Tutorial + "CloseButton", "click " + Tutorial + "CloseButton", "click Canvas/PainterUI/Top/TopPanel/CloseButton", "wait 2");
+            session.Run("click " + Tutorial + "CloseButton", "click " + Tutorial + "CloseButton", "click " + Painter + "CloseButton", "wait 2");
             Assert.Equal(4, AndroidNotifications.Scheduled.Count);
             Assert.StartsWith("Oops, looks like you forgot to finish a model.", AndroidNotifications.Scheduled[3].Body);
             openModel(session, 5);
-            session.Run("click " + Tutorial + "CloseButton", "click Canvas/PainterUI/Top/TopPanel/CloseButton", "wait 2");
+            session.Run("click " + Tutorial + "CloseButton", "click " + Painter + "CloseButton", "wait 2");
             Assert.Equal(4, AndroidNotifications.Scheduled.Count);
             // a second start the same day: the milestone event, reminders scheduled anew
             session.Restart();
@@ -201,8 +198,7 @@ namespace VoxelBlast.Tests
             Assert.NotEqual(angle, windmill.localEulerAngles.z);
             // a tap explodes the rock; one voxel a second comes back
             PicaVoxel.Volume rock = session.Find("WorldManager/World/Destructable").GetComponent<PicaVoxel.Volume>();
-            Vector3 point = MainScene.WorldCamera.WorldToScreenPoint(rock.transform.position);
-            session.Run(string.Format(CultureInfo.InvariantCulture, "down {0} {1}", point.x, point.y), "up", "wait 0.1");
+            session.Run("down " + GameSession.PointText(MainScene.WorldCamera.WorldToScreenPoint(rock.transform.position)), "up", "wait 0.1");
             Assert.Equal(64, PicaVoxel.VoxelParticleSystem.Instance.SpawnedCount);
             Assert.DoesNotContain(rock.GetCurrentFrame().Voxels, voxel => voxel.Active);
             session.Run("wait 3");

@@ -15,8 +15,7 @@ namespace VoxelBlast.Tests
         private static VoxelModel openRedRedBlue(GameSession session, int id = 950)
         {
             byte[] vox = TestModels.Vox(5, 1, 1, new[] { red, blue }, 0, 0, 0, 1, 2, 0, 0, 1, 4, 0, 0, 2);
-            ModelsManager.Model model = TestModels.Model(id, "name=\"Paint" + id + "\" srcFileName=\"paint" + id + "\" worldWidth=\"1\" worldHeight=\"1\"");
-            return TestModels.Open(session, TestModels.WithFile(model, vox));
+            return TestModels.Open(session, TestModels.Model(id, "Paint", "", vox));
         }
 
         private static void select(byte id) => TestModels.Button(id).OnClicked();
@@ -156,8 +155,7 @@ namespace VoxelBlast.Tests
         {
             int[] voxels = TestModels.SolidCube(3);
             using GameSession session = GameSession.Boot();
-            ModelsManager.Model model = TestModels.Model(951, "name=\"Cube951\" srcFileName=\"cube951\" worldWidth=\"1\" worldHeight=\"1\"");
-            VoxelModel painter = TestModels.Open(session, TestModels.WithFile(model, TestModels.Vox(3, 3, 3, new[] { red }, voxels)));
+            VoxelModel painter = TestModels.Open(session, TestModels.Model(951, "Cube", "", TestModels.Vox(3, 3, 3, new[] { red }, voxels)));
             Assert.Equal(26, count(1));
             PainterManager.GetInstance().OnHammerButtonClick();
             TestModels.Tap(session, painter, 0, 0, 0);
@@ -247,9 +245,8 @@ namespace VoxelBlast.Tests
 
         private static VoxelModel openCubify(GameSession session, int id, int size)
         {
-            ModelsManager.Model model = TestModels.Model(id, "name=\"Shell" + id + "\" srcFileName=\"shell" + id + "\" cubify=\"1\" worldWidth=\"1\" worldHeight=\"1\"");
             byte[] vox = TestModels.Vox(size, size, size, new[] { new Color32(255, 0, 0, 255) }, 0, 0, 0, 1);
-            return TestModels.Open(session, TestModels.WithFile(model, vox));
+            return TestModels.Open(session, TestModels.Model(id, "Shell", "cubify=\"1\"", vox));
         }
 
         [Fact]

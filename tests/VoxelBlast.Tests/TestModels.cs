@@ -1,6 +1,5 @@
 // Test helper: tiny MagicaVoxel files, catalogue entries made from XML, and the painter opened the way the catalogue opens it.
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text;
 using PicaVoxel;
@@ -66,11 +65,22 @@ namespace VoxelBlast.Tests
             return voxels;
         }
 
+        // The first node of an XML text.
+        public static XMLNode Node(string xml)
+        {
+            return (XMLNode)new XMLReader().read(xml).children[0];
+        }
+
         // A catalogue model parsed from the attributes of a <Model> tag.
         public static ModelsManager.Model Model(int id, string attributes)
         {
-            XMLNode node = (XMLNode)new XMLReader().read("<Model " + attributes + "/>").children[0];
-            return new ModelsManager.Model(id, node);
+            return new ModelsManager.Model(id, Node("<Model " + attributes + "/>"));
+        }
+
+        // A 1x1 catalogue model named name + id whose source file (the name in lower case + id) holds bytes.
+        public static ModelsManager.Model Model(int id, string name, string extra, byte[] bytes)
+        {
+            return WithFile(Model(id, "name=\"" + name + id + "\" srcFileName=\"" + name.ToLowerInvariant() + id + "\" worldWidth=\"1\" worldHeight=\"1\" " + extra), bytes);
         }
 
         // Writes the model's source file (.vox or .png) to persistent storage and returns the model.
@@ -113,11 +123,16 @@ namespace VoxelBlast.Tests
             return null;
         }
 
+        // The voxel's centre on screen, as the Player's commands take it.
+        public static string ScreenPoint(VoxelModel model, int x, int y, int z)
+        {
+            return GameSession.PointText(Camera.main.WorldToScreenPoint(model.GetVolume().GetVoxelWorldPosition(x, y, z)));
+        }
+
         // Taps the voxel's centre on screen through the painter's touch panel.
         public static void Tap(GameSession session, VoxelModel model, int x, int y, int z)
         {
-            Vector3 screen = Camera.main.WorldToScreenPoint(model.GetVolume().GetVoxelWorldPosition(x, y, z));
-            session.Run(string.Format(CultureInfo.InvariantCulture, "down {0} {1} Canvas/PainterUI/TouchPanel", screen.x, screen.y), "up");
+            session.Run("down " + ScreenPoint(model, x, y, z) + ScenePaths.TouchPanel, "up");
         }
     }
 }

@@ -68,7 +68,7 @@ namespace VoxelBlast.Tests
 
         private static ModelsManager.Model model(int id, string extra, byte[] vox)
         {
-            return TestModels.WithFile(TestModels.Model(id, "name=\"T" + id + "\" srcFileName=\"t" + id + "\" worldWidth=\"1\" worldHeight=\"1\" " + extra), vox);
+            return TestModels.Model(id, "T", extra, vox);
         }
 
         [Fact]
