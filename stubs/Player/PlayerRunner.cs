@@ -80,7 +80,8 @@ namespace VoxelPlayer
             }
         }
 
-        // Runs frames of 1/60 s until the given game time has passed; paced runs keep them in step with real time.
+        // Runs frames of 1/60 s until the given game time has passed; paced runs keep them in step with real time, unpaced
+        // runs let each frame's web and file replies arrive before the next frame.
         public void Wait(float seconds)
         {
             int frames = Math.Max(1, (int)Math.Round(seconds / FrameTime));
@@ -95,6 +96,10 @@ namespace VoxelPlayer
                     {
                         Thread.Sleep(ahead);
                     }
+                }
+                else
+                {
+                    WWW.WaitForPending(TimeSpan.FromSeconds(10));
                 }
             }
         }

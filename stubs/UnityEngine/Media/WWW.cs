@@ -85,6 +85,8 @@ namespace UnityEngine
     {
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
 
+        private static int pending;
+
         private readonly CancellationTokenSource cancellation = new CancellationTokenSource();
         private volatile bool done;
         private byte[] body = new byte[0];
@@ -129,8 +131,15 @@ namespace UnityEngine
             cancellation.Cancel();
         }
 
+        // Stand-in only, for hosts that run frames faster than real time: blocks until every request in flight has its reply.
+        public static void WaitForPending(TimeSpan timeout)
+        {
+            SpinWait.SpinUntil(() => Volatile.Read(ref pending) == 0, timeout);
+        }
+
         private void start(byte[] postData, string contentType)
         {
+            Interlocked.Increment(ref pending);
             if (url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
             {
                 Task.Run(() => readFile());
@@ -150,6 +159,7 @@ namespace UnityEngine
                 errorText = "Cannot read file: " + exception.Message;
             }
             done = true;
+            Interlocked.Decrement(ref pending);
         }
 
         private async Task request(byte[] postData, string contentType)
@@ -178,6 +188,7 @@ namespace UnityEngine
                 errorText = exception is TaskCanceledException ? "Request timeout" : "Cannot connect to destination host";
             }
             done = true;
+            Interlocked.Decrement(ref pending);
         }
     }
 }
