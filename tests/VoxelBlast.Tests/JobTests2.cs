@@ -202,6 +202,12 @@ namespace VoxelBlast.Tests
             Assert.Equal("No purchases to restore.", session.Text(Message + "TitleText"));
             Assert.False(UserData.GetInstance().IsSubscribed());
             Assert.True(session.Find(GameSession.Tile(4) + "/MainPanel/PremiumIcon").activeSelf);
+            // a plain pref is not a ZPlayerPrefs value: a start with a future subscription end still asks for premium
+            PlayerPrefs.SetString("subscriptionEndDate", System.DateTime.Now.AddDays(7).ToBinary().ToString());
+            session.Restart();
+            session.OpenCatalogue();
+            session.Run("click " + GameSession.Tile(4), "wait 0.5");
+            Assert.Equal("GET EVERY\nMODEL NOW", session.Text("PurchaseDialog(Clone)/TitleText"));
         }
 
         [Fact]

@@ -6,6 +6,9 @@ namespace VoxelBlast.Tests
 {
     public class UserDataTests
     {
+        // The game keys ZPlayerPrefs in GameManager.Awake, which these plain-class tests do not run.
+        public UserDataTests() => ZPlayerPrefs.Initialize("test password", "test salt");
+
         private static void date(string key, DateTime value) => ZPlayerPrefs.SetString(key, value.ToBinary().ToString());
 
         private static UserData launch()
