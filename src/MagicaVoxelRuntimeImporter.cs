@@ -220,11 +220,6 @@ public static class MagicaVoxelRuntimeImporter
         volume.UpdatePivot();
         volume.CreateChunks();
         volume.UpdateAllChunks();
-
-        if (null != voxelModel)
-        {
-            voxelModel.OnLoadFinished();
-        }
     }
 
     private static bool isEnclosed(Color32?[] cells, int index, int sizeX, int sizeY, int sizeZ)

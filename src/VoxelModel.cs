@@ -149,6 +149,7 @@ public class VoxelModel : MonoBehaviour
                 PainterUI.GetInstance().SetCubifyCount(brokenCubifyItVoxelsCount, cubifyItVoxelsCount);
             }
         }
+        OnLoadFinished();
     }
 
     // Loads a painted PicaVox file.
@@ -266,6 +267,7 @@ public class VoxelModel : MonoBehaviour
             // the fresh-load path.
             PainterUI.GetInstance().SetCubifyCount(brokenCubifyItVoxelsCount, cubifyItVoxelsCount - brokenCubifyItVoxelsCount);
         }
+        OnLoadFinished();
 
         return true;
     }
@@ -513,6 +515,9 @@ public class VoxelModel : MonoBehaviour
                 volume.SetVoxelStateAtWorldPosition(pos, VoxelState.Active);
                 volume.UpdateChunks(true);
                 isDirty = true;
+                // An unpainted voxel goes back to its colour's count, which its break took it off.
+                if (voxel.Value.Color.a < BreakableVoxelValue)
+                    updateVoxelsCountPerColor(voxel.Value.Value, 1);
             }
         }
 		EventsManager.GetInstance().OnEvent("ge_undo_break", model.id.ToString(), true);
@@ -1185,7 +1190,8 @@ public class VoxelModel : MonoBehaviour
     {
         float maxSize = Mathf.Max(volume.XSize, volume.YSize, volume.ZSize);
         Ray targetRay = new Ray(origin, target - origin);
-        float distanceFromIntersect = 0.5f;
+        // The march starts a voxel away, outside the voxel at origin whichever way it goes.
+        float distanceFromIntersect = volume.VoxelSize;
         // The march stops after the largest dimension in world units, so the model's far side must
         // lie within that distance.
         while (distanceFromIntersect < maxSize)

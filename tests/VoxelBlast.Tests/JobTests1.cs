@@ -184,12 +184,17 @@ namespace VoxelBlast.Tests
             using GameSession session = GameSession.Boot();
             VoxelModel rock = openTile(session, tile(7, 1));
             Assert.False(session.Find("Canvas/PainterUI/ColorsPanel").activeSelf);
-            Button cubify = session.Find("Canvas/PainterUI/Right/CubifyPanel/CubifyButton").GetComponent<Button>();
             // five shells of the front layer: the cubify button unlocks and slides in
             for (int x = 0; x < 5; x++)
             {
                 TestModels.Tap(session, rock, x, 0, 0);
             }
+            // saved on pause with its shells, it opens after a restart as it was left: colours still hidden
+            session.Run("pause");
+            session.Restart();
+            rock = openTile(session, tile(7, 1));
+            Assert.False(session.Find("Canvas/PainterUI/ColorsPanel").activeSelf);
+            Button cubify = session.Find("Canvas/PainterUI/Right/CubifyPanel/CubifyButton").GetComponent<Button>();
             session.Run("wait 1");
             Assert.True(cubify.interactable);
             Assert.Equal(-195, ((RectTransform)cubify.transform.parent).anchoredPosition.x, 1);

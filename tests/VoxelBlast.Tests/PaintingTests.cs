@@ -3,6 +3,7 @@ using System.Linq;
 using PicaVoxel;
 using UnityEngine;
 using Xunit;
+using static VoxelBlast.Tests.ScenePaths;
 
 namespace VoxelBlast.Tests
 {
@@ -147,7 +148,21 @@ namespace VoxelBlast.Tests
             Assert.Equal(VoxelState.Hidden, TestModels.At(painter, 0, 0, 0).State);
             PainterManager.GetInstance().OnUndoButtonClicked();
             Assert.Equal(VoxelState.Active, TestModels.At(painter, 0, 0, 0).State);
+            Assert.Equal((2, 1), (count(1), count(2)));
             Assert.False(PainterUI.GetInstance().undoButton.interactable);
+        }
+
+        [Fact]
+        public void HintTurnsTheCameraToASideWhereTheVoxelShows()
+        {
+            // a solid cube whose top centre voxel alone is colour 2: the hint must look from above
+            int[] voxels = TestModels.SolidCube(3);
+            voxels[4 * 22 + 3] = 2;
+            using GameSession session = GameSession.Boot();
+            TestModels.Open(session, TestModels.Model(952, "Cube", "", TestModels.Vox(3, 3, 3, new[] { red, blue }, voxels)));
+            select(2);
+            session.Run("click " + Tools + "HintButton", "wait 2", "down 540 960" + TouchPanel, "up");
+            Assert.Equal(0, count(2));
         }
 
         [Fact]
