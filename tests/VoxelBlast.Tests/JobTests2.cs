@@ -1,5 +1,6 @@
 // Job tests 9-16 (JOBS.md): each drives the game through the Player's commands the way a user would.
 using System.IO;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using VoxelPlayer;
@@ -173,6 +174,22 @@ namespace VoxelBlast.Tests
             Assert.True(session.Wait(() => Object.FindObjectOfType<FBShareSuccessDialog>() != null));
             Assert.True(File.Exists(Path.Combine(session.DataDir, "VoxelModelToShare.glb")));
             Assert.Single(Directory.GetFiles(session.Server.UploadDir, "*.glb"));
+            // it holds a cube (24 vertices, 36 indices) in the voxel's colour for each active voxel, in voxel order
+            byte[] glb = File.ReadAllBytes(Directory.GetFiles(session.Server.UploadDir, "*.glb")[0]);
+            int jsonLength = System.BitConverter.ToInt32(glb, 12);
+            JObject gltf = JObject.Parse(System.Text.Encoding.UTF8.GetString(glb, 20, jsonLength));
+            JToken primitive = gltf["meshes"][0]["primitives"][0];
+            JToken colors = gltf["accessors"][(int)primitive["attributes"]["COLOR_0"]];
+            int colorsOffset = 28 + jsonLength + (int)gltf["bufferViews"][(int)colors["bufferView"]]["byteOffset"];
+            PicaVoxel.Voxel[] active = System.Array.FindAll(PainterManager.GetInstance().voxelModel.GetVolume().Frames[0].Voxels, voxel => voxel.Active);
+            Assert.Equal(24 * active.Length, (int)gltf["accessors"][(int)primitive["attributes"]["POSITION"]]["count"]);
+            Assert.Equal(36 * active.Length, (int)gltf["accessors"][(int)primitive["indices"]]["count"]);
+            for (int vertex = 0; vertex < 24 * active.Length; vertex++)
+            {
+                Color32 color = active[vertex / 24].Color;
+                float[] read = { System.BitConverter.ToSingle(glb, colorsOffset + 12 * vertex), System.BitConverter.ToSingle(glb, colorsOffset + 12 * vertex + 4), System.BitConverter.ToSingle(glb, colorsOffset + 12 * vertex + 8) };
+                Assert.Equal(new[] { color.r / 255f, color.g / 255f, color.b / 255f }, read);
+            }
             Assert.Contains("FB: ShareLink " + session.Server.BaseUrl + "/fb_posts/post_", session.Log);
             // the island's screenshot goes to the device's share sheet with its text
             session.Run("click FBShareSuccessDialog(Clone)/Panel/CloseButton", "click " + Painter + "CloseButton", "wait 3", "click " + Top + "ShareButton", "wait 0.5");

@@ -1,4 +1,5 @@
-// Replacement for the PicaVoxel plug-in: Volume, a voxel object with frames, position conversions and a box collider over its voxels.
+// Replacement for the PicaVoxel plug-in: Volume, a voxel object with frames, position conversions, a box collider over its voxels
+// and, built by CreateChunks, a MeshFilter mesh of a coloured cube per active voxel (nothing draws it; the glTF exporter writes it).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -88,6 +89,7 @@ namespace PicaVoxel
         public void CreateChunks()
         {
             updateCollider();
+            buildMesh();
         }
 
         public void UpdateChunks(bool immediate)
@@ -188,6 +190,48 @@ namespace PicaVoxel
         private bool isInside(Frame frame, int x, int y, int z)
         {
             return x >= 0 && y >= 0 && z >= 0 && x < xSize && y < ySize && z < zSize && x + xSize * (y + ySize * z) < frame.Voxels.Length;
+        }
+
+        // Puts a cube in the voxel's colour at each active voxel of the current frame into the volume's MeshFilter, in the volume's local space.
+        private void buildMesh()
+        {
+            List<Vector3> vertices = new List<Vector3>();
+            List<Color> colors = new List<Color>();
+            List<int> triangles = new List<int>();
+            Frame frame = GetCurrentFrame();
+            for (int index = 0; frame != null && index < xSize * ySize * zSize; index++)
+            {
+                int x = index % xSize;
+                int y = index / xSize % ySize;
+                int z = index / (xSize * ySize);
+                if (!isInside(frame, x, y, z) || !frame.Voxels[index].Active)
+                {
+                    continue;
+                }
+                Vector3 origin = new Vector3(x, y, z) * voxelSize - pivot;
+                // The face on side 0 or 1 of each axis; its corners run round so that, seen from outside, they turn clockwise as Unity's front faces do.
+                for (int face = 0; face < 6; face++)
+                {
+                    int axis = face / 2;
+                    int side = face % 2;
+                    triangles.AddRange(new[] { vertices.Count, vertices.Count + 1, vertices.Count + 2, vertices.Count, vertices.Count + 2, vertices.Count + 3 });
+                    for (int corner = 0; corner < 4; corner++)
+                    {
+                        Vector3 offset = Vector3.zero;
+                        offset[axis] = side;
+                        offset[(axis + 2 - side) % 3] = (corner + 1) / 2 % 2;
+                        offset[(axis + 1 + side) % 3] = corner / 2;
+                        vertices.Add(origin + offset * voxelSize);
+                        colors.Add(frame.Voxels[index].Color);
+                    }
+                }
+            }
+            MeshFilter meshFilter = GetComponent<MeshFilter>();
+            if (meshFilter == null)
+            {
+                meshFilter = gameObject.AddComponent<MeshFilter>();
+            }
+            meshFilter.sharedMesh = new Mesh { name = name, vertices = vertices.ToArray(), colors = colors.ToArray(), triangles = triangles.ToArray() };
         }
 
         // Uses the BoxCollider already on the object (keeping its enabled state) or adds one.

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Material, Shader, Mesh, renderers, Light, Rigidbody and ParticleSystem
+// Stand-in for Unity's Material, Shader, Mesh (vertices, colours, triangles), renderers, Light, Rigidbody and ParticleSystem
 // (no Unity code; written from the game's calls). They keep state only: nothing is drawn or simulated.
 using System;
 using System.Collections.Generic;
@@ -48,12 +48,13 @@ namespace UnityEngine
     {
         public Vector3[] vertices = new Vector3[0];
         public Color[] colors = new Color[0];
+        public int[] triangles = new int[0];
 
         public int vertexCount { get { return vertices.Length; } }
 
         internal Mesh copy()
         {
-            return new Mesh { name = name + " Instance", vertices = (Vector3[])vertices.Clone(), colors = (Color[])colors.Clone() };
+            return new Mesh { name = name + " Instance", vertices = (Vector3[])vertices.Clone(), colors = (Color[])colors.Clone(), triangles = (int[])triangles.Clone() };
         }
     }
 
