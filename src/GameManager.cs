@@ -155,16 +155,14 @@ public class GameManager : MonoBehaviour
     {
         currentDialog = Dialog.Home;
 
-		// Before its first activation there is no instance to call Show on.
+		// Before its first activation there is no instance to call Init and Show on.
 		if( null == HomeDialog.GetInstance() )
         {
             homeDialog.gameObject.SetActive(true);
         }
-        else
-        {
-            HomeDialog.GetInstance().Show(true);
-        }
+        // Init comes first, as Show switches to the My models tab while the models grid is empty.
         HomeDialog.GetInstance().Init();
+        HomeDialog.GetInstance().Show(true);
 
         WorldManager.GetInstance().Show(false);
         PainterManager.GetInstance().Show(false, false);

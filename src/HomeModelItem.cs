@@ -273,7 +273,7 @@ public class HomeModelItem : MonoBehaviour, IPointerDownHandler
 
         bool inViewportNow = false;
 
-        if (null != homeDialogParent)
+        if (null != homeDialogParent || null != selectUserModelParent)
         {
             // Screen-space check: on screen while the pivot's y lies between 0 and one tile height
             // above the screen top. The world panel scales that height by the canvas scale factor.

@@ -45,6 +45,9 @@ public class ShareDialog : MonoBehaviour
 
         this.closeCallback = closeCallback;
 
+        // WORLD adds a model to the island, so it shows only when a model is shared.
+        worldButton.SetActive(null != model);
+
         if(null != model)
         {
             shareFacebookButtonImage.sprite = facebook3DShareIcon;

@@ -109,6 +109,7 @@ public class WorldManager : MonoBehaviour
 		{
 			BOManager.GetInstance().OnWorldEvent("WorldOpened", 1);
 			SoundsManager.GetInstance().OnDialogOpened(SoundsManager.Dialog.World);
+			TutorialsManager.GetInstance().StartTutorial(TutorialsManager.Type.IslandScreen);
 		}
 
 		worldCamera.gameObject.SetActive(show);

@@ -139,6 +139,13 @@ namespace VoxelBlast.Tests
             // the deleted Tree waits in the island's models panel
             session.Run("click " + Catalogue + "TopBar/CloseButton", "wait 1", "click WorldUI/MainPanel/Bottom/WorldModelsPanel/OpenButton", "wait 1");
             Assert.Equal(2, session.Find("WorldUI/MainPanel/Bottom/WorldModelsPanel/ListPanel/Viewport/Content/WorldModelItem(Clone)").GetComponent<WorldModelsPanelItem>().model.id);
+            // the Add dialog shows it with its icon and its own badges only; picking it puts it back on the island
+            const string Tile = "SelectUserModelDialog(Clone)/ModelsPanel/Scroll/Viewport/Content/ModelItem(Clone)";
+            session.Run("click " + Top + "AddButton", "wait 1");
+            Assert.NotNull(session.Find(Tile + "/MainPanel/Model").GetComponent<Image>().sprite);
+            Assert.False(session.Find(Tile + "/MainPanel/PremiumIcon").activeSelf);
+            session.Run("click " + Tile, "wait 1");
+            Assert.Equal(2, WorldData.GetInstance().GetItemsCount());
         }
 
         [Fact]
@@ -194,6 +201,7 @@ namespace VoxelBlast.Tests
             // the island's screenshot goes to the device's share sheet with its text
             session.Run("click FBShareSuccessDialog(Clone)/Panel/CloseButton", "click " + Painter + "CloseButton", "wait 3", "click " + Top + "ShareButton", "wait 0.5");
             Assert.Equal(1920, session.Find("ShareDialog(Clone)/Image").GetComponent<Image>().sprite.texture.height);
+            Assert.False(session.Find("ShareDialog(Clone)/WorldButton").activeSelf);
             session.Run("click ShareDialog(Clone)/ShareFacebookButton");
             Assert.Contains("NativeShare: Share \"My cool VoxelBlast farm!\" " + Path.Combine(session.DataDir, "screenshot.png"), session.Log);
         }
@@ -253,6 +261,9 @@ namespace VoxelBlast.Tests
         {
             using GameSession session = boot();
             session.Run("click " + Top + "HomeButton", "wait 1");
+            // the first visit does what every visit does: home's music, on the Models tab
+            Assert.Contains("AudioSource.Play: MusicHomeDialog", session.Log);
+            Assert.True(session.Find(Home + "ModelsPanel").activeSelf);
             Assert.Equal("Tap to claim your daily gift", session.Text(Home + "GiftsAnchor/DailyGifts/DailyGiftsPanel/Message"));
             // my models: the island's House and Tree
             session.Run("click " + Home + "TopPanel/UserModelsTab", "wait 0.5");

@@ -61,6 +61,9 @@ namespace VoxelBlast.Tests
         public void Job18_Tutorials()
         {
             using GameSession session = GameSession.Boot();
+            // the island's own tutorial plays when the island first shows
+            Assert.Equal("Place your models on the island", session.Text(Tutorial + "TitleText"));
+            session.CloseTutorial();
             // the first painter visit plays PaintScreen1's two clips
             openModel(session, 6);
             Assert.Equal("Pick a colour, then tap its numbers", session.Text(Tutorial + "TitleText"));
