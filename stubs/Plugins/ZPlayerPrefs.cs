@@ -8,6 +8,9 @@ using UnityEngine;
 
 public static class ZPlayerPrefs
 {
+    // A 16-byte initialisation vector written in Base64, at the front of each stored value.
+    private const int VectorTextLength = 24;
+
     private static byte[] key;
 
     public static void Initialize(string password, string salt)
@@ -71,7 +74,7 @@ public static class ZPlayerPrefs
     private static string read(string name)
     {
         string stored = PlayerPrefs.GetString(storedName(name), null);
-        if (stored == null || stored.Length < 24)
+        if (stored == null || stored.Length < VectorTextLength)
         {
             return null;
         }
@@ -79,7 +82,7 @@ public static class ZPlayerPrefs
         {
             using (Aes aes = cipher())
             {
-                string text = Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(stored.Substring(24)), Convert.FromBase64String(stored.Substring(0, 24))));
+                string text = Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(stored.Substring(VectorTextLength)), Convert.FromBase64String(stored.Substring(0, VectorTextLength))));
                 return text.StartsWith(name + "\n", StringComparison.Ordinal) ? text.Substring(name.Length + 1) : null;
             }
         }
