@@ -155,6 +155,18 @@ public class AdsDataManager
 			adDialog.Show();
 		}
 
+		/// <summary>
+		/// Drops a prepared dialog that was never shown.
+		/// </summary>
+		public void ReleasePrepared()
+		{
+			if (null != adDialog)
+			{
+				UnityEngine.Object.Destroy(adDialog.gameObject);
+				adDialog = null;
+			}
+		}
+
 		public void OnViewEnded()
 		{
 			adDialog = null;
@@ -269,6 +281,12 @@ public class AdsDataManager
 
 	public void ResetViewsData()
 	{
+		// Before a successful load there are no ads to reset.
+		if (null == adsList)
+		{
+			return;
+		}
+
 		foreach (AdsDataManager.Ad ad in adsList)
 		{
 			ad.ResetViewsData();
@@ -310,9 +328,11 @@ public class AdsDataManager
 
 	private void initNextAd(AdsDataManager.Ad.AdType adType)
 	{
-		// Removed first so the Add below cannot throw on an existing key.
+		// Removed first so the Add below cannot throw on an existing key. The ad still pending
+		// was never shown, so its prepared dialog goes with it.
 		if (pendingAds.ContainsKey (adType))
 		{
+			pendingAds [adType].ReleasePrepared ();
 			pendingAds.Remove (adType);
 		}
 

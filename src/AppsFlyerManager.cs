@@ -61,7 +61,7 @@ public class AppsFlyerManager : MonoBehaviour
         Dictionary<string, string> purchaseDict = new Dictionary<string, string>();
         // Price is always labelled as USD.
         purchaseDict.Add("af_currency", "USD");
-        purchaseDict.Add("af_revenue", price.ToString());
+        purchaseDict.Add("af_revenue", price.ToString(System.Globalization.CultureInfo.InvariantCulture));
         purchaseDict.Add("af_quantity", "1");
         purchaseDict.Add("product_id", productId);
         purchaseDict.Add("event_name", eventName);

@@ -104,8 +104,8 @@ public class CategoryItem : MonoBehaviour
             (categoryId == ModelsManager.GetInstance().CustomCategoryOther && model.categoryId == 0))
         {
             category.models.Insert(0, model);
-            // Removes the last item so the row keeps its count once the new model is put first.
-            if (modelsPanel.transform.childCount > 0)
+            // A full row of 6 drops its last item, so it keeps 6 once the new model is put first.
+            if (modelsPanel.transform.childCount >= 6)
             {
                 HomeModelItem homeModelItem = modelsPanel.transform.GetChild(modelsPanel.transform.childCount - 1).GetComponent<HomeModelItem>();
                 modelsItems.Remove(homeModelItem.model.id);

@@ -29,14 +29,15 @@ public class DevDialog : MonoBehaviour
     }
 
     /// <summary>
-    /// Registered in the constructor, so the instance exists before Awake.
+    /// Registered in the constructor, so the instance exists before Awake. A later copy leaves the
+    /// instance alone and is destroyed in its Awake, since a constructor may not destroy.
     /// </summary>
     public DevDialog()
     {
         if (null != instance)
         {
             Debug.Log("Only one instance of DevDialog is allowed!");
-            Destroy(gameObject);
+            return;
         }
         instance = this;
     }
@@ -100,6 +101,11 @@ public class DevDialog : MonoBehaviour
 
     private void Awake()
     {
+        if (this != instance)
+        {
+            Destroy(gameObject);
+            return;
+        }
         serverDropdown.value = serverId;
     }
 

@@ -36,6 +36,7 @@ public class FBManager: MonoBehaviour
         {
             Debug.Log("Only one instance of FBManager is allowed!");
             Destroy(gameObject);
+            return;
         }
         instance = this;
 
@@ -61,7 +62,7 @@ public class FBManager: MonoBehaviour
 
         Dictionary<string, object> parameters = new Dictionary<string, object>();
         parameters.Add("currency", "USD");
-        parameters.Add("revenue", price.ToString());
+        parameters.Add("revenue", price.ToString(System.Globalization.CultureInfo.InvariantCulture));
         parameters.Add("product_id", productId);
 
         // The price is logged twice: as the event's summed value and as the "revenue" string
@@ -147,9 +148,9 @@ public class FBManager: MonoBehaviour
 
     private void shareLoginCallback(ILoginResult result)
     {
-        // The login result alone is not enough. The granted token must actually include
-        // publish_actions before posting.
-        if (result != null && AccessToken.CurrentAccessToken.Permissions.Contains ("publish_actions"))
+        // The login result alone is not enough. A token must have been granted (a cancelled or
+        // failed login leaves none), and it must include publish_actions before posting.
+        if (result != null && null != AccessToken.CurrentAccessToken && AccessToken.CurrentAccessToken.Permissions.Contains ("publish_actions"))
         {
             shareModel();
         }
@@ -276,11 +277,15 @@ public class FBManager: MonoBehaviour
     {
         Debug.Log("shareLinkCallback: " + result.ToString());
 
-        // Cancel is the only outcome reported as (false, true). Every other result is passed on as
-        // a success.
+        // Cancel is reported as (false, true) and an error as (false, false). Every other result
+        // is passed on as a success.
         if (result.Cancelled)
         {
             shareCallback(false, true);
+        }
+        else if (!string.IsNullOrEmpty(result.Error))
+        {
+            shareCallback(false, false);
         }
         else
         {

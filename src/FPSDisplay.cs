@@ -43,7 +43,6 @@ public class FPSDisplay : MonoBehaviour
     {
 		float msec = deltaTime * 1000.0f;
 		float fps = 1.0f / deltaTime;
-		currentFps = fps; //store to global
 		
 		if (showFpsCounterFlag)
 		{

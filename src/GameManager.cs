@@ -29,6 +29,7 @@ public class GameManager : MonoBehaviour
         {
             Debug.Log("Only one instance of GameManager is allowed!");
             Destroy(gameObject);
+            return;
         }
 
         GameManager.instance = this;

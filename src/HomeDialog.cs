@@ -53,12 +53,13 @@ public class HomeDialog : MonoBehaviour
 
     void Awake()
     {
-        // The duplicate's GameObject is destroyed, but the assignment below still runs, so the
-        // duplicate becomes the instance until the destroy takes effect.
+        // The duplicate's GameObject is destroyed and it returns, so the first dialog stays the
+        // instance.
         if (null != instance)
         {
             Debug.Log("Only one instance of HomeDialog is allowed!");
             GameObject.Destroy(this.gameObject);
+            return;
         }
 
         instance = this;
@@ -355,8 +356,12 @@ public class HomeDialog : MonoBehaviour
             {
                 LeanTween.delayedCall(base.gameObject, 0.25f, () =>
                 {
-                    animateModelToUserModelsTabImage(pendingAnimateModelToUserModelsTabImage);
-                    pendingAnimateModelToUserModelsTabImage = null;
+                    // A second Show within the delay schedules another call, which finds it cleared.
+                    if (null != pendingAnimateModelToUserModelsTabImage)
+                    {
+                        animateModelToUserModelsTabImage(pendingAnimateModelToUserModelsTabImage);
+                        pendingAnimateModelToUserModelsTabImage = null;
+                    }
                 });
             }
         }

@@ -51,6 +51,7 @@ public class IAPManager : MonoBehaviour, IStoreListener
         {
             Debug.Log("Only one instance of IAPManager is allowed!");
             Destroy(gameObject);
+            return;
         }
 
         instance = this;

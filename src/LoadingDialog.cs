@@ -157,6 +157,7 @@ public class LoadingDialog : MonoBehaviour
             {
                 Debug.Log("Invalid models XML loaded from " + url + " (" + www.text + ")");
                 DevDialog.GetInstance().AddTextLine("Invalid models XML loaded from " + url);
+                loadingInProgress = false;
                 loadFinished();
             }
         }
@@ -164,6 +165,7 @@ public class LoadingDialog : MonoBehaviour
         {
             Debug.Log("Failed to load " + url + " (" + www.error + ")");
             DevDialog.GetInstance().AddTextLine("Failed to load " + url + " (" + www.error + ")");
+            loadingInProgress = false;
             loadFinished();
         }
     }
@@ -265,6 +267,8 @@ public class LoadingDialog : MonoBehaviour
                     .setOnUpdate((float v) => { progressFullImage.fillAmount = v; })
                     .setDelay(0.25f);
             }
+            // A second call while the panel still shows replaces the pending close, so it runs once.
+            LeanTween.cancel(gameObject);
             LeanTween.delayedCall(gameObject, 1.5f, () =>
             {
                 loadingText.gameObject.SetActive(false);

@@ -613,6 +613,7 @@ public class ModelsManager
 		{
 			models.Clear();
 			dailyModels.Clear();
+			modelsWithoutUserModels.Clear();
 			CustomCategoryIdNew = -1;
 			CustomCategoryIdSky = -1;
 			CustomCategoryIdWater = -1;
@@ -882,10 +883,10 @@ public class ModelsManager
 			seededDailyModel.type = Model.Type.Free;
 			seededDailyModel.colorIt = false;
 			seededDailyModel.cubify = true;
-			// Must run before fileName is overwritten: srcFileName takes the candidate's fileName,
-			// while the renamed fileName ("Daily " + name) names this copy's own .pv and icon
+			// srcFileName keeps the candidate's srcFileName, which names the .vox and icon files it
+			// reads, while the renamed fileName ("Daily " + name) names this copy's own .pv and icon
 			// files.
-			seededDailyModel.srcFileName = seededDailyModel.fileName;
+			seededDailyModel.srcFileName = candidates[modelIndex].srcFileName;
 			seededDailyModel.fileName = "Daily " + seededDailyModel.name;
 			// Caches the generated model under its date, so later calls with that date take the
 			// branch above and return this same instance. The ContainsKey check above keeps Add

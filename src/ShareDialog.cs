@@ -136,10 +136,9 @@ public class ShareDialog : MonoBehaviour
 
             FBManager.GetInstance().ShareModelWithDialog(Path.Combine(Application.persistentDataPath, "VoxelModelToShare.glb"), path, shareText, (success, canceled) =>
             {
-                shareFacebookButton.interactable = true;
-
-                // The progress dialog was parented to this dialog, so it may already be destroyed.
-                if(null != dlg.gameObject) Destroy(dlg.gameObject);
+                // This dialog, and the progress dialog parented to it, may already be destroyed.
+                if(null != shareFacebookButton) shareFacebookButton.interactable = true;
+                if(null != dlg) Destroy(dlg.gameObject);
 
                 // The dialog stays open on cancel or failure, so the user can retry.
                 if(!success)
@@ -163,7 +162,7 @@ public class ShareDialog : MonoBehaviour
                     BOManager.GetInstance().OnModelEvent("fb_3d_share_used_success", model.id, isNewModel);
 
                     GameObject.Instantiate(Resources.Load<GameObject>("UI/FBShareSuccessDialog"));
-                    OnCloseButtonClicked();
+                    if(null != this) OnCloseButtonClicked();
                 }
             });
         }

@@ -122,6 +122,7 @@ public class SoundsManager : MonoBehaviour
         {
             Debug.Log("Only one instance of SoundsManager is allowed!");
             Destroy(gameObject);
+            return;
         }
         instance = this;
 

@@ -55,6 +55,11 @@ public class SplashDialog : MonoBehaviour
 
     private void playNext()
     {
+        // A video left on its duration timer stops here, so it neither plays on under the next
+        // element nor advances again when it ends.
+        videoPlayer.Stop();
+        audioSource.Stop();
+
         // elementIndex is incremented after a video coroutine is started. Because of that,
         // playClip reads bgColor from the next element.
         if(elementIndex < splashElements.Length)
@@ -136,8 +141,7 @@ public class SplashDialog : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Fires when a clip ends even if its duration timer already advanced, which can skip an
-	/// element.
+	/// Fires when a clip plays to its end; a clip left earlier on its duration timer was stopped.
 	/// </summary>
 	private void onVideoEnd(VideoPlayer vp)
 	{

@@ -170,9 +170,12 @@ public class TutorialDialog : MonoBehaviour
             {
                 // Subtracting 2 returns to the previous clip, because the index sits one past the
                 // current clip. Example: index 3 shows clip 2, and swiping right goes to index 1,
-                // which plays clip 1.
+                // which plays clip 1. Clip 2 is stopped once clip 1 is on top.
+                int leftClipIdx = currentClipIdx - 1;
                 currentClipIdx = Mathf.Max(0, currentClipIdx - 2);
                 playNext();
+                if(leftClipIdx >= currentClipIdx)
+                    videoPlayers[leftClipIdx].Stop();
             }
         }
     }

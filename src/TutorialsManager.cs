@@ -64,6 +64,7 @@ public class TutorialsManager : MonoBehaviour
         {
             Debug.Log("Only one instance of TutorialsManager is allowed!");
             Destroy(gameObject);
+            return;
         }
         instance = this;
 

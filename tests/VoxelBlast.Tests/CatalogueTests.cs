@@ -275,7 +275,12 @@ namespace VoxelBlast.Tests
         [Fact]
         public void SeededDailyCopyOfADownloadedModelGetsItsFiles()
         {
-            using GameSession session = GameSession.Boot(withServer: true);
+            // the Pig's own files keep its source name while its saved progress takes another
+            using GameSession session = GameSession.Boot(true, data =>
+            {
+                string path = Path.Combine(data, "ModelsV2.xml");
+                File.WriteAllText(path, File.ReadAllText(path).Replace("fileName=\"pig\"", "fileName=\"pig_painted\" srcFileName=\"pig\""));
+            });
             Assert.True(session.Wait(() => !MainScene.LoadingDialog.gameObject.activeSelf), "loading never finished");
             ModelsManager manager = ModelsManager.GetInstance();
             foreach (ModelsManager.Model m in manager.GetModelsList().Where(m => m.id != 9))

@@ -53,6 +53,25 @@ namespace VoxelBlast.Tests
         }
 
         [Fact]
+        public void SplashVideoLeftOnItsTimerStopsUnderTheNextImage()
+        {
+            using GameSession session = GameSession.Bare();
+            PlayerRunner runner = new PlayerRunner(session.DataDir, null, false, new StringWriter());
+            runner.Start();
+            SplashDialog splash = Object.FindObjectOfType<SplashDialog>();
+            splash.splashElements = new[]
+            {
+                new SplashDialog.SplashElement { videoClip = new UnityEngine.Video.VideoClip("Clip", 2), duration = 0.5f },
+                new SplashDialog.SplashElement { image = Build.BlankSprite, duration = 3 }
+            };
+            runner.Wait(1);
+            Assert.False(splash.videoPlayer.isPlaying);
+            // the clip's end, had it played on, would have cut the image short
+            runner.Wait(2);
+            Assert.Equal("Splash", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
         public void Job02_BrowseTheCatalogue()
         {
             using GameSession session = GameSession.Boot();

@@ -77,6 +77,8 @@ namespace VoxelBlast.Tests
             Assert.Equal("Hold and slide to paint on", session.Text(Tutorial + "TitleText"));
             session.Run("down 300 900 TutorialDialog(Clone)/SwipePanel", "move 800 900", "up", "wait 0.2");
             Assert.Equal("Pick a colour, then tap its numbers", session.Text(Tutorial + "TitleText"));
+            // the clip swiped away from stops under it
+            Assert.False(Array.Find(UnityEngine.Object.FindObjectsOfType<TutorialVideoPlayer>(), player => player.id == 1).GetComponent<UnityEngine.Video.VideoPlayer>().isPlaying);
             // close steps to the last clip, then ends the tutorial
             session.Run("click " + Tutorial + "CloseButton", "click " + Tutorial + "CloseButton", "wait 0.2");
             Assert.Null(session.Find("TutorialDialog(Clone)"));
