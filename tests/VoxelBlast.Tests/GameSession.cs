@@ -220,7 +220,7 @@ namespace VoxelBlast.Tests
             }
         }
 
-        private static int freePort()
+        internal static int freePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -1,5 +1,9 @@
 // Job tests 1-8 (JOBS.md): each drives the game through the Player's commands the way a user would.
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading;
 using PicaVoxel;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -69,6 +73,51 @@ namespace VoxelBlast.Tests
             // the clip's end, had it played on, would have cut the image short
             runner.Wait(2);
             Assert.Equal("Splash", SceneManager.GetActiveScene().name);
+        }
+
+        // In real time, a server that answers the catalogue after the loading screen's one-second watchdog, with the
+        // screen still up: the screen closes once, so the daily gift pops once.
+        [Fact]
+        public void CatalogueAfterTheWatchdogClosesTheLoadingScreenOnce()
+        {
+            using GameSession session = GameSession.Bare();
+            string host = "http://127.0.0.1:" + GameSession.freePort() + "/";
+            string catalogue = File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Data", "ModelsV2.xml")).Replace("{base}", host + "VoxelBlast");
+            using HttpListener slowServer = new HttpListener();
+            slowServer.Prefixes.Add(host);
+            slowServer.Start();
+            new Thread(() =>
+            {
+                HttpListenerContext context;
+                while ((context = nextRequest(slowServer)) != null)
+                {
+                    bool isCatalogue = context.Request.Url.AbsolutePath.EndsWith("/ModelsV2.xml");
+                    Thread.Sleep(isCatalogue ? 1500 : 0);
+                    context.Response.StatusCode = isCatalogue ? 200 : 404;
+                    byte[] body = System.Text.Encoding.UTF8.GetBytes(isCatalogue ? catalogue : "Not found");
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            StringWriter log = new StringWriter();
+            PlayerRunner runner = new PlayerRunner(session.DataDir, new Dictionary<string, string> { { "ServerId", "0" }, { "DevServerDomain", host + "VoxelBlast" } }, true, log);
+            runner.Start();
+            runner.Wait(8);
+            Assert.False(MainScene.LoadingDialog.gameObject.activeSelf);
+            Assert.Single(Regex.Matches(log.ToString(), "PlayOneShot: PopupOpen"));
+        }
+
+        // The listener's next request, or null once it is closed.
+        private static HttpListenerContext nextRequest(HttpListener listener)
+        {
+            try
+            {
+                return listener.GetContext();
+            }
+            catch (HttpListenerException)
+            {
+                return null;
+            }
         }
 
         [Fact]
