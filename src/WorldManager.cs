@@ -55,9 +55,9 @@ public class WorldManager : MonoBehaviour
 		{
 			Debug.Log("Only one instance of WorldManager is allowed!");
 			Destroy(this.gameObject);
+			return;
 		}
 
-		// Assigned even after Destroy above, so the newest manager replaces the old one.
 		instance = this;
 	}
 
