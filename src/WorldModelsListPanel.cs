@@ -232,7 +232,7 @@ public class WorldModelsListPanel : MonoBehaviour
                 continue;
             }
 
-            if(false == modelsItems.ContainsKey(model.id))
+            if(false == userModelsItems.ContainsKey(model.id))
             {
                 if(File.Exists(model.GetPVFileName()))
                 {

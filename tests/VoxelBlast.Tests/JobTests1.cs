@@ -73,6 +73,11 @@ namespace VoxelBlast.Tests
             session.Run("click " + Catalogue + "ModelsListPanel/TopBar/CloseButton", "click " + Catalogue + "TopBar/UserModelsTab", "wait 0.2");
             Assert.Equal("MY CATALOG", session.Text(Catalogue + "ModelsListPanel/TopBar/NameBg/Name"));
             Assert.Equal(2, session.Find(Catalogue + "ModelsListPanel/UserModelsPanel/Viewport/Content").transform.childCount);
+            // rebuilt (dev reload) while the 3D list holding the painted House and Tree is built: My Catalog still lists both
+            session.Run("click " + Catalogue + "TopBar/CloseButton", "wait 1.5", "click " + Top + "DevButton", "click Canvas/DevDialog/ReloadModelsButton", "wait 6");
+            session.OpenCatalogue();
+            session.Run("click " + Catalogue + "TopBar/UserModelsTab", "wait 0.2");
+            Assert.Equal(2, session.Find(Catalogue + "ModelsListPanel/UserModelsPanel/Viewport/Content").transform.childCount);
 
             // the claimed daily model, left unpainted, comes back first in the 3D row with its stock icon hue-shifted
             session.Run("click " + Catalogue + "TopBar/CloseButton", "wait 1.5", "click WorldUI/MainPanel/GiftAnchor/DailyGiftPanel/DailyGiftButton");
