@@ -376,7 +376,7 @@ public class WorldManager : MonoBehaviour
 
 	/// <summary>
 	/// Fills the grid with 3x3 clones of the user's models, offsetting ids by 10000 and stepping
-	/// the offset each time the list wraps, so ids never clash.
+	/// the offset by another 10000 each time the list wraps, so ids (below 10000) never clash.
 	/// </summary>
 	IEnumerator stressTest(int maxCount)
 	{
@@ -435,7 +435,7 @@ public class WorldManager : MonoBehaviour
 
 				if (modelIdx >= modelsList.Count)
 				{
-					modelIdOffset += modelsList.Count;
+					modelIdOffset += 10000;
 					modelIdx = 0;
 				}
 				cloneModel = new ModelsManager.Model(modelsList[modelIdx]);
