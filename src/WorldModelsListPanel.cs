@@ -486,7 +486,8 @@ public class WorldModelsListPanel : MonoBehaviour
             }
         }
 
-        // A catalog item is created if missing. Otherwise only its image is refreshed.
+        // A catalog item is created if missing. Otherwise it becomes a painted item (AddNewModel
+        // makes a new model's item unpainted) and its image is refreshed.
         if(false == userModelsItems.ContainsKey(model.id))
         {
             var newItem = GameObject.Instantiate(itemPrefab).GetComponent<HomeModelItem>();
@@ -497,6 +498,8 @@ public class WorldModelsListPanel : MonoBehaviour
         }
         else
         {
+            userModelsItems[model.id].UpdateType(HomeModelItem.Type.UserModel);
+
             if(newScreenshot)
             {
                 userModelsItems[model.id].UpdateImage(newScreenshot);
