@@ -65,7 +65,7 @@ public class WorldData
       this.x = -1;
       this.y = -1;
       // For example, rotMin 0 and rotMax 90 give a starting rotation of 90.
-      this.rot = Mathf.Clamp(270, model.rotMin, model.rotMax);
+      this.rot = Mathf.Clamp(270, model.rotMin, model.rotMax > -1 ? model.rotMax : 270);
       this.scale = model.scaleMax;
       this.val = 0;
       this.locationId = locationId;
