@@ -86,6 +86,8 @@ public class WorldLocationWater : WorldLocation
 		}
 		else
 		{
+			// The tap's kick is over: back to the base speed, keeping the swing direction.
+			rotLerpSpeed = rotLerpSpeed > 0 ? 0.005f : -0.005f;
 			rotLerp += rotLerpSpeed;
 		}
 		if (rotLerp < 0)
