@@ -116,9 +116,9 @@ public class WorldModelsPanel : MonoBehaviour
             ItemPanel.GetInstance().SetItem(null);
         }
 
-        // Repeating the same state and location does nothing. A new location while the panel is
-        // open refilters the list and replays the open animation.
-        if(isVisible == show && this.locationId == locationId)
+        // Repeating the same state does nothing (when open, only at the same location). A new
+        // location while the panel is open refilters the list and replays the open animation.
+        if(isVisible == show && (!show || this.locationId == locationId))
         {
             return;
         }
