@@ -342,7 +342,7 @@ public class WorldCategoriesPanel : MonoBehaviour
 
 			LeanTween.rotateAroundLocal(topBarModelButtonImage.gameObject, Vector3.forward, 10f, 0.05f).setOnComplete (() =>
 				{
-					LeanTween.rotateAroundLocal(topBarModelButtonImage.gameObject, Vector3.forward, 10f, -0.05f).setOnComplete(() => {
+					LeanTween.rotateAroundLocal(topBarModelButtonImage.gameObject, Vector3.forward, -10f, 0.05f).setOnComplete(() => {
 						topBarModelButtonImage.transform.localEulerAngles = Vector3.zero;
 					});
 				}
