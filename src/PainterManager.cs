@@ -72,12 +72,13 @@ public class PainterManager : MonoBehaviour {
 
 	private void Awake()
 	{
-		// Only the first instance stays. A later one is destroyed, but it still overwrites the
-		// static reference before its destruction takes effect.
+		// Only the first instance stays. A later one is destroyed and leaves the static reference
+		// as it is.
 		if (null != instance)
 		{
 			Debug.Log("Only one instance of PainterManager is allowed!");
 			Destroy(gameObject);
+			return;
 		}
 		instance = this;
 	}
