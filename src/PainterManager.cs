@@ -329,7 +329,7 @@ public class PainterManager : MonoBehaviour {
 
     public void ResetHint()
     {
-		if (hintEffect.activeInHierarchy)
+		if (hintEffect.activeSelf)
 		{
 			hintEffect.transform.SetParent(transform, true);
 			hintEffect.SetActive(false);

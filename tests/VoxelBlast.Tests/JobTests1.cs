@@ -1,5 +1,6 @@
 // Job tests 1-8 (JOBS.md): each drives the game through the Player's commands the way a user would.
 using System.IO;
+using System.Reflection;
 using PicaVoxel;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -238,6 +239,12 @@ namespace VoxelBlast.Tests
             Assert.True(session.Find("Painter/VoxelModel(Clone)/HintEffect").activeSelf);
             session.Run("down 540 960" + TouchPanel, "up");
             Assert.Equal("1", count(session, 3));
+            // a long break while the hint shows reloads to the island: the hint effect is kept, not destroyed with the model
+            session.Run("click " + Tools + "HintButton", "wait 1", "pause");
+            typeof(GameManager).GetField("lastPauseTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(GameManager.GetInstance(), System.DateTime.Now.AddMinutes(-5.5));
+            session.Run("resume");
+            Assert.True(session.Wait(() => PainterManager.GetInstance().voxelModel == null && !MainScene.LoadingDialog.mainPanel.activeInHierarchy));
+            Assert.True(PainterManager.GetInstance().hintEffect != null);
         }
     }
 }
