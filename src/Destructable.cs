@@ -73,11 +73,11 @@ public class Destructable : MonoBehaviour
 						frame.Voxels[x + volume.XSize * (y + volume.YSize * z)] = origVoxel; 
 						frame.SetChunkAtVoxelPositionDirty(x, y, z);
 						count--;
-						// After the last voxel allowed this call, return at once; UpdateChunks
-						// below then does not run for that change, and the chunk stays only marked
-						// dirty.
+						// After the last voxel allowed this call, rebuild the dirty chunks and
+						// return at once.
 						if (count == 0)
 						{
+							frame.UpdateChunks(false);
 							return;
 						}
 					}
