@@ -14,8 +14,6 @@ public class VoxelMeshSkinner : MonoBehaviour
 		var modelSkinner = model.GetComponent<SkinnedMeshRenderer>();
 		var rigSkinner = rig.GetComponent<SkinnedMeshRenderer>();
 		
-		modelSkinner.bones = rigSkinner.bones;
-
 		Dictionary<string, Transform> lookup = new Dictionary<string, Transform>();
 		foreach (var bone in rigSkinner.bones)
 		{
