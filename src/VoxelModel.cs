@@ -125,6 +125,7 @@ public class VoxelModel : MonoBehaviour
             Texture2D tex = new Texture2D(2, 2);
             tex.LoadImage(fileData);
             MagicaVoxelRuntimeImporter.FromImage(tex, picaVoxelInstance, 1.0f, true, this, model, out cubifyItVoxelsCount, model.cubify, model.colorIt, model.optimize, model.hueModifier);
+            Destroy(tex);
             // Image models never use cubify shells, so both counters are zeroed whatever the
             // importer reported.
             cubifyItVoxelsCount = 0;
@@ -165,6 +166,7 @@ public class VoxelModel : MonoBehaviour
             // Cubify and colorIt are forced off here because the saved paint state read below
             // replaces the imported voxels.
             MagicaVoxelRuntimeImporter.FromImage(tex, picaVoxelInstance, 1.0f, true, this, model, out cubifyItVoxelsCount, false, false, model.optimize, model.hueModifier);
+            Destroy(tex);
             cubifyItVoxelsCount = 0;
             brokenCubifyItVoxelsCount = 0;
 

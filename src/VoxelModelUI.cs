@@ -51,6 +51,7 @@ public class VoxelModelUI : MonoBehaviour
 			texture.LoadImage(bytes);
 			MagicaVoxelRuntimeImporter.FromImage(texture, picaVoxelInstance, 1.0f, true, null, model, out workshopId,
 				model.cubify, model.colorIt, model.optimize, model.hueModifier);
+			Destroy(texture);
 		}
 		else
 		{
