@@ -838,7 +838,7 @@ public class VoxelModel : MonoBehaviour
                             // them from broken shells and still rebuild them.
                             if (v.Value == BreakableVoxelValue)
                             {
-                                v.Value = ActiveBreakableVoxelForReconstructValue;
+                                frame.Voxels[x + volume.XSize * (y + volume.YSize * z)].Value = ActiveBreakableVoxelForReconstructValue;
                             }
                             volume.SetVoxelStateAtArrayPosition(x, y, z, VoxelState.Hidden);
                         }
@@ -1020,10 +1020,9 @@ public class VoxelModel : MonoBehaviour
                         if (voxelValue >= 100)
                             voxelValue -= 100; // If custom color, get the id back.
                         volume.SetVoxelStateAtArrayPosition(x, y, z, VoxelState.Active);
-                        // This changes only the local copy v, so the stored value in the frame
-                        // keeps its 254.
+                        // A shell renamed 254 by Reconstruct gets its 255 back.
                         if (v.Value == ActiveBreakableVoxelForReconstructValue)
-                            v.Value = BreakableVoxelValue;
+                            frame.Voxels[x + volume.XSize * (y + volume.YSize * z)].Value = BreakableVoxelValue;
 
                         count--;
                         // When count is 0 on entry it is decremented below zero and never reaches

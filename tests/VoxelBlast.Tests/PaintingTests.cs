@@ -299,6 +299,21 @@ namespace VoxelBlast.Tests
         }
 
         [Fact]
+        public void RebuildBringsBackUnbrokenShells()
+        {
+            // six voxels in a 2x2x2 box: two shells, a target of 0, so the colours and tools show at once
+            byte[] vox = TestModels.Vox(2, 2, 2, new[] { new Color32(255, 0, 0, 255) }, TestModels.SolidCube(2).Take(24).ToArray());
+            using GameSession session = GameSession.Boot();
+            VoxelModel painter = TestModels.Open(session, TestModels.Model(964, "Shell", "cubify=\"1\"", vox));
+            Assert.Equal(2, shells(painter, VoxelState.Active));
+            PainterManager.GetInstance().OnUndoButtonLongClick();
+            session.Frames(0.1f);
+            Object.FindObjectOfType<MessageDialog>().OnYesButtonClicked();
+            session.Frames(2f);
+            Assert.Equal(2, shells(painter, VoxelState.Active));
+        }
+
+        [Fact]
         public void ClosingRemovesUnbrokenShellsSoTheReopenedModelShowsItsColours()
         {
             using GameSession session = GameSession.Boot();
