@@ -587,9 +587,9 @@ public class VoxelModel : MonoBehaviour
                                 {
                                     // Breaking cubify voxel counter.
                                     brokenCubifyItVoxelsCount++;
-                                    // After 20 shell breaks, all remaining shells are exploded at
-                                    // once whatever the target count is.
-                                    if (brokenCubifyItVoxelsCount >= 20)
+                                    // After 20 shell breaks, or once the target count is reached,
+                                    // all remaining shells are exploded at once.
+                                    if (brokenCubifyItVoxelsCount >= 20 || brokenCubifyItVoxelsCount >= cubifyItVoxelsCount)
                                     {
                                         PainterUI.GetInstance().SetCubifyCount(0, 0);
                                         ExplodeAllCubifyVoxels();

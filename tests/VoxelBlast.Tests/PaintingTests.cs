@@ -299,6 +299,18 @@ namespace VoxelBlast.Tests
         }
 
         [Fact]
+        public void ReachingATargetBelowTwentyBurstsAllShells()
+        {
+            using GameSession session = GameSession.Boot();
+            VoxelModel painter = openCubify(session, 963, 4);
+            Assert.Equal("12", PainterUI.GetInstance().cubifyText.text);
+            breakShells(session, painter, 12);
+            session.Frames(0.5f);
+            Assert.Equal(0, shells(painter, VoxelState.Active));
+            Assert.True(PainterUI.GetInstance().colorsPanel.activeSelf);
+        }
+
+        [Fact]
         public void RebuildBringsBackUnbrokenShells()
         {
             // six voxels in a 2x2x2 box: two shells, a target of 0, so the colours and tools show at once
