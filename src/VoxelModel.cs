@@ -125,6 +125,7 @@ public class VoxelModel : MonoBehaviour
             Texture2D tex = new Texture2D(2, 2);
             tex.LoadImage(fileData);
             MagicaVoxelRuntimeImporter.FromImage(tex, picaVoxelInstance, 1.0f, true, this, model, out cubifyItVoxelsCount, model.cubify, model.colorIt, model.optimize, model.hueModifier);
+            Destroy(tex);
             // Image models never use cubify shells, so both counters are zeroed whatever the
             // importer reported.
             cubifyItVoxelsCount = 0;
@@ -165,6 +166,7 @@ public class VoxelModel : MonoBehaviour
             // Cubify and colorIt are forced off here because the saved paint state read below
             // replaces the imported voxels.
             MagicaVoxelRuntimeImporter.FromImage(tex, picaVoxelInstance, 1.0f, true, this, model, out cubifyItVoxelsCount, false, false, model.optimize, model.hueModifier);
+            Destroy(tex);
             cubifyItVoxelsCount = 0;
             brokenCubifyItVoxelsCount = 0;
 
@@ -585,9 +587,9 @@ public class VoxelModel : MonoBehaviour
                                 {
                                     // Breaking cubify voxel counter.
                                     brokenCubifyItVoxelsCount++;
-                                    // After 20 shell breaks, all remaining shells are exploded at
-                                    // once whatever the target count is.
-                                    if (brokenCubifyItVoxelsCount >= 20)
+                                    // After 20 shell breaks, or once the target count is reached,
+                                    // all remaining shells are exploded at once.
+                                    if (brokenCubifyItVoxelsCount >= 20 || brokenCubifyItVoxelsCount >= cubifyItVoxelsCount)
                                     {
                                         PainterUI.GetInstance().SetCubifyCount(0, 0);
                                         ExplodeAllCubifyVoxels();
@@ -836,7 +838,7 @@ public class VoxelModel : MonoBehaviour
                             // them from broken shells and still rebuild them.
                             if (v.Value == BreakableVoxelValue)
                             {
-                                v.Value = ActiveBreakableVoxelForReconstructValue;
+                                frame.Voxels[x + volume.XSize * (y + volume.YSize * z)].Value = ActiveBreakableVoxelForReconstructValue;
                             }
                             volume.SetVoxelStateAtArrayPosition(x, y, z, VoxelState.Hidden);
                         }
@@ -1018,10 +1020,9 @@ public class VoxelModel : MonoBehaviour
                         if (voxelValue >= 100)
                             voxelValue -= 100; // If custom color, get the id back.
                         volume.SetVoxelStateAtArrayPosition(x, y, z, VoxelState.Active);
-                        // This changes only the local copy v, so the stored value in the frame
-                        // keeps its 254.
+                        // A shell renamed 254 by Reconstruct gets its 255 back.
                         if (v.Value == ActiveBreakableVoxelForReconstructValue)
-                            v.Value = BreakableVoxelValue;
+                            frame.Voxels[x + volume.XSize * (y + volume.YSize * z)].Value = BreakableVoxelValue;
 
                         count--;
                         // When count is 0 on entry it is decremented below zero and never reaches
