@@ -44,12 +44,13 @@ public class WorldCategoriesPanel : MonoBehaviour
 
 	void Awake() 
 	{
-		// A second copy destroys its own GameObject but still overwrites the static instance, so
-		// the newest object always wins GetInstance.
+		// A second copy destroys its own GameObject and returns, so the first one stays the
+		// instance.
 		if (null != instance) 
 		{
 			Debug.Log ("Only one instance of WorldCategoriesPanel is allowed!");
 			Destroy (gameObject);
+			return;
 		}
 		instance = this;
 

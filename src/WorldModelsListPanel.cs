@@ -76,6 +76,7 @@ public class WorldModelsListPanel : MonoBehaviour
         {
             Debug.Log("Only one instance of WorldModelsListPanel is allowed!");
             Destroy(gameObject);
+            return;
         }
 
         instance = this;

@@ -76,6 +76,27 @@ namespace VoxelBlast.Tests
             Assert.Equal("Splash", SceneManager.GetActiveScene().name);
         }
 
+        // A second copy of a manager or dialog that wakes during a frame, as a scene holding it again would, goes at the frame's end
+        // and leaves the first one in place.
+        [Fact]
+        public void SecondCopyOfAManagerLeavesTheFirstInPlace()
+        {
+            using GameSession session = GameSession.Boot();
+            session.Run("click " + Top + "HomeButton", "wait 0.5", "click Canvas/HomeDialog/Panel/TopPanel/WorldTab", "wait 0.5");
+            System.Func<MonoBehaviour>[] instances = { GameManager.GetInstance, FBManager.GetInstance, SoundsManager.GetInstance, TutorialsManager.GetInstance, PainterManager.GetInstance,
+                HomeDialog.GetInstance, DevDialog.GetInstance, WorldManager.GetInstance, WorldCategoriesPanel.GetInstance, WorldModelsListPanel.GetInstance, AssetsManager.GetInstance, IAPManager.GetInstance };
+            foreach (System.Func<MonoBehaviour> instance in instances)
+            {
+                MonoBehaviour first = instance();
+                GameObject copy = null;
+                LeanTween.delayedCall(MainScene.GameManager.gameObject, 0, () => (copy = new GameObject("Copy")).AddComponent(first.GetType()));
+                session.Frames(0.1f);
+                Assert.Same(first, instance());
+                Assert.True(!ReferenceEquals(copy, null) && copy == null, first.GetType().Name + " kept its copy");
+            }
+            Assert.DoesNotContain("Exception", session.Log);
+        }
+
         // In real time, a server that answers the catalogue after the loading screen's one-second watchdog, with the
         // screen still up: the screen closes once, so the daily gift pops once.
         [Fact]
