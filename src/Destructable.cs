@@ -46,7 +46,6 @@ public class Destructable : MonoBehaviour
 		Vector3 offsetX = volume.transform.rotation * new Vector3(volume.VoxelSize, 0, 0);
 		Vector3 offsetY = volume.transform.rotation * new Vector3(0, volume.VoxelSize, 0);
 		Vector3 offsetZ = volume.transform.rotation * new Vector3(0, 0, volume.VoxelSize);
-		Vector3 trpos = transform.position;
 		Frame frame = volume.GetCurrentFrame();
 		
 		Vector3 actualPos = orig;

@@ -270,8 +270,8 @@ public class PainterManager : MonoBehaviour {
 		BOManager.GetInstance().OnModelEvent("ModelReconstruct", model.id, isNewModel);
 
 		ResetHint();
-		MessageDialog mpb = Instantiate(Resources.Load<GameObject>("UI/MessageDialog")).GetComponent<MessageDialog>();
-		mpb.Init(
+		MessageDialog messageDialog = Instantiate(Resources.Load<GameObject>("UI/MessageDialog")).GetComponent<MessageDialog>();
+		messageDialog.Init(
 			"Are you sure you want to Reconstruct\nthe model?",
 			() => {
 				EventsManager.GetInstance().OnEvent("ge_rebuild_model", model.id.ToString());
@@ -300,26 +300,26 @@ public class PainterManager : MonoBehaviour {
 			}
 			SetSelectedButton(cb);
 		}
-		Vector3 pos, norm;
-		if (voxelModel.ShowHint(out pos, out norm))
+		Vector3 camPos, voxelPos;
+		if (voxelModel.ShowHint(out camPos, out voxelPos))
 		{
 			hintEffect.transform.SetParent(voxelModel.transform, true);
-			hintEffect.transform.position = norm;
+			hintEffect.transform.position = voxelPos;
             // The hint position is kept in model space so that LateUpdate can follow the model as
             // it moves or rotates.
-            hintPos = voxelModel.transform.InverseTransformPoint(norm);
+            hintPos = voxelModel.transform.InverseTransformPoint(voxelPos);
             hintEffect.transform.position = Vector3.MoveTowards(voxelModel.transform.TransformPoint(hintPos), Camera.main.transform.position, 0.01f);
 
             hintEffect.SetActive(true);
 
 			// Turns the camera to face the hinted cube from outside. Pitch is clamped to -90..90
 			// as the orbit requires, and the zoom narrows to 15 degrees.
-			Quaternion rot = Quaternion.LookRotation(-pos, Vector3.up);
+			Quaternion rot = Quaternion.LookRotation(-camPos, Vector3.up);
 			cameraTargetRotation.x = UtilsUnity.ClampAngle(rot.eulerAngles.x, -90, 90);
 			cameraTargetRotation.y = rot.eulerAngles.y;
 
 			cameraTargetFieldOfView = 15;
-			cameraTargetCenterPos = norm;
+			cameraTargetCenterPos = voxelPos;
         }
 		else
 		{
@@ -352,8 +352,8 @@ public class PainterManager : MonoBehaviour {
 
 		ResetHint();
 		cameraTargetCenterPos = Vector3.zero;
-		MessageDialog mpb = Instantiate(Resources.Load<GameObject>("UI/MessageDialog")).GetComponent<MessageDialog>();
-		mpb.Init(
+		MessageDialog messageDialog = Instantiate(Resources.Load<GameObject>("UI/MessageDialog")).GetComponent<MessageDialog>();
+		messageDialog.Init(
 			"Are you sure you want to remove all colors\nfrom the model?",
 			() => {
 				EventsManager.GetInstance().OnEvent("ge_reset_model", model.id.ToString());
@@ -576,8 +576,8 @@ public class PainterManager : MonoBehaviour {
 		// moved less than 10 pixels.
 		if (mouseDownOnVoxel && !painting && Vector2.Distance(Input.mousePosition, mouseDownPos) < 10)
 		{
-			bool outHasPaintBtn;
-			voxelModel.PaintVoxel(false, out outHasPaintBtn);
+			bool colorBoosterUsed;
+			voxelModel.PaintVoxel(false, out colorBoosterUsed);
 		}
 		mouseDownFlag = false;
 		mouseDownOnVoxel = false;
@@ -740,11 +740,11 @@ public class PainterManager : MonoBehaviour {
 		{
 			if (painting)
 			{
-				bool ret;
-				voxelModel.PaintVoxel(firstPaint, out ret);
-				// When PaintVoxel reports true, the stroke ends at once. The press flag is cleared
-				// so later frames neither paint nor rotate until the next press.
-				if (ret)
+				bool colorBoosterUsed;
+				voxelModel.PaintVoxel(firstPaint, out colorBoosterUsed);
+				// When PaintVoxel reports the colour booster used, the stroke ends at once. The press
+				// flag is cleared so later frames neither paint nor rotate until the next press.
+				if (colorBoosterUsed)
 				{
 					mouseDownFlag = false;
 					return;

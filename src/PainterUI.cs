@@ -108,7 +108,7 @@ public class PainterUI : MonoBehaviour
             colorButtons.Add(btn);
         }
         // Ids 253 and 254 mark the hidden hammer and erase buttons kept in the colour list.
-        dummyHammerButton = AddColorButton(253, new Color32(255, 255, 255, 255), true);
+        dummyHammerButton = AddColorButton(ColorButton.HammerButtonId, new Color32(255, 255, 255, 255), true);
     }
     public void ResetColorButtons()
     {
@@ -117,7 +117,7 @@ public class PainterUI : MonoBehaviour
             Destroy(btn.gameObject);
         }
         colorButtons.Clear();
-        dummyEraseButton = AddColorButton(254, new Color32(255, 255, 255, 255), true);
+        dummyEraseButton = AddColorButton(ColorButton.EraseButtonId, new Color32(255, 255, 255, 255), true);
     }
     public void ShowColorButtons(bool show)
     {
@@ -127,7 +127,7 @@ public class PainterUI : MonoBehaviour
         foreach(ColorButton btn in colorButtons)
         {
             // The hammer button (id 253) stays hidden whatever show is.
-            if(btn.id != 253) btn.Show(show);
+            if(btn.id != ColorButton.HammerButtonId) btn.Show(show);
             // Row height comes from the first unselected button plus 10 spacing; if every button
             // is selected it stays 0.
             if(h == 0 && !btn.IsSelected())

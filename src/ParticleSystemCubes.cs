@@ -23,7 +23,7 @@ public class ParticleSystemCubes : MonoBehaviour
         // The pool size is fixed here; changing MaxParticles later does not add cubes.
         for (int i = 0; i < MaxParticles; ++i)
         {
-            ParticleCube p = (Instantiate(particlePrefab) as GameObject).GetComponent<ParticleCube>();
+            ParticleCube p = Instantiate(particlePrefab).GetComponent<ParticleCube>();
             p.transform.SetParent(transform);
             p.gameObject.SetActive(false);
             particlesPool.Add(p);

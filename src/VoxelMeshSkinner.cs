@@ -24,16 +24,16 @@ public class VoxelMeshSkinner : MonoBehaviour
 		Debug.Log("Bones count: " + bones.Length);
 		for (int i = 0; i < bones.Length; i++)
 		{
-			string bone = bones[i].name;
+			string boneName = bones[i].name;
 			// TryGetValue writes null into the slot on a miss; a missing name pauses the editor.
-			if (!lookup.TryGetValue(bone, out bones[i]))
+			if (!lookup.TryGetValue(boneName, out bones[i]))
 			{
-				Debug.LogError("failed to get bone: " + bone);
+				Debug.LogError("failed to get bone: " + boneName);
 				Debug.Break();
 			}
 			else
 			{
-				Debug.Log("Found bone: " + bone);
+				Debug.Log("Found bone: " + boneName);
 			}
 		}
 		modelSkinner.bones = bones;

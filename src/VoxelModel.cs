@@ -26,7 +26,7 @@ public class VoxelModel : MonoBehaviour
 
     // Colors Pallete
     private ColorButton selectedColorButton = null;
-    private byte lastColorId = (byte) 1;
+    private byte lastColorId = 1;
     private Dictionary<byte, int> voxelsCountPerColor = new Dictionary<byte, int>();
     private int voxelsCount = 0;
     private int coloredVoxelsCount = 0;
@@ -94,7 +94,7 @@ public class VoxelModel : MonoBehaviour
         voxelsCountPerColor.Clear();
         voxelsCount = 0;
         updateColoredVoxelsCount(0);
-        lastColorId = (byte)1;
+        lastColorId = 1;
         selectedColorButton = null;
 
         // Load vox
@@ -456,9 +456,6 @@ public class VoxelModel : MonoBehaviour
                 }
                 else
                 {
-                    byte voxelValue = volume.Frames[i].Voxels[j].Value;
-                    if (voxelValue >= 100)
-                        voxelValue -= 100;
                     // Other ids get the gray level 255 - id * 5. For example, id 3 gives 240. With
                     // at most 15 ids the level stays between 180 and 250, never 100.
                     voxelColor = (byte)(BreakableVoxelValue - (volume.Frames[i].Voxels[j].Value * 5));
@@ -580,7 +577,7 @@ public class VoxelModel : MonoBehaviour
 
                             // Button id 253 is the break tool. It hides any voxel, while shell
                             // voxels can only be broken in cubify mode.
-                            if ((model.cubify && voxelValue == BreakableVoxelValue) || (null != selectedColorButton && selectedColorButton.id == 253))
+                            if ((model.cubify && voxelValue == BreakableVoxelValue) || (null != selectedColorButton && selectedColorButton.id == ColorButton.HammerButtonId))
                             {
                                 // A break cube has been found, in the cubify color mode or breaking the model is selected.
                                 if (model.cubify && voxelValue == BreakableVoxelValue)
@@ -664,7 +661,7 @@ public class VoxelModel : MonoBehaviour
                                     voxelValue -= 100; // If custom color, get the id back.
 
                                 // Regular voxel update, change color
-                                if (selectedColorButton.id == ActiveBreakableVoxelForReconstructValue)
+                                if (selectedColorButton.id == ColorButton.EraseButtonId)
                                 {
                                     // Erase mode.
                                     Voxel v = currentVoxel.Value;
@@ -1157,13 +1154,12 @@ public class VoxelModel : MonoBehaviour
         int quadrant = Mathf.FloorToInt(360f / rotateD);
 
         Quaternion q1 = Quaternion.Euler(Vector3.right * rotateD);
-        Quaternion q2 = Quaternion.Euler(Vector3.up * rotateD);
         Quaternion q3 = Quaternion.Euler(Vector3.forward * rotateD);
 
         // Positions within one unit of a tested point are treated as the same, so rotations that
         // return to a tested spot are skipped.
-        Vector3CoordComparer coordsCoparer = new Vector3CoordComparer(1.0f);
-        Dictionary<Vector3, bool> handledVecs = new Dictionary<Vector3, bool>(coordsCoparer);
+        Vector3CoordComparer coordsComparer = new Vector3CoordComparer(1.0f);
+        Dictionary<Vector3, bool> handledVecs = new Dictionary<Vector3, bool>(coordsComparer);
         for (int i = 0; i < quadrant / 2; i ++ )
         {
             for (int j = 0; j < quadrant; j ++ )
@@ -1223,8 +1219,6 @@ public class VoxelModel : MonoBehaviour
                     if (frame.Voxels[x + volume.XSize * (y + volume.YSize * z)].State == VoxelState.Active
                         && frame.Voxels[x + volume.XSize * (y + volume.YSize * z)].Value == BreakableVoxelValue)
                     {
-                        Voxel v = frame.Voxels[x + volume.XSize * (y + volume.YSize * z)];
-                        Vector3 point = volume.GetVoxelWorldPosition(x, y, z);
                         frame.SetVoxelStateAtArrayPosition(x, y, z, VoxelState.Hidden);
                     }
                 }
@@ -1236,7 +1230,6 @@ public class VoxelModel : MonoBehaviour
     {
         var batch = new Batch(volume);
         var frame = volume.GetCurrentFrame();
-        int voxelsCount = 0;
         for (int y = 0; y < volume.YSize; y++)
             for (int x = 0; x < volume.XSize; x++)
                 for (int z = 0; z < volume.ZSize; z++)
@@ -1248,8 +1241,6 @@ public class VoxelModel : MonoBehaviour
                         Vector3 point = volume.GetVoxelWorldPosition(x, y, z);
                         batch.Add(v, x, y, z, point);
                         frame.SetVoxelStateAtArrayPosition(x, y, z, VoxelState.Hidden);
-
-                        voxelsCount++;
                     }
                 }
 

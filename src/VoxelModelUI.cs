@@ -43,13 +43,13 @@ public class VoxelModelUI : MonoBehaviour
 
 		var bytes = File.ReadAllBytes(model.GetVoxFileName());
 
-		int workshopId;
+		int shellCount;
 
 		if (model.isImageModel)
 		{
 			Texture2D texture = new Texture2D(2, 2);
 			texture.LoadImage(bytes);
-			MagicaVoxelRuntimeImporter.FromImage(texture, picaVoxelInstance, 1.0f, true, null, model, out workshopId,
+			MagicaVoxelRuntimeImporter.FromImage(texture, picaVoxelInstance, 1.0f, true, null, model, out shellCount,
 				model.cubify, model.colorIt, model.optimize, model.hueModifier);
 			Destroy(texture);
 		}
@@ -57,7 +57,7 @@ public class VoxelModelUI : MonoBehaviour
 		{
 			using (BinaryReader reader = new BinaryReader(new MemoryStream(bytes)))
 			{
-				MagicaVoxelRuntimeImporter.FromMagica(reader, picaVoxelInstance, 1.0f, true, null, model, out workshopId,
+				MagicaVoxelRuntimeImporter.FromMagica(reader, picaVoxelInstance, 1.0f, true, null, model, out shellCount,
 					model.cubify, model.colorIt, model.optimize, model.hueModifier);
 			}
 		}
