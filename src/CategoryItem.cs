@@ -42,9 +42,9 @@ public class CategoryItem : MonoBehaviour
         this.categoryId = categoryId;
         transform.SetParent(parentPanel, false);
         // Old items are destroyed and the map cleared so a repeated Init never leaves duplicates.
-        foreach (Transform transform in modelsPanel.transform)
+        foreach (Transform child in modelsPanel.transform)
         {
-            Destroy(transform.gameObject);
+            Destroy(child.gameObject);
         }
         modelsItems.Clear();
 

@@ -27,7 +27,7 @@ public class WorldCategoriesPanel : MonoBehaviour
 	private static WorldCategoriesPanel instance = null;
 	private List<CategoryItem> categoriesItems = new List<CategoryItem>();
 	private TabType selectedTab;
-	private RectTransform rectTransfrorm;
+	private RectTransform rectTransform;
 	private bool isVisible;
 	private float nextTopBarModelAnimationTime;
 
@@ -54,7 +54,7 @@ public class WorldCategoriesPanel : MonoBehaviour
 		}
 		instance = this;
 
-		rectTransfrorm = GetComponent<RectTransform>();
+		rectTransform = GetComponent<RectTransform>();
 	}
 
 	public void Init()
@@ -110,7 +110,7 @@ public class WorldCategoriesPanel : MonoBehaviour
 			{
 				SoundsManager.GetInstance ().PlaySound (SoundsManager.SoundType.PopupOpen);
 
-				LeanTween.moveY(rectTransfrorm, 0f, 0.75f).setEase(LeanTweenType.easeInOutSine).setOnComplete(() => 
+				LeanTween.moveY(rectTransform, 0f, 0.75f).setEase(LeanTweenType.easeInOutSine).setOnComplete(() => 
 				{
 					// If the panel was closed during the 0.75 s slide, the world must stay shown,
 					// so it is hidden only when still visible.
@@ -125,13 +125,13 @@ public class WorldCategoriesPanel : MonoBehaviour
 				// The world is shown at once on close so it is already visible behind the panel as
 				// it slides away.
 				WorldManager.GetInstance().ShowWorld (true);
-				LeanTween.moveY(rectTransfrorm, -1280f, 0.75f).setEase(LeanTweenType.easeInOutSine);
+				LeanTween.moveY(rectTransform, -1280f, 0.75f).setEase(LeanTweenType.easeInOutSine);
 			}
 		}
 		else
 		{
 			WorldManager.GetInstance().ShowWorld (!show);
-			rectTransfrorm.anchoredPosition = new Vector2 (0, show ? 0 : -1280);
+			rectTransform.anchoredPosition = new Vector2 (0, show ? 0 : -1280);
 		}
 	}
 
@@ -143,8 +143,8 @@ public class WorldCategoriesPanel : MonoBehaviour
 		LeanTween.cancel (gameObject);
 		// Starts partly on screen at y -830 and slides down to the hidden -1280 after a 0.5 s
 		// delay, giving a brief peek after loading.
-		rectTransfrorm.anchoredPosition = new Vector2 (0, -830);
-		LeanTween.moveY(rectTransfrorm, -1280f, 0.75f).setEase(LeanTweenType.easeInOutSine).setDelay(0.5f);
+		rectTransform.anchoredPosition = new Vector2 (0, -830);
+		LeanTween.moveY(rectTransform, -1280f, 0.75f).setEase(LeanTweenType.easeInOutSine).setDelay(0.5f);
 	}
 
 	public void OnWorldLoadingDialogClosed() 
@@ -195,7 +195,7 @@ public class WorldCategoriesPanel : MonoBehaviour
 				// watched.
 				UserData.GetInstance().OnAdModelChosen();
 
-				GameObject adModelPopupDialog = Instantiate(Resources.Load<GameObject>("UI/AdModelPopupDialog")) as GameObject;
+				GameObject adModelPopupDialog = Instantiate(Resources.Load<GameObject>("UI/AdModelPopupDialog"));
 				adModelPopupDialog.GetComponent<AdModelPopupDialog>().Init(
 					() => {
 						UserData.GetInstance().OnAdModelWatched();

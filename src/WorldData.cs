@@ -174,9 +174,9 @@ public class WorldData
     if (firstLaunch)
     {
       // we need to copy default voxel model files and icons to user model dir
-      foreach(var model in existingItems)
+      foreach(var entry in existingItems)
       {
-        ModelsManager.Model fileModel = ModelsManager.GetInstance().GetModel(model.Key);
+        ModelsManager.Model fileModel = ModelsManager.GetInstance().GetModel(entry.Key);
 
         // get ICON Texture2D from resource
         Texture2D icon = Resources.Load<Texture2D>("IslandDefaultVoxModels/Icons/" + fileModel.srcFileName);
@@ -281,7 +281,7 @@ public class WorldData
   /// <summary>
   /// Takes a list index, not a model id.
   /// </summary>
-  public WorldItemData GetModel(int idx)
+  public WorldItemData GetItem(int idx)
   {
     return itemsList[idx];
   }
@@ -289,7 +289,7 @@ public class WorldData
   /// <summary>
   /// Returns the live list; changes made through it bypass the id lookup and the dirty flag.
   /// </summary>
-  public List<WorldItemData> GetitemsList()
+  public List<WorldItemData> GetItemsList()
   {
     return itemsList;
   }

@@ -151,7 +151,7 @@ public class WorldItem : MonoBehaviour
 
 			// The hit is rounded to a cell and shifted by half the footprint, e.g. width 3 adds
 			// 1.5, matching the centring used when dragging.
-			hitPoint = new Vector3(Mathf.Round(hitPoint.x) + (float)item.model.worldWidth / 2f, 0, Mathf.Round(hitPoint.z) + (float)item.model.worldHeight / 2f);
+			hitPoint = new Vector3(Mathf.Round(hitPoint.x) + item.model.worldWidth / 2f, 0, Mathf.Round(hitPoint.z) + item.model.worldHeight / 2f);
 
 			// Stores which cell of the item was grabbed relative to its origin so the item doesn't
 			// jump under the finger while dragged.
@@ -240,7 +240,7 @@ public class WorldItem : MonoBehaviour
 					return;
 				}
 
-				if(Vector3.Distance(Input.mousePosition, mouseDownPos) >= 10)
+				if(Vector3.Distance(Input.mousePosition, mouseDownPos) >= minDistance)
 				{
 					wm.ShowGridHighlight (true);
 				}
@@ -253,7 +253,7 @@ public class WorldItem : MonoBehaviour
 					Vector3 hitPoint = ray.GetPoint (dist);
 					hitPoint = wm.itemsParent.InverseTransformPoint (hitPoint);
 
-					hitPoint = wm.ClampWorldPosition (item, new Vector3(hitPoint.x - mouseDownOffset.x + (float)item.model.worldWidth / 2f, 0, hitPoint.z - mouseDownOffset.y + (float)item.model.worldHeight / 2f));
+					hitPoint = wm.ClampWorldPosition (item, new Vector3(hitPoint.x - mouseDownOffset.x + item.model.worldWidth / 2f, 0, hitPoint.z - mouseDownOffset.y + item.model.worldHeight / 2f));
 					Vector2 gridPos = wm.WorldToGrid (item, hitPoint);
 					gridPos = wm.ClampGridPosition (item, gridPos);
 
@@ -424,7 +424,7 @@ public class WorldItem : MonoBehaviour
 				volume.Frames [0].ZSize = zSize;
 				// The pivot is set to the centre of the base, e.g. a 64-wide model at voxel size
 				// 0.1 pivots at 3.2 on x and z.
-				volume.Pivot = new Vector3 ((float)(volume.XSize), 0f, (float)(volume.ZSize)) * volume.VoxelSize / 2f;
+				volume.Pivot = new Vector3 (volume.XSize, 0f, volume.ZSize) * volume.VoxelSize / 2f;
 				volume.UpdatePivot ();
 				// Frame sizes and the pivot must be set before the compressed voxel data is loaded
 				// and chunks are built.

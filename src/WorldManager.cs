@@ -311,7 +311,7 @@ public class WorldManager : MonoBehaviour
 
 			List<WorldData.WorldItemData> missingItems = new List<WorldData.WorldItemData>();
 			int counter = 0;
-			foreach (WorldData.WorldItemData item in WorldData.GetInstance().GetitemsList())
+			foreach (WorldData.WorldItemData item in WorldData.GetInstance().GetItemsList())
 			{
 				if (null == AddItem(item))
 				{
@@ -562,7 +562,7 @@ public class WorldManager : MonoBehaviour
 
 	public Vector3 GridToWorld(int x, int y)
 	{
-		return new Vector3((float)x, 0, (float)y);
+		return new Vector3(x, 0, y);
 	}
 
 	public Vector3 GetItemPosition(WorldData.WorldItemData item)

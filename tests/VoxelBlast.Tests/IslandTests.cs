@@ -70,7 +70,7 @@ namespace VoxelBlast.Tests
             ModelsManager.Model rock = painted(session, 5);
             Assert.True(world.AddNewModel(rock));
             Assert.True(session.Wait(() => WorldData.GetInstance().IsItemExistInWorld(5), 10));
-            WorldData.WorldItemData data = WorldData.GetInstance().GetitemsList().Find(item => item.id == 5);
+            WorldData.WorldItemData data = WorldData.GetInstance().GetItemsList().Find(item => item.id == 5);
             Assert.Equal(5, world.GetItemAtPosition(data.x + 1, data.y + 1).item.id);
             Assert.False(world.IsPositionFree(new WorldData.WorldItemData(rock), data.x, data.y));
             // the starting rotation is 270 clamped to the model's range, the scale its maximum
@@ -120,7 +120,7 @@ namespace VoxelBlast.Tests
 
             Assert.True(world.AddNewModel(painted(session, 4), sky));
             Assert.True(session.Wait(() => world.GetWorldLocation(sky).GetWorldItem() != null, 10));
-            Assert.Equal(sky, WorldData.GetInstance().GetitemsList().Find(item => item.id == 4).locationId);
+            Assert.Equal(sky, WorldData.GetInstance().GetItemsList().Find(item => item.id == 4).locationId);
             int other = world.GetFreeLocation(ModelsManager.Model.WorldLocationType.Sky);
             Assert.NotEqual(sky, other);
             Assert.Equal(ModelsManager.Model.WorldLocationType.Sky, world.GetWorldLocation(other).type);
@@ -161,7 +161,7 @@ namespace VoxelBlast.Tests
                     + "<Item id=\"2\" x=\"9\" y=\"9\" rot=\"0\" scale=\"1\"/>\n<Item id=\"77\" x=\"1\" y=\"1\" rot=\"0\"/>\n</Items>");
             });
             Assert.Equal(1, WorldData.GetInstance().GetItemsCount());
-            WorldData.WorldItemData tree = WorldData.GetInstance().GetModel(0);
+            WorldData.WorldItemData tree = WorldData.GetInstance().GetItem(0);
             Assert.Equal((2, 5, 6), (tree.id, tree.x, tree.y));
             Assert.Equal((90, 1f), (tree.rot, tree.scale));
             Assert.Equal(2, world.GetItemAtPosition(6, 7).item.id);

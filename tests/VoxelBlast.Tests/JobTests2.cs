@@ -132,7 +132,7 @@ namespace VoxelBlast.Tests
             session.Run("slide " + Item + "RotationSlider 180", "slide " + Item + "ScaleSlider 0.7", "wait 1", "click " + Item + "CloseButton", "wait 1");
 
             session.Restart();
-            WorldData.WorldItemData house = WorldData.GetInstance().GetModel(0);
+            WorldData.WorldItemData house = WorldData.GetInstance().GetItem(0);
             Assert.Equal((1, 1), (WorldData.GetInstance().GetItemsCount(), house.id));
             Assert.Equal((180, 0.7f), (house.rot, house.scale));
             Assert.Equal(180f, WorldManager.GetInstance().GetItemAtPosition(12, 12).modelParent.localEulerAngles.y, 1);
