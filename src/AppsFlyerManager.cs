@@ -74,9 +74,9 @@ public class AppsFlyerManager : MonoBehaviour
         if (!isInit)
             return;
         
-        Dictionary<string, string> purchaseDict = new Dictionary<string, string>();
-        purchaseDict.Add("tutorial", type.ToString());
-        AppsFlyer.trackRichEvent("complete_tutorial", purchaseDict);
+        Dictionary<string, string> tutorialDict = new Dictionary<string, string>();
+        tutorialDict.Add("tutorial", type.ToString());
+        AppsFlyer.trackRichEvent("complete_tutorial", tutorialDict);
 
     }
 

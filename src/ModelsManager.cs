@@ -204,11 +204,11 @@ public class ModelsManager
 			// With no colors2Ignore list, only white counts as ignored.
 			if (null == colors2Ignore)
 			{
-				return ((Color)c == Color.white);
+				return (c == Color.white);
 			}
 			else
 			{
-				return colors2Ignore.ContainsKey((Color32)c);
+				return colors2Ignore.ContainsKey(c);
 			}
 		}
 
@@ -481,9 +481,9 @@ public class ModelsManager
 
 		if (File.Exists(Application.persistentDataPath + "/Models.xml"))
 		{
-			string XMLPersistentPath = File.ReadAllText(Application.persistentDataPath + "/Models.xml");
+			string persistentXmlStr = File.ReadAllText(Application.persistentDataPath + "/Models.xml");
 
-			if (init(XMLPersistentPath, Application.persistentDataPath + "/Models.xml", minXmlVersion))
+			if (init(persistentXmlStr, Application.persistentDataPath + "/Models.xml", minXmlVersion))
 			{
 				return;
 			}

@@ -218,7 +218,7 @@ public class PurchaseDialog : MonoBehaviour, IPointerClickHandler
         if(null != HomeDialog.GetInstance())
             HomeDialog.GetInstance().Show(false);
 
-        else WorldManager.GetInstance().Show(false);;
+        else WorldManager.GetInstance().Show(false);
 
         // Screen-space-camera mode at distance 50 lets the 3D voxel model render inside the UI
         // canvas.
