@@ -195,7 +195,7 @@ public class FBManager: MonoBehaviour
             }
             else
             {
-                string id = (string)json["id"];
+                string id = json["id"];
 
                 WWWForm wwwForm = new WWWForm();
                 wwwForm.AddField("asset3d_id", id);
@@ -256,7 +256,7 @@ public class FBManager: MonoBehaviour
             }
             else
             {
-                string link = (string)json["link"];
+                string link = json["link"];
 
                 Debug.Log("uploadModelToServer response link: " + GameManager.GetInstance().Domain + "/fb_posts/" + link);
 

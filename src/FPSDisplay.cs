@@ -50,7 +50,7 @@ public class FPSDisplay : MonoBehaviour
 			GUIStyle style = new GUIStyle();
 			Rect rect = new Rect(Screen.width/2, 0, 100, 100);
 			style.alignment = TextAnchor.UpperCenter;
-			style.fontSize = (int) (60);
+			style.fontSize = 60;
 			style.normal.textColor = new Color (0.0f, 0.0f, 0.0f, 1.0f);
 			string text = string.Format("{0:0.0} ms ({1:0.} fps)", msec, fps);
 			GUI.Label(rect, text, style);

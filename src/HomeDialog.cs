@@ -44,7 +44,6 @@ public class HomeDialog : MonoBehaviour
 
     int videoAdModelsClicksCount = 0;
     HomeModelItem pendingAnimateModelToUserModelsTabImage;
-    static Action hq;
 
     public static HomeDialog GetInstance()
     {
@@ -461,7 +460,7 @@ public class HomeDialog : MonoBehaviour
     {
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            GameObject messageDialogObject = (GameObject)Instantiate(UnityEngine.Resources.Load<GameObject>("UI/MessageDialog"));
+            GameObject messageDialogObject = Instantiate(UnityEngine.Resources.Load<GameObject>("UI/MessageDialog"));
             MessageDialog messageDialog = messageDialogObject.GetComponent<MessageDialog>();
             messageDialog.Init("Are you sure you want to stop coloring?", () =>
             {

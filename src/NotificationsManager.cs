@@ -148,8 +148,7 @@ public class NotificationsManager : MonoBehaviour {
 
 		DateTime date = new DateTime ( futureDate.Year ,  futureDate.Month , futureDate.Day , atHour , 0 , 0 );
 
-		TimeSpan ts = date.Subtract(System.DateTime.Now);
-		return ts;
+		return date.Subtract(System.DateTime.Now);
 	}
 
 }

@@ -60,9 +60,9 @@ public class ShareDialog : MonoBehaviour
             Rect r = new Rect(0, 0, watermarkTex.width, watermarkTex.height);
             image.sprite = Sprite.Create(watermarkTex, r, new Vector2(0.5f, 0.5f), 100f);
 
-            RectTransform transform = image.GetComponent<RectTransform>();
+            RectTransform imageTransform = image.GetComponent<RectTransform>();
             // Raises the image bottom by 210 to clear the buttons in the screenshot-only layout.
-            transform.offsetMin = new Vector2(transform.offsetMin.x, 210f);
+            imageTransform.offsetMin = new Vector2(imageTransform.offsetMin.x, 210f);
 
             LeanTween.alpha(image.GetComponent<RectTransform>(), 1f, 0.2f);
         }
