@@ -12,7 +12,7 @@ using static VoxelBlast.Tests.ScenePaths;
 
 namespace VoxelBlast.Tests
 {
-    public class JobTests3
+    public class SettingsAndServicesJobTests
     {
         private const string Dev = "Canvas/DevDialog/";
         private const string Tutorial = "TutorialDialog(Clone)/MainPanel/";

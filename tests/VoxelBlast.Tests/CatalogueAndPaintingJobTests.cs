@@ -15,7 +15,7 @@ using static VoxelBlast.Tests.ScenePaths;
 
 namespace VoxelBlast.Tests
 {
-    public class JobTests1
+    public class CatalogueAndPaintingJobTests
     {
         private static string tile(int row, int index = -1) => Rows + row + "/MainPanel/Models/ModelItem(Clone)" + (index < 0 ? "" : "#" + index);
 

@@ -9,7 +9,7 @@ using static VoxelBlast.Tests.ScenePaths;
 
 namespace VoxelBlast.Tests
 {
-    public class JobTests2
+    public class IslandShareAndShopJobTests
     {
         private const string Item = "WorldUI/MainPanel/Bottom/ItemPanel/";
         private const string Home = "Canvas/HomeDialog/Panel/";
