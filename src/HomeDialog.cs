@@ -284,9 +284,9 @@ public class HomeDialog : MonoBehaviour
             item.UpdateType(HomeModelItem.Type.UserModel);
 
             GameObject itemObj = GameObject.Instantiate(itemPrefab);
-            HomeModelItem l_item = itemObj.GetComponent<HomeModelItem>();
-            l_item.Init(this, userModelsItemsParent, item.model.id, HomeModelItem.Type.UserModel, item.model, false);
-            userModelsItems.Add(item.model.id, l_item);
+            HomeModelItem userModelItem = itemObj.GetComponent<HomeModelItem>();
+            userModelItem.Init(this, userModelsItemsParent, item.model.id, HomeModelItem.Type.UserModel, item.model, false);
+            userModelsItems.Add(item.model.id, userModelItem);
 
             if (newScreenshot && modelsItems.ContainsKey(item.model.id))
             {
