@@ -258,6 +258,14 @@ namespace VoxelBlast.Tests
             Assert.Equal(target, shells(painter, VoxelState.Hidden));
         }
 
+        // Half a second on, no shell is left and the colours show.
+        private static void assertAllShellsBurst(GameSession session, VoxelModel painter)
+        {
+            session.Frames(0.5f);
+            Assert.Equal(0, shells(painter, VoxelState.Active));
+            Assert.True(PainterUI.GetInstance().colorsPanel.activeSelf);
+        }
+
         private static VoxelModel openCubify(GameSession session, int id, int size)
         {
             byte[] vox = TestModels.Vox(size, size, size, new[] { new Color32(255, 0, 0, 255) }, 0, 0, 0, 1);
@@ -277,9 +285,7 @@ namespace VoxelBlast.Tests
             Assert.True(PainterUI.GetInstance().IsInCubifyMode());
 
             PainterUI.GetInstance().OnCubifyButtonClicked();
-            session.Frames(0.5f);
-            Assert.Equal(0, shells(painter, VoxelState.Active));
-            Assert.True(PainterUI.GetInstance().colorsPanel.activeSelf);
+            assertAllShellsBurst(session, painter);
         }
 
         [Fact]
@@ -293,9 +299,7 @@ namespace VoxelBlast.Tests
             Assert.Equal(124 - 19, shells(painter, VoxelState.Active));
             Assert.Equal("5", PainterUI.GetInstance().cubifyText.text);
             breakShells(session, painter, 1);
-            session.Frames(0.5f);
-            Assert.Equal(0, shells(painter, VoxelState.Active));
-            Assert.True(PainterUI.GetInstance().colorsPanel.activeSelf);
+            assertAllShellsBurst(session, painter);
         }
 
         [Fact]
@@ -305,9 +309,7 @@ namespace VoxelBlast.Tests
             VoxelModel painter = openCubify(session, 963, 4);
             Assert.Equal("12", PainterUI.GetInstance().cubifyText.text);
             breakShells(session, painter, 12);
-            session.Frames(0.5f);
-            Assert.Equal(0, shells(painter, VoxelState.Active));
-            Assert.True(PainterUI.GetInstance().colorsPanel.activeSelf);
+            assertAllShellsBurst(session, painter);
         }
 
         [Fact]
